@@ -1,0 +1,50 @@
+using UnityEngine;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+/// <summary>
+/// Aims one fleet at an enemy fleet. The side of the attacker decides which dictionary each id is
+/// looked up in.
+/// </summary>
+public class FleetToFleetTargetActionLogic : ActionLogic
+{
+    private string m_defendingFleetId;
+    private List<float> m_currentTargetDelta;
+    public PortBattleFleetLogic m_currentTargetAttackingFleet;
+
+    public FleetToFleetTargetActionLogic(string fleetId, bool isAttacker, string defendingFleetId) : base(fleetId, isAttacker)
+	{
+        m_defendingFleetId = defendingFleetId;
+    }
+
+    /// <summary>
+    /// Both ids must be present in the chosen dictionaries, or a KeyNotFoundException is thrown.
+    /// The delta is the target minus our own position at call time, for example (5,2,0) - (1,2,0) =
+    /// (4,0,0).
+    /// </summary>
+    public void SetCurrentTargetDelta(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleFleetLogic> defenders)
+    {
+        m_currentTargetAttackingFleet = m_isAttacker == true ? attackers[m_fleetId] : defenders[m_fleetId];
+        PortBattleFleetLogic defendingFleet = m_isAttacker == true ? defenders[m_defendingFleetId] : attackers[m_defendingFleetId];
+
+        Vector3 myCoord             = m_currentTargetAttackingFleet.transform.localPosition;
+        Vector3 destinationCoord    = defendingFleet.transform.localPosition;
+
+        m_currentTargetDelta = new List<float>() { destinationCoord.x - myCoord.x, destinationCoord.y - myCoord.y, destinationCoord.z - myCoord.z };
+    }
+
+    /// <summary>
+    /// Reads the live position of the fleet, so this throws until SetCurrentTargetDelta has set the
+    /// fleet.
+    /// </summary>
+    public List<float> GetCurrentTargetCoordinates()
+    {
+        Vector3 myCoord = m_currentTargetAttackingFleet.transform.localPosition;
+        return new List<float>() { myCoord.x, myCoord.y, myCoord.z };
+    }
+
+    public List<float> GetCurrentTargetDelta()
+    {
+        return m_currentTargetDelta;
+    }
+}

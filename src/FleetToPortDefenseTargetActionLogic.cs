@@ -1,0 +1,53 @@
+using UnityEngine;
+using System.Collections.Generic;
+using TMPro;
+using Newtonsoft.Json;
+using UnityEngine.UI;
+
+/// <summary>
+/// Aims an attacking fleet at a port defense building. Only attackers can target buildings, which
+/// is why isAttacker is always true here.
+/// </summary>
+public class FleetToPortDefenseTargetActionLogic : ActionLogic
+{
+    private string m_defendingPortDefenseId;
+
+    private List<float> m_currentTargetDelta;
+
+    public PortBattleFleetLogic m_currentTargetAttackingFleet;
+
+
+	public FleetToPortDefenseTargetActionLogic(string fleetId, string defendingPortDefenseId) : base(fleetId, true)
+	{
+        m_defendingPortDefenseId = defendingPortDefenseId;
+    }
+
+    /// <summary>
+    /// The fleet id and building id must both be present, or a KeyNotFoundException is thrown. The
+    /// delta is the building position minus the fleet position, taken at call time.
+    /// </summary>
+    public void SetCurrentTargetDelta(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleBuildingLogic> portDefenses)
+    {
+        m_currentTargetAttackingFleet = attackers[m_fleetId];
+        PortBattleBuildingLogic defendingBuilding = portDefenses[m_defendingPortDefenseId];
+
+        Vector3 myCoord = m_currentTargetAttackingFleet.transform.localPosition;
+        Vector3 destinationCoord = defendingBuilding.transform.localPosition;
+
+        m_currentTargetDelta = new List<float>() { destinationCoord.x - myCoord.x, destinationCoord.y - myCoord.y, destinationCoord.z - myCoord.z };
+    }
+
+    /// <summary>
+    /// Reads the live fleet position and is only valid after SetCurrentTargetDelta has run.
+    /// </summary>
+    public List<float> GetCurrentTargetCoordinates()
+    {
+        Vector3 myCoord = m_currentTargetAttackingFleet.transform.localPosition;
+        return new List<float>() { myCoord.x, myCoord.y, myCoord.z };
+    }
+
+    public List<float> GetCurrentTargetDelta()
+    {
+        return m_currentTargetDelta;
+    }
+}

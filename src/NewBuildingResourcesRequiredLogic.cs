@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using UnityEngine;
+using TMPro;
+
+/// <summary>
+/// Cost popup for one building type.
+/// </summary>
+public class NewBuildingResourcesRequiredLogic : MonoBehaviour
+{
+    public TMP_Text m_timeCostText;
+    public TMP_Text m_oreCostText;
+    public TMP_Text m_darkMatterCostText;
+    public TMP_Text m_preniumCostText;
+
+    private void Start()
+    {
+        
+    }
+
+    private void Update()
+    {
+        
+    }
+
+    /// <summary>
+    /// Needs keys 5 (seconds), 0, 1 and 2. A missing key throws.
+    /// </summary>
+    public void SetResourcesRequiredPanel(Dictionary<int, int> buildingResourcesRequired)
+    {
+        // Time
+        System.TimeSpan t = System.TimeSpan.FromSeconds(buildingResourcesRequired[5]);
+        // Only minutes and seconds are shown, so whole hours drop out. For example, 3725 s shows
+        // as "02:05".
+        string formattedTime = t.ToString(@"mm\:ss");
+        m_timeCostText.text = formattedTime;
+
+        // Ore
+        m_oreCostText.text = buildingResourcesRequired[0].ToString();
+
+        // Dark Matter
+        m_darkMatterCostText.text = buildingResourcesRequired[1].ToString();
+
+        // Premium
+        m_preniumCostText.text = buildingResourcesRequired[2].ToString();
+    }
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+
+/// <summary>
+/// Finds child panels by name, so the prefab needs children named "PortBattleFleetSlotStatsPanel"
+/// and "FleetSlotCountText".
+/// </summary>
+public class PortBattleAttackingFleetSlotLogic : MonoBehaviour
+{
+    public PortBattleFleetSlotStatsPanel GetSlotsStatsPanel()
+    {
+        Transform portBattleSlotStatsPanel = transform.Find("PortBattleFleetSlotStatsPanel");
+        return portBattleSlotStatsPanel.GetComponent<PortBattleFleetSlotStatsPanel>();
+    }
+
+    public TMP_Text GetShipCountText()
+    {
+        Transform portBattleSlotStatsPanel = transform.Find("FleetSlotCountText");
+        return portBattleSlotStatsPanel.GetComponent<TMP_Text>();
+    }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+
+/// <summary>
+/// Needs the same named children as the attacking slot panel.
+/// </summary>
+public class PortBattleDefendingFleetSlotLogic : MonoBehaviour
+{
+    public PortBattleFleetSlotStatsPanel GetSlotsStatsPanel()
+    {
+        Transform portBattleSlotStatsPanel = transform.Find("PortBattleFleetSlotStatsPanel");
+        return portBattleSlotStatsPanel.GetComponent<PortBattleFleetSlotStatsPanel>();
+    }
+
+    public TMP_Text GetShipCountText()
+    {
+        Transform portBattleSlotStatsPanel = transform.Find("FleetSlotCountText");
+        return portBattleSlotStatsPanel.GetComponent<TMP_Text>();
+    }
+}
