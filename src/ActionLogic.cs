@@ -2,11 +2,10 @@
 /// Holds the fleet and side shared by battle actions; the parameterless constructor leaves both
 /// unset.
 /// </summary>
-public class ActionLogic
+public partial class ActionLogic
 {
     protected string m_fleetId;
     protected bool m_isAttacker;
-    public int m_currentFrameNumber;
 
     public ActionLogic()
     {

@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 /// Weapon equipment built from one server record; the base class gets the "Weapons" category and
 /// the same record.
 /// </summary>
-public class AttackAdditionLogic : AdditionLogic
+public partial class AttackAdditionLogic : AdditionLogic
 {
 
     public static Dictionary<DamageType, string> s_damageTypeToNameString = new Dictionary<DamageType, string>()
@@ -84,8 +84,6 @@ public class AttackAdditionLogic : AdditionLogic
         return m_numberOfReloadRounds;
     }
 
-    public enum WeaponType : ushort
-    {Bomb = 0, Railgun = 1, Beam = 2, Missile = 3, Drones = 4, Special = 5};
     public enum DamageType : ushort
     {Mechanical = 0, Thermal = 1, Electromagnetic = 2, Explosive = 3};
 }

@@ -2,15 +2,16 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class AttackAdditionLogic : MonoBehaviour
+public partial class AttackAdditionLogic
 {
-    public enum WeaponType
+    public enum WeaponType : ushort
     {
         BOMB,
         RAILGUN,
         BEAM,
         MISSILE,
-        DRONES
+        DRONES,
+        Bomb = 0, Railgun = 1, Beam = 2, Missile = 3, Drones = 4, Special = 5
     }
 
     public enum DoubleAttackType

@@ -60,15 +60,18 @@ public class BackgroundLogic : MonoBehaviour
         // arrive.
         m_groundBaseLogic.Initialize();
         m_portBaseLogic.Initialize();
+        m_galaxyPanelLogic.Initialize();
         m_assemblyLineLogic.Initialize();
         m_shipUpgradesLogic.Initialize();
         m_equipmentUpgradesLogic.Initialize();
+        m_knowledgeUpgradesLogic.Initialize();
         m_shipDesignerLogic.Initialize();
         m_inventoryLogic.Initialize();
+        m_fabricationPanelLogic.Initialize();
         m_userInformationLogic.Initialize();
         m_chatLogic.Initialize();
 
-        NetworkingLogic.m_portBattleClient = new TcpClient("203.0.113.10", 5002);
+        NetworkingLogic.m_portBattleClient = new TcpClient(NetworkingLogic.m_serverAddress, 5002);
         NetworkingLogic.m_portBattleStream = NetworkingLogic.m_portBattleClient.GetStream();
         // The listener loops never return, so each one gets a dedicated thread rather than running
         // on Unity's main thread.
@@ -78,7 +81,7 @@ public class BackgroundLogic : MonoBehaviour
         });
         t.Start();
 
-        NetworkingLogic.m_asyncUpdatesClient = new TcpClient("203.0.113.10", 5003);
+        NetworkingLogic.m_asyncUpdatesClient = new TcpClient(NetworkingLogic.m_serverAddress, 5003);
         NetworkingLogic.m_asyncUpdatesStream = NetworkingLogic.m_asyncUpdatesClient.GetStream();
         Thread t2 = new Thread(() =>
         {

@@ -151,7 +151,7 @@ public class EquipmentUpgradesLogic : MonoBehaviour, ICommonFunctions {
             [AttackAdditionLogic.WeaponType.Railgun] = m_railguns,
             [AttackAdditionLogic.WeaponType.Beam]   = m_beams,
             [AttackAdditionLogic.WeaponType.Missile] = m_missiles,
-            [AttackAdditionLogic.WeaponType.Drone]  = m_drones,
+            [AttackAdditionLogic.WeaponType.Drones]  = m_drones,
             [AttackAdditionLogic.WeaponType.Special] = m_special
         };
 
@@ -171,7 +171,7 @@ public class EquipmentUpgradesLogic : MonoBehaviour, ICommonFunctions {
 
         m_passiveAdditionToListMap                  = new Dictionary<PassiveAdditionLogic.PassiveType, Dictionary<string, AdditionUpgradeLogic>> {
             [PassiveAdditionLogic.PassiveType.HitRate]      = m_hitRate,
-            [PassiveAdditionLogic.PassiveType.Storage]      = m_storage,
+            [PassiveAdditionLogic.PassiveType.StorageAndConsumption]      = m_storage,
             [PassiveAdditionLogic.PassiveType.Movement]     = m_movement
         };
 

@@ -7,7 +7,7 @@ using UnityEngine;
 /// One attacking slot's volley against a defending fleet, parsed from one "slot_i" entry. The
 /// SlotAttack and defending slots are only built when the attacker's moves_remaining is 0.
 /// </summary>
-public class FleetToFleetAttackActionLogic : ActionLogic
+public partial class FleetToFleetAttackActionLogic : ActionLogic
 {
     private string m_fleetId;
     private string m_defendingFleetId;
@@ -182,7 +182,7 @@ public class FleetToFleetAttackActionLogic : ActionLogic
     /// <summary>
     /// Per-volley data. Most numbers are kept as JSON text and parsed where they are shown.
     /// </summary>
-    public class SlotAttack
+    public partial class SlotAttack
     {
         private int m_attackSlotIndex;
         private int m_defendingSlotPrimaryIndex;
@@ -219,10 +219,8 @@ public class FleetToFleetAttackActionLogic : ActionLogic
         private string m_defendingSlotIntegrityDamage;
         private string m_defendingSlotRemainingShips;
 
+        // these dictionary keys are indices, but used for lookup by other update info
         private Dictionary<int, DefendingSlot> m_defendingSlots = new Dictionary<int, DefendingSlot>();
-
-        private string m_reflectedShieldsDamage;
-        private string m_reflectedIntegrityDamage;
 
         // Double attack
         public string m_doubleAttackKey;
@@ -378,16 +376,6 @@ public class FleetToFleetAttackActionLogic : ActionLogic
             return m_totalDamage;
         }
 
-        public string GetReflectedShieldsDamage()
-        {
-            return m_reflectedShieldsDamage;
-        }
-
-        public string GetReflectedIntegrityDamage()
-        {
-            return m_reflectedIntegrityDamage;
-        }
-
         public string GetAttackingMinDamage()
         {
             return m_attackingMinDamage;
@@ -397,18 +385,9 @@ public class FleetToFleetAttackActionLogic : ActionLogic
         {
             return m_attackingMaxDamage;
         }
-
-        public bool GetAttackingAbility()
-        {
-            return m_attackingAbility;
-        }
-        public bool GetDefendingAbility()
-        {
-            return m_defendingAbility;
-        }
     }
 
-    public class DefendingSlot
+    public partial class DefendingSlot
     {
         // Text print out for damage dealt
         private string m_defendingSlotShieldsDamage;

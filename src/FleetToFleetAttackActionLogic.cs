@@ -8,13 +8,13 @@ using UnityEngine.UI;
 /// Replays one fleet-to-fleet attack from a server update: the slot attack data, the weapon and
 /// defense bonuses, and the target fleet's id, direction and alive state.
 /// </summary>
-public class FleetToFleetAttackActionLogic : ActionLogic
+public partial class FleetToFleetAttackActionLogic : ActionLogic
 {
     /// <summary>
     /// Per-slot results of one attack, parsed from the same update object the outer constructor
     /// reads.
     /// </summary>
-    public class SlotAttack
+    public partial class SlotAttack
     {
         private int m_attackingSlot;
         /// <summary>
@@ -23,12 +23,6 @@ public class FleetToFleetAttackActionLogic : ActionLogic
         /// </summary>
         private int m_defendingSlot; // primary slot only
 
-        // these dictionary keys are indices, but used for lookup by other update info
-        private Dictionary<int, DefendingSlot> m_defendingSlots;
-
-        private bool m_attackingAbility;
-        private bool m_defendingAbility;
-
         private int m_remainingShips;
         /// <summary>
         /// These hold raw JSON text rather than a parsed number, so a JSON string value keeps its
@@ -36,15 +30,6 @@ public class FleetToFleetAttackActionLogic : ActionLogic
         /// </summary>
         private string m_reflectedShieldsDamage;
         private string m_reflectedIntegrityDamage;
-
-        private AttackAdditionLogic.WeaponType m_weaponParticleSystemType;
-
-        private float m_attackingSlotInitialDarkMatter;
-        private float m_defendingSlotInitialDarkMatter;
-        private float m_attackingSlotMaxDarkMatter;
-        private float m_defendingSlotMaxDarkMatter;
-        private float m_attackingSlotDarkMatterConsumed;
-        private float m_defendingSlotDarkMatterConsumed;
 
         private string m_doubleAttack;
         private string m_doubleDefense;
@@ -95,52 +80,20 @@ public class FleetToFleetAttackActionLogic : ActionLogic
             m_doubleDefense = JsonConvert.SerializeObject(dict["dd"]);
         }
 
-        public int GetAttackSlotIndex()
+        public int GetAttackSlotIndexBase()
         {
             return m_attackingSlot;
         }
-        public int GetDefendingSlotPrimaryIndex()
+        public int GetDefendingSlotPrimaryIndexBase()
         {
             return m_defendingSlot;
         }
-        public Dictionary<int, DefendingSlot> GetDefendingSlots()
-        {
-            return m_defendingSlots;
-        }
-        public AttackAdditionLogic.WeaponType GetWeaponParticleSystemType()
-        {
-            return m_weaponParticleSystemType;
-        }
-        public float GetAttackingSlotInitialDarkMatter()
-        {
-            return m_attackingSlotInitialDarkMatter;
-        }
-        public float GetDefendingSlotInitialDarkMatter()
-        {
-            return m_defendingSlotInitialDarkMatter;
-        }
-        public float GetAttackingSlotMaxDarkMatter()
-        {
-            return m_attackingSlotMaxDarkMatter;
-        }
-        public float GetDefendingSlotMaxDarkMatter()
-        {
-            return m_defendingSlotMaxDarkMatter;
-        }
-        public float GetAttackingSlotDarkMatterConsumed()
-        {
-            return m_attackingSlotDarkMatterConsumed;
-        }
-        public float GetDefendingSlotDarkMatterConsumed()
-        {
-            return m_defendingSlotDarkMatterConsumed;
-        }
 
-        public string GetDoubleAttackKey()
+        public string GetDoubleAttackKeyBase()
             {
                 return m_doubleAttack;
             }
-        public string GetDoubleDefenseKey()
+        public string GetDoubleDefenseKeyBase()
         {
             return m_doubleDefense;
         }
@@ -169,7 +122,7 @@ public class FleetToFleetAttackActionLogic : ActionLogic
     /// <summary>
     /// Stats of one slot hit by the attack, keyed by the slot index taken from the "ds" object.
     /// </summary>
-    public class DefendingSlot
+    public partial class DefendingSlot
     {
         private int m_defendingSlot;
 
@@ -177,10 +130,6 @@ public class FleetToFleetAttackActionLogic : ActionLogic
         private float m_defendingSlotCurrentIntegrity;
         private float m_defendingSlotMaxShields;
         private float m_defendingSlotMaxIntegrity;
-
-        private string m_defendingSlotShieldsDamage;
-        private string m_defendingSlotIntegrityDamage;
-        private string m_defendingSlotRemainingShips;
 
         public DefendingSlot(int key, Dictionary<string, object> defendingSlotDictionary)
         {
@@ -216,25 +165,7 @@ public class FleetToFleetAttackActionLogic : ActionLogic
         {
             return m_defendingSlotMaxIntegrity;
         }
-        public string GetDefendingSlotShieldsDamage()
-        {
-            return m_defendingSlotShieldsDamage;
-        }
-        public string GetDefendingSlotIntegrityDamage()
-        {
-            return m_defendingSlotIntegrityDamage;
-        }
-        public string GetDefendingSlotRemainingShips()
-        {
-            return m_defendingSlotRemainingShips;
-        }
     }  
-
-    private SlotAttack m_attack;
-
-    private string m_defendingFleetId;
-    private string m_defendingFleetDirection;
-    private bool m_defendingFleetAlive;
 
     private List<PortBattleWeaponAdditionLogic> m_attackAdditionTypes = new List<PortBattleWeaponAdditionLogic>();
     private List<PortBattleDefenseAdditionLogic> m_defenseAdditionTypes = new List<PortBattleDefenseAdditionLogic>();
@@ -245,7 +176,9 @@ public class FleetToFleetAttackActionLogic : ActionLogic
     /// string-convertible fields. The outer keys are ignored, and the lists keep the order in which
     /// the entries are enumerated.
     /// </summary>
-    public FleetToFleetAttackActionLogic(string fleetId, bool isAttacker, object data, string id, string direction, bool defendingFleetAlive) : base(fleetId, isAttacker)
+    // The extra parameter only tells this base-version constructor apart from the .2 one with the
+    // same parameter types; its value is not read.
+    public FleetToFleetAttackActionLogic(string fleetId, bool isAttacker, object data, string id, string direction, bool defendingFleetAlive, bool baseFormat) : base(fleetId, isAttacker)
     {
         m_attack = new SlotAttack(data);
 
@@ -281,20 +214,6 @@ public class FleetToFleetAttackActionLogic : ActionLogic
     public List<PortBattleDefenseAdditionLogic> GetDefendingAdditions()
     {
         return m_defenseAdditionTypes;
-    }
-
-    public SlotAttack GetAttack() { return m_attack; }
-    public string GetDefendingFleetDirection()
-    {
-        return m_defendingFleetDirection;
-    }
-    public string GetDefendingFleetId()
-    {
-        return m_defendingFleetId;
-    }
-    public bool GetDefendingFleetAlive()
-    {
-        return m_defendingFleetAlive;
     }
 
 

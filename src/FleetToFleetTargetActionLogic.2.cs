@@ -8,7 +8,7 @@ using System;
 /// Targeting marker for a fleet-versus-fleet attack. The marker starts on the first attacker, or on
 /// the first defender if there are no attackers.
 /// </summary>
-public class FleetToFleetTargetActionLogic : ActionLogic
+public partial class FleetToFleetTargetActionLogic : ActionLogic
 {
     private int m_movesRemaining;
     private PortBattleFleetLogic m_sourceFleet;

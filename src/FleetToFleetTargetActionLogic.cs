@@ -6,13 +6,14 @@ using Newtonsoft.Json;
 /// Aims one fleet at an enemy fleet. The side of the attacker decides which dictionary each id is
 /// looked up in.
 /// </summary>
-public class FleetToFleetTargetActionLogic : ActionLogic
+public partial class FleetToFleetTargetActionLogic : ActionLogic
 {
     private string m_defendingFleetId;
-    private List<float> m_currentTargetDelta;
     public PortBattleFleetLogic m_currentTargetAttackingFleet;
 
-    public FleetToFleetTargetActionLogic(string fleetId, bool isAttacker, string defendingFleetId) : base(fleetId, isAttacker)
+    // The extra parameter only tells this base-version constructor apart from the .2 one with the
+    // same parameter types; its value is not read.
+    public FleetToFleetTargetActionLogic(string fleetId, bool isAttacker, string defendingFleetId, bool baseFormat) : base(fleetId, isAttacker)
 	{
         m_defendingFleetId = defendingFleetId;
     }
@@ -22,7 +23,7 @@ public class FleetToFleetTargetActionLogic : ActionLogic
     /// The delta is the target minus our own position at call time, for example (5,2,0) - (1,2,0) =
     /// (4,0,0).
     /// </summary>
-    public void SetCurrentTargetDelta(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleFleetLogic> defenders)
+    public void SetCurrentTargetDeltaBase(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleFleetLogic> defenders)
     {
         m_currentTargetAttackingFleet = m_isAttacker == true ? attackers[m_fleetId] : defenders[m_fleetId];
         PortBattleFleetLogic defendingFleet = m_isAttacker == true ? defenders[m_defendingFleetId] : attackers[m_defendingFleetId];
@@ -37,14 +38,9 @@ public class FleetToFleetTargetActionLogic : ActionLogic
     /// Reads the live position of the fleet, so this throws until SetCurrentTargetDelta has set the
     /// fleet.
     /// </summary>
-    public List<float> GetCurrentTargetCoordinates()
+    public List<float> GetCurrentTargetCoordinatesBase()
     {
         Vector3 myCoord = m_currentTargetAttackingFleet.transform.localPosition;
         return new List<float>() { myCoord.x, myCoord.y, myCoord.z };
-    }
-
-    public List<float> GetCurrentTargetDelta()
-    {
-        return m_currentTargetDelta;
     }
 }

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 /// <summary>
 /// A fleet hitting a port defense. "burned" set to 1 means the defense was destroyed.
 /// </summary>
-public class FleetToPortDefenseAttackActionLogic : ActionLogic
+public partial class FleetToPortDefenseAttackActionLogic : ActionLogic
 {
     private string m_fleetId;
     private string m_portDefenseId;

@@ -7,17 +7,17 @@ using UnityEngine.UI;
 /// <summary>
 /// Result of a fleet hitting a port defense building, read from a flat update dictionary.
 /// </summary>
-public class FleetToPortDefenseAttackActionLogic : ActionLogic
+public partial class FleetToPortDefenseAttackActionLogic : ActionLogic
 {
 
     private string m_defendingPortDefenseId;
-    private bool m_defendingBuildingAlive;
 
-    private int m_maxHealth;
+    private int m_maxHealthBase;
     private int m_currentHealth;
-    private int m_totalDamage;
 
-    public FleetToPortDefenseAttackActionLogic(Dictionary<string, object> update)
+    // The extra parameter only tells this base-version constructor apart from the .2 one with the
+    // same parameter types; its value is not read.
+    public FleetToPortDefenseAttackActionLogic(Dictionary<string, object> update, bool baseFormat)
     {
         // Holds raw JSON text, so a string id keeps its quotes. Any dictionary looked up with this
         // id must use keys in that same form.
@@ -26,33 +26,23 @@ public class FleetToPortDefenseAttackActionLogic : ActionLogic
         // not quoted strings.
         m_defendingBuildingAlive = int.Parse(JsonConvert.SerializeObject(update["defending_port_defense_alive"])) == 1;
 
-        m_maxHealth = int.Parse(JsonConvert.SerializeObject(update["max_health"]));
+        m_maxHealthBase = int.Parse(JsonConvert.SerializeObject(update["max_health"]));
         m_currentHealth = int.Parse(JsonConvert.SerializeObject(update["current_health"]));
         m_totalDamage = int.Parse(JsonConvert.SerializeObject(update["total_damage"]));
     }
 
-    public string GetPortDefenseId()
+    public string GetPortDefenseIdBase()
     {
         return m_defendingPortDefenseId;
     }
 
-    public bool GetDefendingBuildingAlive()
+    public int GetMaxHealthBase()
     {
-        return m_defendingBuildingAlive;
-    }
-
-    public int GetMaxHealth()
-    {
-        return m_maxHealth;
+        return m_maxHealthBase;
     }
 
     public int GetCurrentHealth()
     {
         return m_currentHealth;
-    }
-
-    public int GetTotalDamage()
-    {
-        return m_totalDamage;
     }
 }

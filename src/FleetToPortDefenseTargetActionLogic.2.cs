@@ -8,7 +8,7 @@ using System;
 /// Targeting marker for a fleet attacking a port defense. It always targets the first defense in
 /// the dictionary.
 /// </summary>
-public class FleetToPortDefenseTargetActionLogic : ActionLogic
+public partial class FleetToPortDefenseTargetActionLogic : ActionLogic
 {
     private int m_movesRemaining;
     private MonoBehaviour m_sourceFleet;

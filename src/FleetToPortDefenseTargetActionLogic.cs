@@ -8,16 +8,16 @@ using UnityEngine.UI;
 /// Aims an attacking fleet at a port defense building. Only attackers can target buildings, which
 /// is why isAttacker is always true here.
 /// </summary>
-public class FleetToPortDefenseTargetActionLogic : ActionLogic
+public partial class FleetToPortDefenseTargetActionLogic : ActionLogic
 {
     private string m_defendingPortDefenseId;
-
-    private List<float> m_currentTargetDelta;
 
     public PortBattleFleetLogic m_currentTargetAttackingFleet;
 
 
-	public FleetToPortDefenseTargetActionLogic(string fleetId, string defendingPortDefenseId) : base(fleetId, true)
+    // The extra parameter only tells this base-version constructor apart from the .2 one with the
+    // same parameter types; its value is not read.
+	public FleetToPortDefenseTargetActionLogic(string fleetId, string defendingPortDefenseId, bool baseFormat) : base(fleetId, true)
 	{
         m_defendingPortDefenseId = defendingPortDefenseId;
     }
@@ -26,7 +26,7 @@ public class FleetToPortDefenseTargetActionLogic : ActionLogic
     /// The fleet id and building id must both be present, or a KeyNotFoundException is thrown. The
     /// delta is the building position minus the fleet position, taken at call time.
     /// </summary>
-    public void SetCurrentTargetDelta(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleBuildingLogic> portDefenses)
+    public void SetCurrentTargetDeltaBase(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleBuildingLogic> portDefenses)
     {
         m_currentTargetAttackingFleet = attackers[m_fleetId];
         PortBattleBuildingLogic defendingBuilding = portDefenses[m_defendingPortDefenseId];
@@ -40,14 +40,9 @@ public class FleetToPortDefenseTargetActionLogic : ActionLogic
     /// <summary>
     /// Reads the live fleet position and is only valid after SetCurrentTargetDelta has run.
     /// </summary>
-    public List<float> GetCurrentTargetCoordinates()
+    public List<float> GetCurrentTargetCoordinatesBase()
     {
         Vector3 myCoord = m_currentTargetAttackingFleet.transform.localPosition;
         return new List<float>() { myCoord.x, myCoord.y, myCoord.z };
-    }
-
-    public List<float> GetCurrentTargetDelta()
-    {
-        return m_currentTargetDelta;
     }
 }

@@ -45,6 +45,29 @@ public class ItemLogic : MonoBehaviour
         CaptainMysteryBox,
         ResourceBoost,
         Processor,
+        // Types named by the inventory, shop, market and fabrication screens that have no
+        // counterpart above: each gets its own value after the existing ones.
+        Rocketfuel = 14,
+        Powercell = 15,
+        Raw_material = 16,
+        Reward = 17,
+        WarpCore = 18,
+        MainEngine = 19,
+        PortThruster = 20,
+        StarboardThruster = 21,
+        Equipment = 22,
+        ITEM_TYPE_TIME_SAVE = 23,
+        ITEM_TYPE_BUILDING = 24,
+        ITEM_TYPE_FIGHTER = 25,
+        ITEM_TYPE_BOMBER = 26,
+        ITEM_TYPE_DESTROYER = 27,
+        ITEM_TYPE_CRUISER = 28,
+        // Other names those screens use for types listed above.
+        Blueprint = ShipBlueprint,
+        Blueprints = ShipBlueprint,
+        Passive = PassiveBlueprint,
+        Captain = CaptainNeuralImplant,
+        CaptainItem = CaptainNeuralImplant,
         /// <summary>
         /// 255 is kept apart from the real types so new types can be added before it.
         /// </summary>

@@ -17,6 +17,8 @@ public class NetworkingLogic : MonoBehaviour
     public static TcpClient m_client;
     public static SslStream m_stream;
     public static string m_authenticationToken;
+    // The server's address: the GAME_SERVER_ADDRESS setting, else the game's own server.
+    public static string m_serverAddress = Environment.GetEnvironmentVariable("GAME_SERVER_ADDRESS") ?? "203.0.113.10";
 
     public static TcpClient m_portBattleClient;
     public static NetworkStream m_portBattleStream;
@@ -39,7 +41,7 @@ public class NetworkingLogic : MonoBehaviour
 
         try
         {
-            m_client = new TcpClient("203.0.113.10", 5000);
+            m_client = new TcpClient(m_serverAddress, 5000);
         }
         catch (SocketException)
         {
@@ -50,7 +52,7 @@ public class NetworkingLogic : MonoBehaviour
         if (NetworkAndGameInfoLogic.m_onlineStatus)
         {
             m_stream = new SslStream(m_client.GetStream(), false, ValidateServerCertificate, null);
-            m_stream.AuthenticateAsClient("203.0.113.10");
+            m_stream.AuthenticateAsClient(m_serverAddress);
         }
     }
 
@@ -183,7 +185,7 @@ public class NetworkingLogic : MonoBehaviour
             {
                 string current_data = newData.Substring(0, newData.IndexOf(":start:"));
                 out_data.Add(current_data);
-                dataLeft -= newData.Length;
+                dataLeft -= current_data.Length;
 
                 newData = newData.Substring(newData.IndexOf(":start:"));
                 dataLeft += Int32.Parse(newData.Substring(":start:".Length, newData.IndexOf(";") - ":start:".Length));

@@ -6,7 +6,7 @@ using TMPro;
 /// Finds child panels by name, so the prefab needs children named "PortBattleFleetSlotStatsPanel"
 /// and "FleetSlotCountText".
 /// </summary>
-public class PortBattleAttackingFleetSlotLogic : MonoBehaviour
+public partial class PortBattleAttackingFleetSlotLogic : MonoBehaviour
 {
     public PortBattleFleetSlotStatsPanel GetSlotsStatsPanel()
     {

@@ -6,7 +6,7 @@ using TMPro;
 /// Holds the inspector-assigned UI elements of one attacking fleet slot. The getters return those
 /// references unchanged.
 /// </summary>
-public class PortBattleAttackingFleetSlotLogic : MonoBehaviour
+public partial class PortBattleAttackingFleetSlotLogic : MonoBehaviour
 {
 
     public PortBattleFleetSlotStatsPanel m_slotStatsPanel;
@@ -26,7 +26,7 @@ public class PortBattleAttackingFleetSlotLogic : MonoBehaviour
         
     }
 
-    public PortBattleFleetSlotStatsPanel GetSlotsStatsPanel()
+    public PortBattleFleetSlotStatsPanel GetSlotsStatsPanel2()
     {
         return m_slotStatsPanel;
     }
@@ -34,7 +34,7 @@ public class PortBattleAttackingFleetSlotLogic : MonoBehaviour
     {
         return m_shipImage;
     }
-    public TMP_Text GetShipCountText()
+    public TMP_Text GetShipCountText2()
     {
         return m_shipCountText;
     }

@@ -9,18 +9,14 @@ using UnityEngine.UI;
 /// Port defense marker on the grid. Its health bar and damage text are driven by the
 /// fleet-versus-defense animation.
 /// </summary>
-public class PortBattleBuildingLogic : MonoBehaviour
+public partial class PortBattleBuildingLogic : MonoBehaviour
 {
-    private int m_sizeOfBlock;
-
     private int m_portDefenseId;
     private int m_portDefenseCurrentCapacity;
     private int m_portDefenseMaxCapacity;
 
-    public Image m_buildingHealthImage;
     public Image m_buildingShieldImage;
     public TMP_Text m_buildingBuildingText;
-    public TMP_Text m_buildingDamageText;
 
     public PortBattleBuildingLogic InitPortBattleBuilding(Dictionary<string, object> portBattleBuildingInitData, int sizeOfBlock)
     {

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 /// <summary>
 /// A defense building placed on the battle grid, with its sprite set from its building type.
 /// </summary>
-public class PortBattleBuildingLogic : MonoBehaviour
+public partial class PortBattleBuildingLogic : MonoBehaviour
 {
     private PortBattleGridLogic m_parent;
 
@@ -33,7 +33,7 @@ public class PortBattleBuildingLogic : MonoBehaviour
     /// "building_type" must be a JSON number with an entry in s_buildingTypeToPath. "coordinates"
     /// must have integer "x" and "y" fields.
     /// </summary>
-    public PortBattleBuildingLogic InitPortBattleBuilding(Dictionary<string, object> buildingData, int sizeOfBlock)
+    public PortBattleBuildingLogic InitPortBattleBuilding2(Dictionary<string, object> buildingData, int sizeOfBlock)
     {
         // Fetch/assing defense building sprites
         BuildingLogic.BuildingType buildingType = (BuildingLogic.BuildingType) (ushort) int.Parse(JsonConvert.SerializeObject(buildingData["building_type"]));

@@ -5,7 +5,7 @@ using TMPro;
 /// <summary>
 /// Needs the same named children as the attacking slot panel.
 /// </summary>
-public class PortBattleDefendingFleetSlotLogic : MonoBehaviour
+public partial class PortBattleDefendingFleetSlotLogic : MonoBehaviour
 {
     public PortBattleFleetSlotStatsPanel GetSlotsStatsPanel()
     {

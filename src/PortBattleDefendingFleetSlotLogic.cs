@@ -6,7 +6,7 @@ using TMPro;
 /// Holds the inspector-assigned UI elements of one defending fleet slot. The getters return those
 /// references unchanged.
 /// </summary>
-public class PortBattleDefendingFleetSlotLogic : MonoBehaviour
+public partial class PortBattleDefendingFleetSlotLogic : MonoBehaviour
 {
 
     public PortBattleFleetSlotStatsPanel m_slotStatsPanel;
@@ -26,7 +26,7 @@ public class PortBattleDefendingFleetSlotLogic : MonoBehaviour
         
     }
 
-    public PortBattleFleetSlotStatsPanel GetSlotsStatsPanel()
+    public PortBattleFleetSlotStatsPanel GetSlotsStatsPanel2()
     {
         return m_slotStatsPanel;
     }
@@ -34,7 +34,7 @@ public class PortBattleDefendingFleetSlotLogic : MonoBehaviour
     {
         return m_shipImage;
     }
-    public TMP_Text GetShipCountText()
+    public TMP_Text GetShipCountText2()
     {
         return m_shipCountText;
     }

@@ -9,23 +9,16 @@ using UnityEngine.UI;
 /// One fleet marker on the grid. It also keeps the nine per-slot ship types and counts, which the
 /// battle panels read and update in place.
 /// </summary>
-public class PortBattleFleetLogic : MonoBehaviour
+public partial class PortBattleFleetLogic : FleetLogic
 {
     private string m_fleetId;
     private string m_fleetFocus;
-    private string m_fleetUserName;
-    private string m_fleetAllianceName;
-    public TMP_Text m_fleetDamageText;
     public TMP_Text m_fleetShipCountText;
-    private int m_sizeOfBlock;
-
-    private string m_direction;
 
     private int[] m_endPosition = new int[] { 12, 12 };
 
     private List<List<int>> m_moves;
 
-    private string m_highestTierShipType;
     private List<string> m_slotShipTypes = new List<string>();
     private List<int> m_slotShipCounts = new List<int>();
 
@@ -58,13 +51,13 @@ public class PortBattleFleetLogic : MonoBehaviour
         if (fleetData.ContainsKey("user_name"))
         {
             string userNameString = (string)fleetData["user_name"];
-            m_fleetUserName = userNameString;
+            m_userName = userNameString;
         }
 
         if (fleetData.ContainsKey("alliance_name"))
         {
             string allianceNameString = (string)fleetData["alliance_name"];
-            m_fleetAllianceName = allianceNameString;
+            m_allianceName = allianceNameString;
         }
 
         string attackingPositionString = JsonConvert.SerializeObject(fleetData["attacking_position"]);
@@ -163,11 +156,6 @@ public class PortBattleFleetLogic : MonoBehaviour
         return this;
     }
 
-    public string GetHighestTierShipType()
-    {
-        return m_highestTierShipType;
-    }
-
     public List<string> GetSlotShipTypes()
     {
         return m_slotShipTypes;
@@ -181,16 +169,6 @@ public class PortBattleFleetLogic : MonoBehaviour
     public void SetSlotShipCount(int slotIndex, int count)
     {
         m_slotShipCounts[slotIndex] = count;
-    }
-
-    public string GetFleetUserName()
-    {
-        return m_fleetUserName;
-    }
-
-    public string GetFleetAllianceName()
-    {
-        return m_fleetAllianceName;
     }
 
     public string GetFleetFocus()

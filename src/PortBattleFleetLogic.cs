@@ -8,11 +8,10 @@ using TMPro;
 /// Fleet marker on the port battle grid; reads its position, nine slots, facing and tactics from
 /// server data and fills the hover stats panel.
 /// </summary>
-public class PortBattleFleetLogic : FleetLogic
+public partial class PortBattleFleetLogic : FleetLogic
 {
     private List<int> m_coordinates = new List<int>();
     private List<string> m_shipTypes;
-    private List<int> m_slotShipCounts;
     private string m_direction;
     private int m_sizeOfBlock;
     public GameObject m_fleetStatsPanel;
@@ -33,7 +32,7 @@ public class PortBattleFleetLogic : FleetLogic
     /// Expects keys "coordinates" (x, y as strings), "slots", "direction", "preferred_weapon_range"
     /// and "fleet_to_target"; a missing key or non-numeric value throws.
     /// </summary>
-    public PortBattleFleetLogic PortBattleFleetLogicInit(string key, Dictionary<string, System.Object> value, int sizeOfBlock)
+    public PortBattleFleetLogic PortBattleFleetLogicInit2(string key, Dictionary<string, System.Object> value, int sizeOfBlock)
     {
         FleetLogicInit(key, value);
 
@@ -85,7 +84,7 @@ public class PortBattleFleetLogic : FleetLogic
                                             new Vector2((shipSprite.rect.width * m_sizeOfBlock) / shipSprite.rect.height, m_sizeOfBlock);
             m_fleetShipTypeImage.sprite = shipSprite;
         }
-        UpdateFleetShipsCountText();
+        UpdateFleetShipsCountText2();
         m_fleetCaptainImage.sprite = Resources.Load<Sprite>("Captains/Face/" + GetCaptainId());
         m_fleetDesignNameText.text = GetFleetName();
         m_fleetUserNameText.text = GetFleetUserName();
@@ -108,21 +107,16 @@ public class PortBattleFleetLogic : FleetLogic
         return m_coordinates;
     }
 
-    public List<string> GetSlotShipTypes()
+    public List<string> GetSlotShipTypes2()
     {
         return m_shipTypes;
-    }
-
-    public List<int> GetSlotShipCounts()
-    {
-        return m_slotShipCounts;
     }
 
     /// <summary>
     /// Recomputes the fleet total from every slot so it stays the sum of the slots; the count text
     /// is not refreshed here.
     /// </summary>
-    public void SetSlotShipCount(int slotIndex, int shipCount)
+    public void SetSlotShipCount2(int slotIndex, int shipCount)
     {
         m_slotShipCounts[slotIndex] = shipCount;
         int numberOfShips = 0;
@@ -143,7 +137,7 @@ public class PortBattleFleetLogic : FleetLogic
         return m_direction;
     }
 
-    public void UpdateFleetShipsCountText()
+    public void UpdateFleetShipsCountText2()
     {
         m_fleetShipsCountText.GetComponent<TMP_Text>().text = GetNumberOfShips().ToString();
     }

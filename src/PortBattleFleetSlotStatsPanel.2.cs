@@ -2,18 +2,15 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-public class PortBattleFleetSlotStatsPanel : MonoBehaviour
+public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
 {
     public GameObject m_shieldsDamageImage;
     public GameObject m_integrityDamageImage;
 
-    public TMP_Text m_shieldsDamageText;
-    public TMP_Text m_integrityDamageText;
-
     public Color m_soonToDieColor;
     public Color m_deadColor;
 
-    public void SetAttackingFleetShieldsDamageText(FleetToFleetAttackActionLogic logic)
+    public void SetAttackingFleetShieldsDamageText2(FleetToFleetAttackActionLogic logic)
     {
         Debug.Log("Setting shields damage text attacking fleet");
         m_shieldsDamageText.text = logic.GetAttack().GetReflectedShieldsDamage();
@@ -22,7 +19,7 @@ public class PortBattleFleetSlotStatsPanel : MonoBehaviour
         Debug.Log("Setting shields damage text attacking fleet");
     }
 
-    public void SetAttackingFleetIntegrityDamageText(FleetToFleetAttackActionLogic logic)
+    public void SetAttackingFleetIntegrityDamageText2(FleetToFleetAttackActionLogic logic)
     {
         Debug.Log("Setting integrity damage text attacking fleet");
         m_integrityDamageText.text = logic.GetAttack().GetReflectedIntegrityDamage();
@@ -32,7 +29,7 @@ public class PortBattleFleetSlotStatsPanel : MonoBehaviour
     }
 
 
-    public void SetDefendingSlotInfo(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot)
+    public void SetDefendingSlotInfo2(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot)
     {
         m_shieldsDamageText.text = defendingSlot.GetDefendingSlotShieldsDamage();
 
@@ -53,13 +50,13 @@ public class PortBattleFleetSlotStatsPanel : MonoBehaviour
         m_integrityDamageImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("PortBattle/fleet_health");
     }
 
-    public void SetDefendingSlotInfoInactive()
+    public void SetDefendingSlotInfoInactive2()
     {
         m_shieldsDamageText.enabled = false;
         m_integrityDamageText.enabled = false;
     }
 
-    public void DecrementIntegrityImageFillAmount(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot, float waitTime)
+    public void DecrementIntegrityImageFillAmount2(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot, float waitTime)
     {
         if (float.Parse(defendingSlot.GetDefendingSlotIntegrityDamage()) > 0)
         {
@@ -70,7 +67,7 @@ public class PortBattleFleetSlotStatsPanel : MonoBehaviour
         }
     }
 
-    public void DecrementShieldsImageFillAmount(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot, float waitTime)
+    public void DecrementShieldsImageFillAmount2(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot, float waitTime)
     {
         if (float.Parse(defendingSlot.GetDefendingSlotShieldsDamage()) > 0)
         {

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Per-slot overlay showing remaining shield and hull fill and the damage of the current attack.
 /// </summary>
-public class PortBattleFleetSlotStatsPanel : MonoBehaviour
+public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
 {
     public TMP_Text m_shieldsDamageText;
     public TMP_Text m_integrityDamageText;
@@ -37,12 +37,14 @@ public class PortBattleFleetSlotStatsPanel : MonoBehaviour
 
     public void SetAttackingFleetShieldsDamageText(FleetToFleetAttackActionLogic atks)
     {
+        SetAttackingFleetShieldsDamageText2(atks);
         m_shieldsDamageText.gameObject.SetActive(true);
         m_shieldsDamageText.text = atks.GetAttack().GetReflectedShieldsDamage();
     }
 
     public void SetAttackingFleetIntegrityDamageText(FleetToFleetAttackActionLogic atks)
     {
+        SetAttackingFleetIntegrityDamageText2(atks);
         m_integrityDamageText.gameObject.SetActive(true);
         m_integrityDamageText.text = atks.GetAttack().GetReflectedIntegrityDamage();
     }
@@ -66,6 +68,7 @@ public class PortBattleFleetSlotStatsPanel : MonoBehaviour
     /// </summary>
     public void SetDefendingSlotInfo(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot)
     {
+        SetDefendingSlotInfo2(defendingSlot);
         SetDefendingFleetShieldsRemainingImage(defendingSlot);
         SetDefendingFleetIntegrityRemainingImage(defendingSlot);
         SetDefendingFleetShieldsDamageText(defendingSlot);
@@ -74,6 +77,7 @@ public class PortBattleFleetSlotStatsPanel : MonoBehaviour
 
     public void SetDefendingSlotInfoInactive()
     {
+        SetDefendingSlotInfoInactive2();
         m_shieldsRemainingImage.gameObject.SetActive(false);
         m_integrityRemainingImage.gameObject.SetActive(false);
         m_shieldsDamageText.gameObject.SetActive(false);
@@ -82,6 +86,7 @@ public class PortBattleFleetSlotStatsPanel : MonoBehaviour
 
     public void DecrementShieldsImageFillAmount(FleetToFleetAttackActionLogic.DefendingSlot ds, float healthWaitTime)
     {
+        DecrementShieldsImageFillAmount2(ds, healthWaitTime);
         // Spreads the full shield damage over healthWaitTime seconds per frame: damage 50 of max
         // 200 over 2 seconds removes 0.125 fill per second; the damage string must parse as a
         // float.
@@ -91,6 +96,7 @@ public class PortBattleFleetSlotStatsPanel : MonoBehaviour
 
     public void DecrementIntegrityImageFillAmount(FleetToFleetAttackActionLogic.DefendingSlot ds, float healthWaitTime)
     {
+        DecrementIntegrityImageFillAmount2(ds, healthWaitTime);
         float decrementPercentage = (float.Parse(ds.GetDefendingSlotIntegrityDamage()) / ds.GetDefendingSlotMaxIntegrity()) * Time.deltaTime / healthWaitTime;
         m_integrityRemainingImage.fillAmount -= decrementPercentage;
     }

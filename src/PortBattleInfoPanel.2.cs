@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 /// Fills the port battle info panel: both captains' portraits, ranks and levels, plus the weapon
 /// slots of the attacking fleet and the defense slots of the defending fleet for one attack action.
 /// </summary>
-public class PortBattleInfoPanel : MonoBehaviour
+public partial class PortBattleInfoPanel : MonoBehaviour
 {
     public PortBattleWeaponInfoPanelLogic[] m_attackingFleetWeaponPrefabs;
     public PortBattleDefenseInfoPanelLogic[] m_defendingFleetDefensePrefabs;
@@ -50,12 +50,12 @@ public class PortBattleInfoPanel : MonoBehaviour
     }
 
 
-    public void SetAttackingFleetCaptain(PortBattleFleetLogic fleet)
+    public void SetAttackingFleetCaptain2(PortBattleFleetLogic fleet)
     {
         SetFleetCaptainInfo(fleet, m_attackingCaptainImage, m_attackingCaptainRank, m_attackingCaptainLevel);
     }
 
-    public void SetDefendingFleetCaptain(PortBattleFleetLogic fleet)
+    public void SetDefendingFleetCaptain2(PortBattleFleetLogic fleet)
     {
         SetFleetCaptainInfo(fleet, m_defendingCaptainImage, m_defendingCaptainRank, m_defendingCaptainLevel);
     }
@@ -71,12 +71,12 @@ public class PortBattleInfoPanel : MonoBehaviour
         captainImage.color = new Color(prevColor.r, prevColor.g, prevColor.b, 0.0f);
     }
 
-    public void ZeroAttackingFleetCaptainImageAlpha()
+    public void ZeroAttackingFleetCaptainImageAlpha2()
     {
         ZeroFleetCaptainImageAlpha(m_attackingCaptainImage);
     }
 
-    public void ZeroDefendingFleetCaptainImageAlpha()
+    public void ZeroDefendingFleetCaptainImageAlpha2()
     {
         ZeroFleetCaptainImageAlpha(m_defendingCaptainImage);
     }
@@ -92,12 +92,12 @@ public class PortBattleInfoPanel : MonoBehaviour
         captainImage.color = new Color(prevColor.r, prevColor.g, prevColor.b, prevColor.a + 0.02f);
     }
 
-    public void IncrementAttackingFleetCaptainImageAlpha()
+    public void IncrementAttackingFleetCaptainImageAlpha2()
     {
         IncrementFleetCaptainImageAlpha(m_attackingCaptainImage);
     }
 
-    public void IncrementDefendingFleetCaptainImageAlpha()
+    public void IncrementDefendingFleetCaptainImageAlpha2()
     {
         IncrementFleetCaptainImageAlpha(m_defendingCaptainImage);
     }
@@ -113,12 +113,12 @@ public class PortBattleInfoPanel : MonoBehaviour
         captainImage.color = new Color(prevColor.r, prevColor.g, prevColor.b, 1.0f);
     }
 
-    public void MaximizeAttackingFleetCaptainImageAlpha()
+    public void MaximizeAttackingFleetCaptainImageAlpha2()
     {
         MaximizeFleetCaptainImageAlpha(m_attackingCaptainImage);
     }
 
-    public void MaximizeDefendingFleetCaptainImageAlpha()
+    public void MaximizeDefendingFleetCaptainImageAlpha2()
     {
         MaximizeFleetCaptainImageAlpha(m_defendingCaptainImage);
     }
@@ -128,7 +128,7 @@ public class PortBattleInfoPanel : MonoBehaviour
     /// Fills the slots in list order and hides the unused ones. Extra additions beyond the number
     /// of slot prefabs are dropped.
     /// </summary>
-    public void SetAdditions(FleetToFleetAttackActionLogic action)
+    public void SetAdditions2(FleetToFleetAttackActionLogic action)
     {
         List<PortBattleWeaponAdditionLogic> attackingAdditions = action.GetAttackingAdditions();
         // Both bounds are needed: more additions than slots would index past the array, and fewer

@@ -5,7 +5,7 @@ using TMPro;
 /// <summary>
 /// Buff and captain readout for the current fleet-versus-fleet attack.
 /// </summary>
-public class PortBattleInfoPanel : MonoBehaviour
+public partial class PortBattleInfoPanel : MonoBehaviour
 {
     public GameObject m_attackingFleetCaptainImage;
     public GameObject m_attackingFleetMovementImage;
@@ -36,12 +36,14 @@ public class PortBattleInfoPanel : MonoBehaviour
 
     public void SetAttackingFleetCaptain(PortBattleFleetLogic fleet)
     {
+        SetAttackingFleetCaptain2(fleet);
         InitAttackerImage(m_attackingFleetCaptainImage, fleet.GetFleetFocus());
         m_attackingFleetCaptainText.text = "Ability: -";
     }
 
     public void SetDefendingFleetCaptain(PortBattleFleetLogic fleet)
     {
+        SetDefendingFleetCaptain2(fleet);
         InitAttackerImage(m_defendingFleetCaptainImage, fleet.GetFleetFocus());
         m_defendingFleetCaptainText.text = "Ability: -";
     }
@@ -70,6 +72,7 @@ public class PortBattleInfoPanel : MonoBehaviour
 
     public void ZeroAttackingFleetCaptainImageAlpha()
     {
+        ZeroAttackingFleetCaptainImageAlpha2();
         m_attackingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, 0);
     }
 
@@ -79,33 +82,39 @@ public class PortBattleInfoPanel : MonoBehaviour
     /// </summary>
     public void IncrementAttackingFleetCaptainImageAlpha()
     {
+        IncrementAttackingFleetCaptainImageAlpha2();
         var attackingFleetCaptainImageAlpha = m_attackingFleetCaptainImage.GetComponent<Image>().color.a;
         m_attackingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, attackingFleetCaptainImageAlpha + 0.02f);
     }
 
     public void MaximizeAttackingFleetCaptainImageAlpha()
     {
+        MaximizeAttackingFleetCaptainImageAlpha2();
         m_attackingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, 1);
     }
 
     public void ZeroDefendingFleetCaptainImageAlpha()
     {
+        ZeroDefendingFleetCaptainImageAlpha2();
         m_defendingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, 0);
     }
 
     public void IncrementDefendingFleetCaptainImageAlpha()
     {
+        IncrementDefendingFleetCaptainImageAlpha2();
         var attackingFleetCaptainImageAlpha = m_defendingFleetCaptainImage.GetComponent<Image>().color.a;
         m_defendingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, attackingFleetCaptainImageAlpha + 0.02f);
     }
 
     public void MaximizeDefendingFleetCaptainImageAlpha()
     {
+        MaximizeDefendingFleetCaptainImageAlpha2();
         m_defendingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, 1);
     }
 
     public void SetAdditions(FleetToFleetAttackActionLogic logic)
     {
+        SetAdditions2(logic);
         // attacking engines
         var attackingEnginesColor = logic.GetAttackingEngineColor();
         var attackingEnginesTeir = logic.GetAttackingEngineTeir();

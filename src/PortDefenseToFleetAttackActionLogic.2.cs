@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 /// A port defense hitting a fleet. "attacked_fleet_id" is the fleet being hit, stored as
 /// m_attackingFleetId, and "burned" 1 means that fleet is destroyed.
 /// </summary>
-public class PortDefenseToFleetAttackActionLogic : ActionLogic
+public partial class PortDefenseToFleetAttackActionLogic : ActionLogic
 {
     private string m_attackingFleetId;
     private string m_defendingFleetId;

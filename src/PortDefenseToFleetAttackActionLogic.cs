@@ -7,16 +7,13 @@ using UnityEngine.UI;
 /// <summary>
 /// A port defense building hitting a fleet. The server's "defending_fleet" is the fleet being hit.
 /// </summary>
-public class PortDefenseToFleetAttackActionLogic : ActionLogic
+public partial class PortDefenseToFleetAttackActionLogic : ActionLogic
 {
     private string m_portDefenseId;
-    private string m_attackingFleetId;
 
-    private bool m_defendingFleetAlive;
-
-    private int m_totalDamage;
-
-    public PortDefenseToFleetAttackActionLogic(Dictionary<string, object> update)
+    // The extra parameter only tells this base-version constructor apart from the .2 one with the
+    // same parameter types; its value is not read.
+    public PortDefenseToFleetAttackActionLogic(Dictionary<string, object> update, bool baseFormat)
     {
         // Both ids are raw JSON text, so string ids keep their quotes, and keys used for lookup
         // must match that form.
@@ -31,20 +28,5 @@ public class PortDefenseToFleetAttackActionLogic : ActionLogic
     public string GetPortDefenseId()
     {
         return m_portDefenseId;
-    }
-
-    public string GetAttackingFleetId()
-    {
-        return m_attackingFleetId;
-    }
-
-    public bool GetDefendingFleetAlive()
-    {
-        return m_defendingFleetAlive;
-    }
-
-    public int GetTotalDamage()
-    {
-        return m_totalDamage;
     }
 }

@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 /// <summary>
 /// The constructor reads nothing, so m_movesRemaining stays 0 and the marker delta is always zero.
 /// </summary>
-public class PortDefenseToFleetTargetActionLogic : ActionLogic
+public partial class PortDefenseToFleetTargetActionLogic : ActionLogic
 {
     private int m_movesRemaining;
     private PortBattleBuildingLogic m_sourceFleet;

@@ -7,15 +7,16 @@ using TMPro;
 /// <summary>
 /// Aims a port defense building at a fleet. The fleet is looked up among the attackers only.
 /// </summary>
-public class PortDefenseToFleetTargetActionLogic : ActionLogic
+public partial class PortDefenseToFleetTargetActionLogic : ActionLogic
 {
     private string m_portDefenseId;
     private string m_attackingFleetId;
 
-    private List<float> m_currentTargetDelta;
     private PortBattleBuildingLogic m_portDefense;
 
-    public PortDefenseToFleetTargetActionLogic(Dictionary<string, object> update)
+    // The extra parameter only tells this base-version constructor apart from the .2 one with the
+    // same parameter types; its value is not read.
+    public PortDefenseToFleetTargetActionLogic(Dictionary<string, object> update, bool baseFormat)
     {
         m_portDefenseId = JsonConvert.SerializeObject(update["attacking_building"]);
         m_attackingFleetId = JsonConvert.SerializeObject(update["defending_fleet"]);
@@ -27,7 +28,7 @@ public class PortDefenseToFleetTargetActionLogic : ActionLogic
     /// Both ids must be present in their dictionaries, or a KeyNotFoundException is thrown. The
     /// delta is the fleet position minus the building position.
     /// </summary>
-    public void SetCurrentTargetDelta(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleBuildingLogic> portDefenses)
+    public void SetCurrentTargetDeltaBase(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleBuildingLogic> portDefenses)
     {
         m_portDefense = portDefenses[m_portDefenseId];
         PortBattleFleetLogic attackingFleet = attackers[m_attackingFleetId];
@@ -41,13 +42,9 @@ public class PortDefenseToFleetTargetActionLogic : ActionLogic
     /// <summary>
     /// Throws until SetCurrentTargetDelta has set m_portDefense.
     /// </summary>
-    public List<float> GetCurrentTargetCoordinates()
+    public List<float> GetCurrentTargetCoordinatesBase()
     {
         Vector3 myCoords = m_portDefense.transform.localPosition;
         return new List<float>() { myCoords.x, myCoords.y, myCoords.z };
-    }
-    public List<float> GetCurrentTargetDelta()
-    {
-        return m_currentTargetDelta;
     }
 }

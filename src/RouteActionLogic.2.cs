@@ -7,7 +7,7 @@ using UnityEngine;
 /// One fleet's movement for one update. Moves are consumed from the front, and the end position
 /// advances with each move taken.
 /// </summary>
-public class RouteActionLogic : ActionLogic
+public partial class RouteActionLogic : ActionLogic
 {
     private string m_fleetId;
     private bool m_isAttacker;

@@ -6,13 +6,13 @@ using Newtonsoft.Json;
 /// <summary>
 /// A fleet route turned into per-step grid moves, plus a queue of attack directions.
 /// </summary>
-public class RouteActionLogic : ActionLogic
+public partial class RouteActionLogic : ActionLogic
 {
 
     private List<int> m_startingPosition;
-    private List<int> m_endPosition;
+    private List<int> m_endPositionBase;
 
-    private Queue<List<int>> m_moves = new Queue<List<int>>();
+    private Queue<List<int>> m_movesBase = new Queue<List<int>>();
     private Queue<string> m_attackingFleetDirections = new Queue<string>();
 
     public RouteActionLogic(string fleetId, bool isAttacker, object data) : base(fleetId, isAttacker)
@@ -34,7 +34,7 @@ public class RouteActionLogic : ActionLogic
         if (route_ints.Count > 0)
         {
             m_startingPosition = new List<int> { route_ints[0][0], route_ints[0][1] };
-            m_endPosition = new List<int> { route_ints[route_ints.Count - 1][0], route_ints[route_ints.Count - 1][1] };
+            m_endPositionBase = new List<int> { route_ints[route_ints.Count - 1][0], route_ints[route_ints.Count - 1][1] };
         }
 
         // N tiles give N-1 relative moves, so a single tile gives none. For example, tiles [3,4]
@@ -43,7 +43,7 @@ public class RouteActionLogic : ActionLogic
         {
             int x = route_ints[i + 1][0] - route_ints[i][0];
             int y = route_ints[i + 1][1] - route_ints[i][1];
-            m_moves.Enqueue(new List <int> { x, y });
+            m_movesBase.Enqueue(new List <int> { x, y });
         }
 
         List<string> attackingDirections = JsonConvert.DeserializeObject<List<string>>(JsonConvert.SerializeObject(dict["attack_fleet_directions"]));
@@ -53,9 +53,9 @@ public class RouteActionLogic : ActionLogic
         }
     }
 
-    public int MovesRemaining()
+    public int MovesRemainingBase()
     {
-        return m_moves.Count;
+        return m_movesBase.Count;
     }
 
     public List<int> GetStartingPosition()
@@ -63,26 +63,26 @@ public class RouteActionLogic : ActionLogic
         return m_startingPosition;
     }
 
-    public List<int> GetEndPosition()
+    public List<int> GetEndPositionBase()
     {
-        return m_endPosition;
+        return m_endPositionBase;
     }
 
     /// <summary>
     /// Each call consumes one move. When the queue is empty this returns null instead of letting
     /// Dequeue throw.
     /// </summary>
-    public List<int> GetMove()
+    public List<int> GetMoveBase()
     {
-        if (m_moves.Count == 0) { return null; }
-        return m_moves.Dequeue();
+        if (m_movesBase.Count == 0) { return null; }
+        return m_movesBase.Dequeue();
     }
 
     /// <summary>
     /// Consumes one direction and returns null once all directions are used. The count need not
     /// match the number of moves.
     /// </summary>
-    public string GetAttackingDirection()
+    public string GetAttackingDirectionBase()
     {
         if (m_attackingFleetDirections.Count == 0) { return null; }
         return m_attackingFleetDirections.Dequeue();

@@ -33,6 +33,7 @@ public class UserInformationLogic : MonoBehaviour
         GetUserName();
         GetUserAllianceName();
         GetLevel();
+        GetExperience();
         LoadAvi();
     }
 

@@ -51,6 +51,17 @@ public class UserSignInLogic : MonoBehaviour, IUserLoginInterface
 
         m_emailHelpText.text = "Email must contain '@' and be less than 254 characters.";
         m_passwordHelpText.text = "Password must be between 8 and 253 characters.";
+
+        // A remembered sign-in fills the form: the key and the first half are kept here, the
+        // second half by the server.
+        m_email = PlayerPrefs.GetString("email", "");
+        if (m_email != "")
+        {
+            m_password = DecryptString(PlayerPrefs.GetString("guid", ""), PlayerPrefs.GetString("partial_hash", "") + GetRememberMeToken(m_email));
+            m_emailInputField.text = m_email;
+            m_passwordInputField.text = m_password;
+            m_rememberMeToggle.isOn = true;
+        }
     }
 
     public string EncryptString(string key, string plainText)

@@ -1,0 +1,258 @@
+// Stand-in for the game's server: accounts, sessions, each player's world, and the pushes on 5002/5003.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+sealed class Account
+{
+    public int Id;
+    public string Email, UserName, Salt, PasswordHash, RememberMeToken = "";
+    public JObject Profile;   // level, experience, permissions, alliance_name, alliance_image_index
+    public JObject Replies;   // this player's world: the reply to each get/... request
+}
+
+/// <summary>A 5002 or 5003 connection: messages go out one at a time as ":start:length;payload".</summary>
+sealed class PushConnection
+{
+    public Account Owner;
+    public bool BattleStream;
+    public NetworkStream Stream;
+    public BlockingCollection<string> Outbox = new BlockingCollection<string>();
+}
+
+sealed class Game
+{
+    const int AsyncChat = 200;
+
+    readonly object m_lock = new object();
+    readonly string m_buildVersion;
+    readonly JObject m_newPlayer;
+    readonly Dictionary<string, Account> m_accountsByEmail = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
+    readonly Dictionary<int, Account> m_accountsById = new Dictionary<int, Account>();
+    readonly Dictionary<string, Account> m_sessions = new Dictionary<string, Account>();
+    readonly List<PushConnection> m_pushConnections = new List<PushConnection>();
+    Account m_latestSignedIn;
+
+    public Game(string worldFile)
+    {
+        JObject world = JObject.Parse(File.ReadAllText(worldFile));
+        m_buildVersion = (string)world["build_version"];
+        m_newPlayer = (JObject)world["new_player"];
+    }
+
+    /// <summary>Returns the reply text, or null when the request gets no reply (send_chat).</summary>
+    public string Handle(Dictionary<string, string> request)
+    {
+        string type = Field(request, "type");
+        lock (m_lock)
+        {
+            switch (type)
+            {
+                case "get/build_version": return m_buildVersion;
+                case "send_ping": return "pong";
+                case "user_sign_up": return SignUp(request);
+                case "user_sign_in": return SignIn(request);
+                case "forgot_password": return "1";
+                case "get/remember_me_token":
+                    return m_accountsByEmail.TryGetValue(Field(request, "email"), out Account kept) ? kept.RememberMeToken : "";
+            }
+
+            m_sessions.TryGetValue(Field(request, "token"), out Account me);
+            if (type == "send_chat")
+            {
+                if (me != null)
+                    SendChat(me, Field(request, "chat"), Field(request, "chat_type"));
+                return null;
+            }
+            if (me == null)
+                return "-1";
+
+            switch (type)
+            {
+                case "reset_password":
+                    if (Hash(me.Salt, Field(request, "old_password")) != me.PasswordHash || Field(request, "new_password") == "")
+                        return "-1";
+                    me.PasswordHash = Hash(me.Salt, Field(request, "new_password"));
+                    return "1";
+                case "get/user_name": return me.UserName;
+                case "get/user_alliance_name": return AllianceOf(me);
+                case "get/user_level": return me.Profile["level"].ToString();
+                case "get/user_experience": return me.Profile["experience"].ToString();
+                case "get/alliance_status": return AllianceOf(me) == "" ? "-1" : "0";
+                case "get/user_panel_information":
+                    if (!int.TryParse(Field(request, "user_id"), out int userId) || !m_accountsById.TryGetValue(userId, out Account shown))
+                        return "-1";
+                    return JsonConvert.SerializeObject(new Dictionary<string, string>
+                    {
+                        { "user_id", shown.Id.ToString() },
+                        { "level", shown.Profile["level"].ToString() },
+                        { "user_name", shown.UserName },
+                        { "alliance_name", AllianceOf(shown) },
+                        { "alliance_image_index", AllianceOf(shown) == "" ? "-1" : shown.Profile["alliance_image_index"].ToString() },
+                    });
+                default:
+                    return FromWorld(me, type, request);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Answers from the player's world: first "type?field=value" for the request's other fields
+    /// (in name order), then "type". A string is sent as it is, anything else as compact JSON.
+    /// </summary>
+    static string FromWorld(Account me, string type, Dictionary<string, string> request)
+    {
+        IEnumerable<string> keys = request.Where(kv => kv.Key != "type" && kv.Key != "token")
+            .OrderBy(kv => kv.Key, StringComparer.Ordinal)
+            .Select(kv => type + "?" + kv.Key + "=" + kv.Value)
+            .Append(type);
+        foreach (string key in keys)
+        {
+            if (me.Replies.TryGetValue(key, out JToken reply))
+                return reply.Type == JTokenType.String ? (string)reply : reply.ToString(Formatting.None);
+        }
+        return "-1";
+    }
+
+    string SignUp(Dictionary<string, string> request)
+    {
+        if (Field(request, "build_version") != m_buildVersion)
+            return "update_to_newest_build";
+        string email = Field(request, "email"), userName = Field(request, "username"), password = Field(request, "password");
+        if (email == "" || userName == "" || password == "" || m_accountsByEmail.ContainsKey(email)
+            || m_accountsById.Values.Any(a => string.Equals(a.UserName, userName, StringComparison.OrdinalIgnoreCase)))
+            return "bad_sign_up";
+
+        var account = new Account
+        {
+            Id = m_accountsById.Count + 1,
+            Email = email,
+            UserName = userName,
+            Salt = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)),
+            Profile = (JObject)m_newPlayer["profile"].DeepClone(),
+            Replies = (JObject)m_newPlayer["replies"].DeepClone(),
+        };
+        account.PasswordHash = Hash(account.Salt, password);
+        m_accountsByEmail.Add(email, account);
+        m_accountsById.Add(account.Id, account);
+        return NewSession(account);
+    }
+
+    string SignIn(Dictionary<string, string> request)
+    {
+        if (Field(request, "build_version") != m_buildVersion)
+            return "update_to_newest_build";
+        if (!m_accountsByEmail.TryGetValue(Field(request, "email"), out Account account)
+            || Hash(account.Salt, Field(request, "password")) != account.PasswordHash)
+            return "bad_sign_in";
+        if (Field(request, "remember_me_token") != "")
+            account.RememberMeToken = Field(request, "remember_me_token");
+        return NewSession(account);
+    }
+
+    string NewSession(Account account)
+    {
+        string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+        m_sessions.Add(token, account);
+        m_latestSignedIn = account;
+        return token;
+    }
+
+    /// <summary>Global chat (type 0) goes to every connected player, alliance chat (type 1) to the sender's alliance.</summary>
+    void SendChat(Account sender, string text, string chatType)
+    {
+        if (string.IsNullOrWhiteSpace(text))
+            return;
+        bool allianceChat = chatType == "1";
+        if (allianceChat && AllianceOf(sender) == "")
+            return;
+        string message = JsonConvert.SerializeObject(new Dictionary<string, object>
+        {
+            { "async_update_type", AsyncChat },
+            { "chat", new Dictionary<string, string>
+                {
+                    { "user_id", sender.Id.ToString() },
+                    { "user_name", sender.UserName },
+                    { "permissions", sender.Profile["permissions"].ToString() },
+                    { "chat_type", allianceChat ? "1" : "0" },
+                    { "chat", text },
+                }
+            },
+        });
+        foreach (PushConnection connection in m_pushConnections)
+        {
+            if (!connection.BattleStream && connection.Owner != null
+                && (!allianceChat || AllianceOf(connection.Owner) == AllianceOf(sender)))
+                connection.Outbox.Add(message);
+        }
+    }
+
+    /// <summary>
+    /// The client writes nothing on 5002/5003, so the connection is given to the player who signed
+    /// in last. Each message is written on its own, with a short pause after it, because the client
+    /// keeps only the first message of a read that holds several.
+    /// </summary>
+    public void AddPushConnection(TcpClient client, bool battleStream)
+    {
+        var connection = new PushConnection { BattleStream = battleStream, Stream = client.GetStream() };
+        lock (m_lock)
+        {
+            connection.Owner = m_latestSignedIn;
+            m_pushConnections.Add(connection);
+        }
+        Console.Error.WriteLine((battleStream ? "battle" : "async updates") + " connection for " + (connection.Owner?.UserName ?? "nobody"));
+        // Notices the client closing (it never sends anything) and stops the writer.
+        Program.Run(() =>
+        {
+            try { while (connection.Stream.Read(new byte[256], 0, 256) > 0) { } }
+            catch (Exception) { }
+            Drop(connection);
+        });
+        Program.Run(() =>
+        {
+            using (client)
+            {
+                try
+                {
+                    foreach (string message in connection.Outbox.GetConsumingEnumerable())
+                    {
+                        byte[] bytes = Encoding.UTF8.GetBytes(":start:" + message.Length + ";" + message);
+                        connection.Stream.Write(bytes, 0, bytes.Length);
+                        Thread.Sleep(100);
+                    }
+                }
+                catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+                {
+                    Drop(connection);
+                }
+            }
+        });
+    }
+
+    /// <summary>Under the lock, so that SendChat never adds to a finished outbox.</summary>
+    void Drop(PushConnection connection)
+    {
+        lock (m_lock)
+        {
+            m_pushConnections.Remove(connection);
+            if (!connection.Outbox.IsAddingCompleted)
+                connection.Outbox.CompleteAdding();
+        }
+    }
+
+    static string AllianceOf(Account account) => (string)account.Profile["alliance_name"] ?? "";
+
+    static string Field(Dictionary<string, string> request, string name) =>
+        request != null && request.TryGetValue(name, out string value) && value != null ? value : "";
+
+    static string Hash(string salt, string password) =>
+        Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(salt + password)));
+}

@@ -1,0 +1,212 @@
+// The player: plays Unity's role for the game. Loads a scene, runs frames and takes typed commands
+// from standard input (see DESIGN.md "The player"). Output on stdout; the game's logs go to stderr.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+static class Program
+{
+    static readonly Assembly Game = typeof(NetworkingLogic).Assembly;
+    static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>
+    {
+        ["sign-in"] = new[] { "NetworkingLogic", "NetworkAndGameInfoLogic", "UserSignInLogic", "UserSignUpLogic", "ForgotPasswordLogic", "LanguageDropdownLogic", "CloseGameLogic" },
+        ["ground-base"] = new[] { "BackgroundLogic" },
+    };
+
+    // ---- Scene setup: scene-held values that a job needs and no script sets. Keep it short. ----
+    static void SceneSetup(MonoBehaviour script)
+    {
+        // The sign-up and forgot-password forms sit on their own panels, hidden until opened.
+        var signIn = Runtime.singletons.GetValueOrDefault(typeof(UserSignInLogic)) as UserSignInLogic;
+        if (script is UserSignUpLogic up)
+            (signIn.m_signUpPanel, up.m_signUpPanel, up.m_signInPanel) = (up.gameObject, up.gameObject, signIn.m_signInPanel);
+        if (script is ForgotPasswordLogic fp)
+            (signIn.m_resetPasswordPanel, fp.m_forgotPasswordPanel, fp.m_signInPanel) = (fp.gameObject, fp.gameObject, signIn.m_signInPanel);
+        if (script is UserSignUpLogic || script is ForgotPasswordLogic)
+            script.gameObject.SetActive(false);
+        if (script is AssemblyLinePanelLogic a)
+            for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++) a.m_shipsBeingBuiltPanel[i].m_index = i;
+    }
+
+    static void Main()
+    {
+        // The game's server address setting points at this machine unless it is given.
+        if (Environment.GetEnvironmentVariable("GAME_SERVER_ADDRESS") == null)
+            Environment.SetEnvironmentVariable("GAME_SERVER_ADDRESS", "127.0.0.1");
+        Runtime.sceneSetup = SceneSetup;
+        Runtime.activateScene = LoadScene;
+        LoadScene("sign-in");
+        Runtime.Frame();
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            int frames = 1;
+            try { frames = Run(line); }
+            catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+            for (int i = 0; i < frames; i++) Runtime.Frame();
+        }
+        Runtime.Quit();
+    }
+
+    // Unloads the scene's objects (statics stay) and creates the new scene's scripts.
+    static void LoadScene(string name)
+    {
+        Runtime.UnloadScene();
+        Runtime.sceneName = name;
+        Runtime.Batch(() => { foreach (var s in Scenes[name]) Runtime.Singleton(ScriptType(s)); });
+    }
+
+    // Runs one command; returns the number of frames to run after it.
+    static int Run(string line)
+    {
+        var parts = line.Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
+        string cmd = parts[0], target = parts.Length > 1 ? parts[1] : "", rest = parts.Length > 2 ? parts[2] : "";
+        switch (cmd)
+        {
+            case "quit": Runtime.Quit(); return 0;
+            case "frames": return int.Parse(target);
+            case "key": Runtime.PressKey(target); return 1;
+            case "scene": PrintScene(); return 1;
+            case "show": Show(Script(target)); return 1;
+            case "call": Call(target, rest); return 1;
+            case "set": Set(target, rest); return 1;
+            default: throw new Exception("unknown command " + cmd);
+        }
+    }
+
+    static Type ScriptType(string name)
+    {
+        var t = Game.GetType(name);
+        if (t == null || !typeof(MonoBehaviour).IsAssignableFrom(t)) throw new Exception("unknown script " + name);
+        return t;
+    }
+
+    // "Script" is the scene's own instance (made when first named); "Script#n" the n-th live copy (from 1).
+    static MonoBehaviour Script(string spec)
+    {
+        int hash = spec.IndexOf('#');
+        var type = ScriptType(hash < 0 ? spec : spec.Substring(0, hash));
+        if (hash < 0) return Runtime.Singleton(type) ?? throw new Exception("cannot create " + spec);
+        int n = int.Parse(spec.Substring(hash + 1));
+        return Runtime.clones.Where(c => c && c.GetType() == type).ElementAtOrDefault(n - 1) ?? throw new Exception("no instance " + spec);
+    }
+
+    static (MonoBehaviour, string) Member(string target)
+    {
+        int dot = target.LastIndexOf('.');
+        if (dot < 0) throw new Exception("expected <Script>.<member>: " + target);
+        return (Script(target.Substring(0, dot)), target.Substring(dot + 1));
+    }
+
+    const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+    static void Call(string target, string rest)
+    {
+        var (script, name) = Member(target);
+        var args = rest.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        MethodInfo method = null;
+        for (var t = script.GetType(); method == null && t != null; t = t.BaseType)
+            method = t.GetMethods(All | BindingFlags.DeclaredOnly).FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length)
+                  ?? t.GetMethods(All | BindingFlags.DeclaredOnly).FirstOrDefault(m => m.Name == name && m.GetParameters().Length is int n && n > 0 && n < args.Length && m.GetParameters()[n - 1].ParameterType == typeof(string));
+        if (method == null) throw new Exception($"no method {script.GetType().Name}.{name} taking {args.Length} argument(s)");
+        var ps = method.GetParameters();
+        if (ps.Length < args.Length) args = args.Take(ps.Length - 1).Append(string.Join(" ", args.Skip(ps.Length - 1))).ToArray();
+        var values = ps.Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+        try
+        {
+            if (method.Invoke(method.IsStatic ? null : script, values) is IEnumerator routine) script.StartCoroutine(routine);
+        }
+        catch (TargetInvocationException e) { Runtime.LogException(e.InnerException); }
+    }
+
+    static object Convert(string text, Type type)
+    {
+        if (type == typeof(string)) return text;
+        if (type.IsEnum) return Enum.Parse(type, text, true);
+        if (type == typeof(bool)) return text == "1" || text.Equals("on", StringComparison.OrdinalIgnoreCase) || text.Equals("true", StringComparison.OrdinalIgnoreCase);
+        return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+    }
+
+    // As typing or clicking would: input fields, toggles, sliders and dropdowns fire their change events.
+    static void Set(string target, string text)
+    {
+        var (script, name) = Member(target);
+        FieldInfo field = null;
+        for (var t = script.GetType(); field == null && t != null; t = t.BaseType)
+            field = t.GetField(name, All | BindingFlags.DeclaredOnly);
+        if (field == null) throw new Exception($"no field {script.GetType().Name}.{name}");
+        object value = field.IsStatic ? field.GetValue(null) : field.GetValue(script);
+        // A GameObject field: whichever control it holds (an input field if none yet).
+        if (value is GameObject g)
+            value = new[] { typeof(TMP_InputField), typeof(Toggle), typeof(Slider), typeof(Scrollbar), typeof(Dropdown), typeof(TMP_Text), typeof(Text) }
+                .Select(g.Find).FirstOrDefault(c => c != null) ?? g.GetComponent<TMP_InputField>();
+        try
+        {
+            switch (value)
+            {
+                case TMP_InputField f: f.text = text; break;
+                case Toggle t: t.isOn = (bool)Convert(text, typeof(bool)); break;
+                case Slider s: s.value = (float)Convert(text, typeof(float)); break;
+                case Scrollbar s: s.value = (float)Convert(text, typeof(float)); break;
+                case Dropdown d: d.value = int.TryParse(text, out int i) ? i : d._options.IndexOf(text); break;
+                case TMP_Text t: t.text = text; break;
+                case Text t: t.text = text; break;
+                case UnityEngine.Object _: throw new Exception($"cannot set {target}");
+                default: field.SetValue(field.IsStatic ? null : script, Convert(text, field.FieldType)); break;
+            }
+        }
+        catch (TargetInvocationException e) { Runtime.LogException(e.InnerException); }
+    }
+
+    // One line per text (and sprite, toggle, dropdown choice) of each active object: "path: text".
+    static void Show(MonoBehaviour script)
+    {
+        var root = script.gameObject;
+        if (!root.activeInHierarchy) { Console.WriteLine(root.name + " (inactive)"); return; }
+        void Walk(GameObject g, string path)
+        {
+            bool printed = false;
+            foreach (var c in g._comps)
+            {
+                if (c is Behaviour b && !b.enabled) continue;
+                string s = c switch
+                {
+                    TMP_Text t => t.text, Text t => t.text, TMP_InputField f => f.text,
+                    Image i when i.sprite => "[sprite " + i.sprite.name + "]",
+                    Image i when i.fillAmount != 1 => $"[fill {i.fillAmount:0.00}]",
+                    Toggle t => t.isOn ? "[on]" : "[off]",
+                    Slider v => $"[value {v.value:0.00}]",
+                    Dropdown d when d._options.Count > 0 => d._options[d.value],
+                    _ => null,
+                };
+                if (!string.IsNullOrEmpty(s)) Console.WriteLine(path + ": " + s.Replace("\r", "").Replace("\n", "\\n"));
+                printed |= !string.IsNullOrEmpty(s);
+            }
+            var turn = g.transform.localRotation.euler;
+            if (turn.x != 0 || turn.y != 0 || turn.z != 0) Console.WriteLine(path + ": [rotation " + turn + "]");
+            else if (!printed) Console.WriteLine(path);
+            foreach (var child in g.transform._children.ToArray())
+                if (child.gameObject.activeSelf) Walk(child.gameObject, path + "/" + child.name);
+        }
+        Walk(root, root.name);
+    }
+
+    static void PrintScene()
+    {
+        Console.WriteLine("scene: " + Runtime.sceneName);
+        Console.WriteLine("scripts: " + string.Join(" ", Runtime.singletons.Values.Where(m => m).Select(m => m.GetType().Name)));
+        var copies = Runtime.clones.Where(c => c).GroupBy(c => c.GetType().Name).Select(g => g.Key + " x" + g.Count());
+        Console.WriteLine("instances: " + string.Join(", ", copies));
+        var selected = UnityEngine.EventSystems.EventSystem.current._selected;
+        Console.WriteLine("selected: " + (selected ? selected.name : "none"));
+        if (Runtime.pendingLoad != null) Console.WriteLine("loading: " + Runtime.pendingLoad._scene + " " + (int)(Runtime.pendingLoad.progress * 100) + "%");
+    }
+}
