@@ -38,7 +38,7 @@ public static class Game
     /// Runs the player with these commands, one a line, and returns what it printed. Each run
     /// has its own PlayerPrefs folder unless one is given.
     /// </summary>
-    public static string Play(string commands, string prefs = null)
+    public static string Play(string commands, string prefs = null, string server = "127.0.0.1")
     {
         var start = new ProcessStartInfo("dotnet", $"\"{Dll("Player")}\"")
         {
@@ -46,16 +46,35 @@ public static class Game
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };
-        start.Environment["GAME_SERVER_ADDRESS"] = "127.0.0.1";
+        start.Environment["GAME_SERVER_ADDRESS"] = server;
         start.Environment["XDG_CONFIG_HOME"] = prefs ?? NewPrefs();
         using var player = Process.Start(start);
         var error = player.StandardError.ReadToEndAsync();
-        player.StandardInput.Write(commands.Replace("\n            ", "\n"));
+        player.StandardInput.Write(commands);
         player.StandardInput.Close();
         string output = player.StandardOutput.ReadToEnd();
         Assert.True(player.WaitForExit(60000), "the player did not exit");
         return output + error.Result;
     }
+
+    public static string SignUp(string email, string name, string password = "secret123") => $@"
+        call UserSignUpLogic.ToggleSignUpPanel
+        set UserSignUpLogic.m_emailInputField {email}
+        call UserSignUpLogic.ChangeEmail
+        set UserSignUpLogic.m_passwordInputField {password}
+        call UserSignUpLogic.ChangePassword
+        set UserSignUpLogic.m_usernameInputField {name}
+        call UserSignUpLogic.ChangeUsername
+        call UserSignUpLogic.SendUserSignUpData
+        ";
+
+    public static string SignIn(string email, string password = "secret123") => $@"
+        set UserSignInLogic.m_emailInputField {email}
+        call UserSignInLogic.ChangeEmail
+        set UserSignInLogic.m_passwordInputField {password}
+        call UserSignInLogic.ChangePassword
+        call UserSignInLogic.SendUserSignInData
+        ";
 
     public static string NewPrefs() => Directory.CreateTempSubdirectory("prefs").FullName;
 

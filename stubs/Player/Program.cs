@@ -28,7 +28,8 @@ static class Program
             (signIn.m_signUpPanel, up.m_signUpPanel, up.m_signInPanel) = (up.gameObject, up.gameObject, signIn.m_signInPanel);
         if (script is ForgotPasswordLogic fp)
             (signIn.m_resetPasswordPanel, fp.m_forgotPasswordPanel, fp.m_signInPanel) = (fp.gameObject, fp.gameObject, signIn.m_signInPanel);
-        if (script is UserSignUpLogic || script is ForgotPasswordLogic)
+        // So is the inventory screen: it fills itself when opened, after BackgroundLogic set it up.
+        if (script is UserSignUpLogic || script is ForgotPasswordLogic || script is InventoryLogic)
             script.gameObject.SetActive(false);
         if (script is AssemblyLinePanelLogic a)
             for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++) a.m_shipsBeingBuiltPanel[i].m_index = i;
