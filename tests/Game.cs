@@ -10,6 +10,8 @@ public static class Game
     static readonly string s_root = FindRoot();
     static readonly string s_config = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
     static Process s_server;
+    /// <summary>What the server stand-in has logged: stream connections and pings.</summary>
+    public static readonly List<string> ServerLog = new List<string>();
 
     static string FindRoot()
     {
@@ -28,7 +30,9 @@ public static class Game
         {
             if (s_server != null)
                 return;
-            s_server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Dll("GameServer")}\"") { RedirectStandardOutput = true });
+            s_server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Dll("GameServer")}\"") { RedirectStandardOutput = true, RedirectStandardError = true });
+            s_server.ErrorDataReceived += (_, e) => { lock (ServerLog) ServerLog.Add(e.Data); };
+            s_server.BeginErrorReadLine();
             AppDomain.CurrentDomain.ProcessExit += (_, _) => s_server.Kill();
             while (!(s_server.StandardOutput.ReadLine() ?? "listening").Contains("listening")) { }
         }

@@ -57,7 +57,10 @@ sealed class Game
             switch (type)
             {
                 case "get/build_version": return m_buildVersion;
-                case "send_ping": return "pong";
+                case "send_ping":
+                    m_sessions.TryGetValue(Field(request, "token"), out Account pinger);
+                    Console.Error.WriteLine("ping from " + (pinger?.UserName ?? "nobody"));
+                    return "pong";
                 case "user_sign_up": return SignUp(request);
                 case "user_sign_in": return SignIn(request);
                 case "forgot_password": return "1";
@@ -197,8 +200,7 @@ sealed class Game
 
     /// <summary>
     /// The client writes nothing on 5002/5003, so the connection is given to the player who signed
-    /// in last. Each message is written on its own, with a short pause after it, because the client
-    /// keeps only the first message of a read that holds several.
+    /// in last.
     /// </summary>
     public void AddPushConnection(TcpClient client, bool battleStream)
     {
@@ -226,7 +228,6 @@ sealed class Game
                     {
                         byte[] bytes = Encoding.UTF8.GetBytes(":start:" + message.Length + ";" + message);
                         connection.Stream.Write(bytes, 0, bytes.Length);
-                        Thread.Sleep(100);
                     }
                 }
                 catch (Exception e) when (e is IOException || e is ObjectDisposedException)

@@ -95,7 +95,14 @@ static class Program
     {
         int hash = spec.IndexOf('#');
         var type = ScriptType(hash < 0 ? spec : spec.Substring(0, hash));
-        if (hash < 0) return Runtime.Singleton(type) ?? throw new Exception("cannot create " + spec);
+        if (hash < 0)
+        {
+            // A script named for the first time is shown as its panel would be: Start runs before the command.
+            bool shown = Runtime.singletons.TryGetValue(type, out var known) && known;
+            var script = Runtime.Singleton(type) ?? throw new Exception("cannot create " + spec);
+            if (!shown) Runtime.Frame();
+            return script;
+        }
         int n = int.Parse(spec.Substring(hash + 1));
         return Runtime.clones.Where(c => c && c.GetType() == type).ElementAtOrDefault(n - 1) ?? throw new Exception("no instance " + spec);
     }
@@ -206,6 +213,8 @@ static class Program
         Console.WriteLine("scripts: " + string.Join(" ", Runtime.singletons.Values.Where(m => m).Select(m => m.GetType().Name)));
         var copies = Runtime.clones.Where(c => c).GroupBy(c => c.GetType().Name).Select(g => g.Key + " x" + g.Count());
         Console.WriteLine("instances: " + string.Join(", ", copies));
+        // Objects that hold no script, such as effects made by Instantiate.
+        Console.WriteLine("objects: " + string.Join(" ", Runtime.roots.Where(g => g && g.activeSelf && !g._comps.Any(c => c is MonoBehaviour)).Select(g => g.name)));
         var selected = UnityEngine.EventSystems.EventSystem.current._selected;
         Console.WriteLine("selected: " + (selected ? selected.name : "none"));
         if (Runtime.pendingLoad != null) Console.WriteLine("loading: " + Runtime.pendingLoad._scene + " " + (int)(Runtime.pendingLoad.progress * 100) + "%");

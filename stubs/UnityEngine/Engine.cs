@@ -103,7 +103,8 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        internal float _duration = 5, _lifetime = 5;
+        // No effect asset here: a one-second system whose particles live one second.
+        internal float _duration = 1, _lifetime = 1;
         public MainModule main => new MainModule(this);
 
         public struct MainModule
