@@ -6,13 +6,7 @@ public class FormCheckTests
     [Fact]
     public void SignInRejectsAnEmailWithoutAtAndClearsBothFields()
     {
-        string shown = Game.Play(@"set UserSignInLogic.m_emailInputField ab.cd
-            call UserSignInLogic.ChangeEmail
-            set UserSignInLogic.m_passwordInputField password1
-            call UserSignInLogic.ChangePassword
-            call UserSignInLogic.SendUserSignInData
-            show UserSignInLogic
-            ");
+        string shown = Game.Play(Game.SignIn("ab.cd", "password1") + "show UserSignInLogic\n");
         Assert.Contains("m_errorMessageText: Email must contain '@' and be less than 254 characters.", shown);
         Assert.Contains("UserSignInLogic/m_emailInputField\n", shown);
         Assert.Contains("UserSignInLogic/m_passwordInputField\n", shown);
@@ -21,29 +15,14 @@ public class FormCheckTests
     [Fact]
     public void SignInRejectsAShortPassword()
     {
-        string shown = Game.Play(@"set UserSignInLogic.m_emailInputField a@b.cd
-            call UserSignInLogic.ChangeEmail
-            set UserSignInLogic.m_passwordInputField abcde
-            call UserSignInLogic.ChangePassword
-            call UserSignInLogic.SendUserSignInData
-            show UserSignInLogic
-            ");
+        string shown = Game.Play(Game.SignIn("a@b.cd", "abcde") + "show UserSignInLogic\n");
         Assert.Contains("m_errorMessageText: Password must be between 8 and 253 characters.", shown);
     }
 
     [Fact]
     public void SignUpRejectsAShortUsername()
     {
-        string shown = Game.Play(@"call UserSignUpLogic.ToggleSignUpPanel
-            set UserSignUpLogic.m_emailInputField a@b.cd
-            call UserSignUpLogic.ChangeEmail
-            set UserSignUpLogic.m_passwordInputField password1
-            call UserSignUpLogic.ChangePassword
-            set UserSignUpLogic.m_usernameInputField abc
-            call UserSignUpLogic.ChangeUsername
-            call UserSignUpLogic.SendUserSignUpData
-            show UserSignUpLogic
-            ");
+        string shown = Game.Play(Game.SignUp("a@b.cd", "abc", "password1") + "show UserSignUpLogic\n");
         Assert.Contains("m_errorMessageText: Username must be between 4 and 23 characters.", shown);
     }
 
