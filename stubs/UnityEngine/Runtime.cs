@@ -31,7 +31,6 @@ namespace UnityEngine
         internal static Action<string> activateScene = name => { UnloadScene(); sceneName = name; };
         // Set by the player: scene-held values no script sets, applied after a scene script is filled.
         internal static Action<MonoBehaviour> sceneSetup;
-        internal static bool realTime = true;
         static readonly Stopwatch s_clock = Stopwatch.StartNew();
 
         // ---- messages ----
@@ -380,7 +379,7 @@ namespace UnityEngine
             keysDown = new HashSet<string>();
             // Frames keep pace with the clock, as the game's display would.
             long left = (long)(FrameTime * 1000) - (s_clock.ElapsedMilliseconds - start);
-            if (realTime && left > 0) Thread.Sleep((int)left);
+            if (left > 0) Thread.Sleep((int)left);
         }
 
         static void AdvanceLoad()
