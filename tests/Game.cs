@@ -1,4 +1,7 @@
 using System.Diagnostics;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Text;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -87,5 +90,57 @@ public static class Game
     {
         string id = Guid.NewGuid().ToString("N").Substring(0, 8);
         return ($"p{id}@example.com", "u" + id);
+    }
+}
+
+/// <summary>
+/// Another player, signed in over the protocol as a second client would be: holds the other side
+/// of trades, alliances, the coliseum and sent fleets. Sign it in before or after a player run,
+/// not during one (a push stream belongs to whoever signed in last).
+/// </summary>
+public sealed class Client : IDisposable
+{
+    readonly TcpClient m_tcp = new TcpClient("127.0.0.1", 5000);
+    readonly SslStream m_ssl;
+    readonly StreamReader m_reader;
+    public string Token = "";
+
+    public Client()
+    {
+        m_ssl = new SslStream(m_tcp.GetStream(), false, NetworkingLogic.ValidateServerCertificate);
+        m_ssl.AuthenticateAsClient("127.0.0.1");
+        m_reader = new StreamReader(m_ssl, new UTF8Encoding(false));
+    }
+
+    /// <summary>Signs up a fresh account; its name is in Name.</summary>
+    public static Client SignUp(out string name)
+    {
+        var (email, user) = Game.NewUser();
+        name = user;
+        var client = new Client();
+        client.Token = client.Send("user_sign_up", ("email", email), ("password", "secret123"), ("username", user), ("build_version", "v0.0.1t"));
+        return client;
+    }
+
+    /// <summary>Sends a request with this client's token and returns the reply ("length;payload" read whole).</summary>
+    public string Send(string type, params (string key, string value)[] fields)
+    {
+        var request = new Dictionary<string, string> { ["type"] = type, ["token"] = Token };
+        foreach (var (key, value) in fields)
+            request[key] = value;
+        m_ssl.Write(Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(request)));
+        m_ssl.Flush();
+        string length = "";
+        for (int c; (c = m_reader.Read()) != ';';)
+            length += (char)c;
+        var payload = new char[int.Parse(length)];
+        m_reader.ReadBlock(payload, 0, payload.Length);
+        return new string(payload);
+    }
+
+    public void Dispose()
+    {
+        m_ssl.Dispose();
+        m_tcp.Dispose();
     }
 }

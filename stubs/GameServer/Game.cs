@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -16,7 +17,16 @@ sealed class Account
     public int Id;
     public string Email, UserName, Salt, PasswordHash, RememberMeToken = "";
     public JObject Profile;   // level, experience, permissions, alliance_name, alliance_image_index
-    public JObject Replies;   // this player's world: the reply to each get/... request
+    public JObject World;     // this player's state, each screen's under its own keys (world.json "new_player.world")
+    public JObject Replies;   // replies no handler computes yet: the reply to each get/... request
+}
+
+/// <summary>Marks a Game method <c>string M(Account me, Dictionary&lt;string, string&gt; request)</c> as the handler of these request types.</summary>
+[AttributeUsage(AttributeTargets.Method)]
+sealed class HandlesAttribute : Attribute
+{
+    public readonly string[] Types;
+    public HandlesAttribute(params string[] types) => Types = types;
 }
 
 /// <summary>A 5002 or 5003 connection: messages go out one at a time as ":start:length;payload".</summary>
@@ -28,13 +38,17 @@ sealed class PushConnection
     public BlockingCollection<string> Outbox = new BlockingCollection<string>();
 }
 
-sealed class Game
+sealed partial class Game
 {
     const int AsyncChat = 200;
 
     readonly object m_lock = new object();
     readonly string m_buildVersion;
     readonly JObject m_newPlayer;
+    /// <summary>world.json "catalogues": kept once, shared by every player.</summary>
+    readonly JObject m_catalogues;
+    readonly Dictionary<string, Func<Account, Dictionary<string, string>, string>> m_handlers = new Dictionary<string, Func<Account, Dictionary<string, string>, string>>();
+    readonly List<(DateTime due, Action work)> m_timers = new List<(DateTime, Action)>();
     readonly Dictionary<string, Account> m_accountsByEmail = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
     readonly Dictionary<int, Account> m_accountsById = new Dictionary<int, Account>();
     readonly Dictionary<string, Account> m_sessions = new Dictionary<string, Account>();
@@ -46,6 +60,11 @@ sealed class Game
         JObject world = JObject.Parse(File.ReadAllText(worldFile));
         m_buildVersion = (string)world["build_version"];
         m_newPlayer = (JObject)world["new_player"];
+        m_catalogues = (JObject)world["catalogues"];
+        foreach (MethodInfo method in GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+            foreach (string type in method.GetCustomAttribute<HandlesAttribute>()?.Types ?? Array.Empty<string>())
+                m_handlers.Add(type, (Func<Account, Dictionary<string, string>, string>)method.CreateDelegate(typeof(Func<Account, Dictionary<string, string>, string>), this));
+        Program.Run(RunTimers);
     }
 
     /// <summary>Returns the reply text, or null when the request gets no reply (send_chat).</summary>
@@ -102,7 +121,7 @@ sealed class Game
                         { "alliance_image_index", AllianceOf(shown) == "" ? "-1" : shown.Profile["alliance_image_index"].ToString() },
                     });
                 default:
-                    return FromWorld(me, type, request);
+                    return m_handlers.TryGetValue(type, out var handler) ? handler(me, request) : FromWorld(me, type, request);
             }
         }
     }
@@ -141,6 +160,7 @@ sealed class Game
             UserName = userName,
             Salt = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)),
             Profile = (JObject)m_newPlayer["profile"].DeepClone(),
+            World = (JObject)m_newPlayer["world"].DeepClone(),
             Replies = (JObject)m_newPlayer["replies"].DeepClone(),
         };
         account.PasswordHash = Hash(account.Salt, password);
@@ -198,6 +218,38 @@ sealed class Game
         }
     }
 
+    /// <summary>Sends a message to the player's async-updates stream (5003), or with battleStream to its battle stream (5002).</summary>
+    void Push(Account to, object message, bool battleStream = false)
+    {
+        string text = message as string ?? JsonConvert.SerializeObject(message);
+        foreach (PushConnection connection in m_pushConnections)
+            if (connection.Owner == to && connection.BattleStream == battleStream)
+                connection.Outbox.Add(text);
+    }
+
+    /// <summary>Runs the work under the game's lock once the time has passed (timed upgrades, builds, research, battle rounds).</summary>
+    void After(double seconds, Action work) => m_timers.Add((DateTime.UtcNow.AddSeconds(seconds), work));
+
+    void RunTimers()
+    {
+        while (true)
+        {
+            Thread.Sleep(50);
+            lock (m_lock)
+            {
+                var due = m_timers.Where(t => t.due <= DateTime.UtcNow).ToList();
+                m_timers.RemoveAll(due.Contains);
+                foreach (var (_, work) in due)
+                {
+                    try { work(); }
+                    catch (Exception e) { Console.Error.WriteLine("timed work failed: " + e); }
+                }
+            }
+        }
+    }
+
+    static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
     /// <summary>
     /// The client writes nothing on 5002/5003, so the connection is given to the player who signed
     /// in last.
@@ -251,7 +303,7 @@ sealed class Game
 
     static string AllianceOf(Account account) => (string)account.Profile["alliance_name"] ?? "";
 
-    static string Field(Dictionary<string, string> request, string name) =>
+    internal static string Field(Dictionary<string, string> request, string name) =>
         request != null && request.TryGetValue(name, out string value) && value != null ? value : "";
 
     static string Hash(string salt, string password) =>
