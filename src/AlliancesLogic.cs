@@ -166,9 +166,9 @@ public class AlliancesLogic : MonoBehaviour, ICommonFunctions
 
     public void DecreaseAllianceImageIndex()
     {
-        // After decrementing below zero, C# % keeps the sign, so -1 % 100 + 1 is 0 and -100 gives
-        // -99; those names match none of the files 1 to 100.
-        m_newAllianceImageIndex--;
+        // Steps back within 0 to 99, so stepping back from the first emblem (file 1) shows the last
+        // one (file 100).
+        m_newAllianceImageIndex = (m_newAllianceImageIndex + 99) % 100;
         m_newAllianceImage.sprite = Resources.Load<Sprite>("AllianceImages/" + ((m_newAllianceImageIndex % 100) + 1).ToString());
     }
 

@@ -167,10 +167,6 @@ public class UserAllianceLogic : MonoBehaviour, ICommonFunctions
 
     public void GetUserInfrastureInformation()
     {
-        // Clears the members list, not the request list, although this call only updates donation
-        // totals.
-        ICommonFunctions.ClearChildren(m_allianceUsersScrollViewContentContainer);
-
         Dictionary<string, string> dataToSend = new Dictionary<string, string>();
         dataToSend.Add("type", "get/alliance_member_infrastucture_information");
         dataToSend.Add("token", NetworkingLogic.m_authenticationToken);

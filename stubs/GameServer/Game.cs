@@ -19,6 +19,7 @@ sealed class Account
     public JObject Profile;   // level, experience, permissions, alliance_name, alliance_image_index
     public JObject World;     // this player's state, each screen's under its own keys (world.json "new_player.world")
     public JObject Replies;   // replies no handler computes yet: the reply to each get/... request
+    public long LastOnline;   // Unix seconds of the player's latest request
 }
 
 /// <summary>Marks a Game method <c>string M(Account me, Dictionary&lt;string, string&gt; request)</c> as the handler of these request types.</summary>
@@ -96,6 +97,7 @@ sealed partial class Game
             }
             if (me == null)
                 return "-1";
+            me.LastOnline = Now;
 
             switch (type)
             {
@@ -108,7 +110,6 @@ sealed partial class Game
                 case "get/user_alliance_name": return AllianceOf(me);
                 case "get/user_level": return me.Profile["level"].ToString();
                 case "get/user_experience": return me.Profile["experience"].ToString();
-                case "get/alliance_status": return AllianceOf(me) == "" ? "-1" : "0";
                 case "get/user_panel_information":
                     if (!int.TryParse(Field(request, "user_id"), out int userId) || !m_accountsById.TryGetValue(userId, out Account shown))
                         return "-1";

@@ -31,6 +31,11 @@ static class Program
         // So is the inventory screen: it fills itself when opened, after BackgroundLogic set it up.
         if (script is UserSignUpLogic || script is ForgotPasswordLogic || script is InventoryLogic)
             script.gameObject.SetActive(false);
+        // So are the alliance screens; the alliance screen opens from the social panel and the council, the own-alliance panel from it.
+        if (script is AlliancesLogic || script is UserAllianceLogic) script.gameObject.SetActive(false);
+        if (script is SocialButtonLogic social) social.m_allianceCanvas = Runtime.Singleton(typeof(AlliancesLogic)).gameObject;
+        if (script is CouncilBuildingLogic council) council.m_council = Runtime.Singleton(typeof(AlliancesLogic)).gameObject;
+        if (script is AlliancesLogic alliances) alliances.m_userAlliancePanel = Runtime.Singleton(typeof(UserAllianceLogic)).gameObject;
         if (script is AssemblyLinePanelLogic a)
             for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++) a.m_shipsBeingBuiltPanel[i].m_index = i;
     }
