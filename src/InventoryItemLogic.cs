@@ -16,7 +16,8 @@ public class InventoryItemLogic : ItemLogic
     /// </summary>
     public HashSet<ItemTypeEnum> m_canUseAllItems = new HashSet<ItemTypeEnum>
     {
-         ItemTypeEnum.ITEM_TYPE_TIME_SAVE   
+         ItemTypeEnum.ITEM_TYPE_TIME_SAVE,
+         ItemTypeEnum.Processor
     };
     /// <summary>
     /// Only item types listed here can be listed on the market; the others get a dimmed sell
@@ -172,6 +173,12 @@ public class InventoryItemLogic : ItemLogic
         Dictionary<string, string> boostsListDictionary = UseAllItems();
 
         m_itemsUsedPanel.SetUsedItemScrollView(boostsListDictionary);
+
+        // An empty result means nothing was applied, so the count stays the same.
+        if (boostsListDictionary.Count > 0)
+        {
+            SetItemCount(0);
+        }
         // All items of this type are used up, so the list is always refreshed.
         m_inventoryLogic.FilterOnItem((ushort)GetItemType());
     }

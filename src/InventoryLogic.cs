@@ -143,6 +143,7 @@ public class InventoryLogic : MonoBehaviour, ICommonFunctions
         m_blueprintItems = new List<InventoryItemLogic>();
         m_captainItems = new List<InventoryItemLogic>();
         m_rewardItems = new List<InventoryItemLogic>();
+        m_processorItems = new List<InventoryItemLogic>();
 
         m_itemTypeToListMap = new Dictionary<ItemLogic.ItemTypeEnum, List<InventoryItemLogic>>
         {
@@ -201,6 +202,8 @@ public class InventoryLogic : MonoBehaviour, ICommonFunctions
             Debug.Log(m_filter);
             m_itemTypeToListMap[m_filter].Remove(item);
             m_allItems.Remove(item);
+            // Its own type's list too, when the filter is "All" (empty slots have no type list).
+            m_itemTypeToListMap.GetValueOrDefault(item.GetItemType())?.Remove(item);
             GameObject.Destroy(item.gameObject);
         }
     }

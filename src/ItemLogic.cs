@@ -248,7 +248,7 @@ public class ItemLogic : MonoBehaviour
                 );
 
             }
-            else if (itemsUsedData.ContainsKey("prenium"))
+            else if (item.Key == "prenium")
             {
                 itemTypeWithNumberOfItems.Add(
                     "Materials" + "/" +
@@ -257,28 +257,25 @@ public class ItemLogic : MonoBehaviour
                     JsonConvert.SerializeObject(item.Value)
                 );
             }
-            else if (itemsUsedData.ContainsKey("used_blueprint"))
-            {
-                // Dictionary.Add throws on a duplicate key, so a second key reaching this branch
-                // raises an exception.
-                itemTypeWithNumberOfItems.Add(
-                    (string)itemsUsedData["used_blueprint"],
-                    (string)itemsUsedData["used_blueprint"]
-                );
-            }
-            else if (itemsUsedData.ContainsKey("used_captain"))
+            else if (item.Key == "used_blueprint")
             {
                 itemTypeWithNumberOfItems.Add(
-                    (string)itemsUsedData["used_captain"],
-                    (string)itemsUsedData["used_captain"]
+                    (string)item.Value,
+                    (string)item.Value
                 );
             }
-            else if (itemsUsedData.Any(x => x.Key.Contains("blueprint")))
+            else if (item.Key == "used_captain")
             {
-                // Reads the first entry of the dictionary, not the current one.
+                itemTypeWithNumberOfItems.Add(
+                    (string)item.Value,
+                    (string)item.Value
+                );
+            }
+            else if (item.Key.Contains("blueprint"))
+            {
                 Dictionary<string, string> itemDescription = JsonConvert.DeserializeObject<Dictionary<string, string>>
                 (
-                    JsonConvert.SerializeObject(itemsUsedData.First().Value)
+                    JsonConvert.SerializeObject(item.Value)
                 );
                 itemTypeWithNumberOfItems.Add(
                     "Items" + "/" +
