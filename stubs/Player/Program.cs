@@ -22,15 +22,22 @@ static class Program
     // ---- Scene setup: scene-held values that a job needs and no script sets. Keep it short. ----
     static void SceneSetup(MonoBehaviour script)
     {
-        // The sign-up and forgot-password forms sit on their own panels, hidden until opened.
+        // The sign-up and forgot-password forms sit on their own panels, hidden until opened, as is
+        // the fabrication centre's panel.
         var signIn = Runtime.singletons.GetValueOrDefault(typeof(UserSignInLogic)) as UserSignInLogic;
         if (script is UserSignUpLogic up)
             (signIn.m_signUpPanel, up.m_signUpPanel, up.m_signInPanel) = (up.gameObject, up.gameObject, signIn.m_signInPanel);
         if (script is ForgotPasswordLogic fp)
             (signIn.m_resetPasswordPanel, fp.m_forgotPasswordPanel, fp.m_signInPanel) = (fp.gameObject, fp.gameObject, signIn.m_signInPanel);
-        // So is the inventory screen: it fills itself when opened, after BackgroundLogic set it up.
-        if (script is UserSignUpLogic || script is ForgotPasswordLogic || script is InventoryLogic)
+        if (script is UserSignUpLogic || script is ForgotPasswordLogic || script is FabricationPanelLogic)
             script.gameObject.SetActive(false);
+        // So is the inventory screen, on the social panel's inventory canvas: it fills itself when
+        // opened, after BackgroundLogic set it up.
+        if (script is InventoryLogic && Runtime.Singleton(typeof(SocialButtonLogic)) is SocialButtonLogic social)
+        {
+            social.m_inventoryCanvas.SetActive(false);
+            script.transform.SetParent(social.m_inventoryCanvas.transform);
+        }
         if (script is AssemblyLinePanelLogic a)
             for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++) a.m_shipsBeingBuiltPanel[i].m_index = i;
     }
