@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Newtonsoft.Json;
 
@@ -58,6 +59,7 @@ public class CaptainEnhancementsLogic : MonoBehaviour {
     /// GetCaptainProcessors must come first so SetAvailableProcessors pages over the fetched items.
     /// </summary>
     private void OnEnable() {
+        ICommonFunctions.ClearChildren(m_availableProcessorsPanel.transform);
         m_availableProcessors = new List<AvailableProcessorLogic>();
         GetCaptainProcessors();
         SetAvailableProcessors();
@@ -138,6 +140,7 @@ public class CaptainEnhancementsLogic : MonoBehaviour {
         // Same logic here as in ResetCaptain
         Dictionary<string, object> responseDictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(NetworkingLogic.SendAndReceiveData(equippedProcessorsItem));
         m_navalAcademyLogic.GetSelectedCaptain().InitNavalAcademyCaptainLogic(responseDictionary, m_navalAcademyLogic);
+        m_navalAcademyLogic.SetCaptain();
     }
 
     /// <summary>
@@ -170,7 +173,14 @@ public class CaptainEnhancementsLogic : MonoBehaviour {
         }
     }
 
-    // This is not used
+    // Show the captain's equipped processors in the slots, and only those
     public void SetCaptain(NavalAcademyCaptainLogic captain) {
+        foreach (EquippedProcessorLogic equippedProcessor in m_redProcessors.Concat(m_blueProcessors).Concat(m_greenProcessors)) {
+            equippedProcessor.ClearEquippedItem();
+        }
+
+        foreach (AvailableProcessorLogic processor in captain.GetEquippedProcessors()) {
+            PopulateEquippedProcessors(processor);
+        }
     }
 }

@@ -117,9 +117,10 @@ public class CaptainStatsLogic : MonoBehaviour, ICommonFunctions {
         // Only a reply of exactly "1" counts as success; anything else leaves the captain in
         // place.
         if (NetworkingLogic.SendAndReceiveData(dismissedItem) == "1") {
+            // Destroy is deferred to the end of the frame, so the captain leaves the list first
+            // and is not reselected.
+            m_navalAcademyLogic.GetSelectedCaptain().transform.SetParent(null);
             Destroy(m_navalAcademyLogic.GetSelectedCaptain().gameObject);
-            // Destroy is deferred to the end of the frame, so the destroyed captain is still child
-            // 0 here and can be reselected.
             if (m_navalAcademyLogic.GetCaptainsScrollViewContentContainer().transform.childCount > 0) {
                 m_navalAcademyLogic.SetSelectedCaptain(m_navalAcademyLogic.GetCaptainsScrollViewContentContainer().transform.GetChild(0).GetComponent<NavalAcademyCaptainLogic>());
                 m_navalAcademyLogic.SetCaptain();

@@ -31,4 +31,11 @@ public class EquippedProcessorLogic : ProcessorLogic {
         // Show the item after it's done
         Show();
     }
+
+    // Empty the slot
+    public void ClearEquippedItem() {
+        m_isEquipped = false;
+        m_itemImage.gameObject.SetActive(false);
+        m_levelText.gameObject.SetActive(false);
+    }
 }

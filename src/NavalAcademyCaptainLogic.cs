@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using System;
+using System.Linq;
 using UnityEngine.UI;
 using Newtonsoft.Json;
 
@@ -86,7 +87,10 @@ public class NavalAcademyCaptainLogic : MonoBehaviour
         // panel.
         m_navalAcademyLogic = navalAcademyLogic;
 
-        // set equipped processors from json data received
+        // set equipped processors from json data received, in place of those of an earlier call
+        m_equippedRedProcessors.Clear();
+        m_equippedBlueProcessors.Clear();
+        m_equippedGreenProcessors.Clear();
         List<object> jsonProcessorsList = JsonConvert.DeserializeObject<List<object>>(
             JsonConvert.SerializeObject(captainData["processors"]));
         foreach (object processorItemJson in jsonProcessorsList)
@@ -247,6 +251,11 @@ public class NavalAcademyCaptainLogic : MonoBehaviour
     public string GetTotalWillpower()
     {
         return m_totalWillpower;
+    }
+
+    public List<AvailableProcessorLogic> GetEquippedProcessors()
+    {
+        return m_equippedRedProcessors.Concat(m_equippedBlueProcessors).Concat(m_equippedGreenProcessors).ToList();
     }
 
     /// <summary>

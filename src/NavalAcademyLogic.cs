@@ -34,14 +34,15 @@ public class NavalAcademyLogic : MonoBehaviour, ICommonFunctions
     /// </summary>
     private void OnEnable()
     {
+        // ClearChildren destroys the old entries only at the end of the frame, so the new list
+        // starts after them.
+        int oldEntries = m_captainsScrollViewContentContainer.transform.childCount;
         GetCaptains();
 
-        // This relies on ClearChildren removing the old entries at once. Otherwise child 0 could
-        // still be an entry from the previous list.
-        if (m_captainsScrollViewContentContainer.transform.childCount > 0)
+        if (m_captainsScrollViewContentContainer.transform.childCount > oldEntries)
         {
             // Set selected captain
-            SetSelectedCaptain(m_captainsScrollViewContentContainer.transform.GetChild(0).
+            SetSelectedCaptain(m_captainsScrollViewContentContainer.transform.GetChild(oldEntries).
                                 GetComponent<NavalAcademyCaptainLogic>());
             SetCaptain();
         }

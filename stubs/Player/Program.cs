@@ -31,6 +31,19 @@ static class Program
         // So is the inventory screen: it fills itself when opened, after BackgroundLogic set it up.
         if (script is UserSignUpLogic || script is ForgotPasswordLogic || script is InventoryLogic)
             script.gameObject.SetActive(false);
+        // The naval academy, on its stats panel, opens from its building and the social panel.
+        if (script is NavalAcademyLogic na)
+        {
+            na.gameObject.SetActive(false);
+            na.m_captainEnhancementsPanel.gameObject.SetActive(false);
+        }
+        if (script is NavalAcademyBuildingLogic nb)
+            nb.m_navalAcademy = Runtime.Singleton(typeof(NavalAcademyLogic)).gameObject;
+        if (script is SocialButtonLogic sb)
+            sb.m_navalAcademyCanvas = Runtime.Singleton(typeof(NavalAcademyLogic)).gameObject;
+        // Its processor slots are shown.
+        if (script is CaptainEnhancementsLogic ce)
+            foreach (var slot in ce.m_redProcessors.Concat(ce.m_blueProcessors).Concat(ce.m_greenProcessors)) slot.gameObject.SetActive(true);
         if (script is AssemblyLinePanelLogic a)
             for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++) a.m_shipsBeingBuiltPanel[i].m_index = i;
     }
@@ -190,6 +203,7 @@ static class Program
                     TMP_Text t => t.text, Text t => t.text, TMP_InputField f => f.text,
                     Image i when i.sprite => "[sprite " + i.sprite.name + "]",
                     Image i when i.fillAmount != 1 => $"[fill {i.fillAmount:0.00}]",
+                    Image i when !i.color.Equals(new Color(1, 1, 1)) => "[color " + i.color + "]",
                     Toggle t => t.isOn ? "[on]" : "[off]",
                     Slider v => $"[value {v.value:0.00}]",
                     Dropdown d when d._options.Count > 0 => d._options[d.value],
