@@ -33,7 +33,8 @@ static class Program
             script.gameObject.SetActive(false);
         // So are the alliance screens; the alliance screen opens from the social panel and the council, the own-alliance panel from it.
         if (script is AlliancesLogic || script is UserAllianceLogic) script.gameObject.SetActive(false);
-        if (script is SocialButtonLogic social) social.m_allianceCanvas = Runtime.Singleton(typeof(AlliancesLogic)).gameObject;
+        if (script is SocialButtonLogic social)
+            (social.m_allianceCanvas, social.m_navalAcademyCanvas) = (Runtime.Singleton(typeof(AlliancesLogic)).gameObject, Runtime.Singleton(typeof(NavalAcademyLogic)).gameObject);
         if (script is CouncilBuildingLogic council) council.m_council = Runtime.Singleton(typeof(AlliancesLogic)).gameObject;
         if (script is AlliancesLogic alliances) alliances.m_userAlliancePanel = Runtime.Singleton(typeof(UserAllianceLogic)).gameObject;
         // So is the inventory screen, on the social panel's inventory canvas: it fills itself when
@@ -43,6 +44,17 @@ static class Program
             socialPanel.m_inventoryCanvas.SetActive(false);
             script.transform.SetParent(socialPanel.m_inventoryCanvas.transform);
         }
+        // The naval academy, on its stats panel, opens from its building and the social panel.
+        if (script is NavalAcademyLogic na)
+        {
+            na.gameObject.SetActive(false);
+            na.m_captainEnhancementsPanel.gameObject.SetActive(false);
+        }
+        if (script is NavalAcademyBuildingLogic nb)
+            nb.m_navalAcademy = Runtime.Singleton(typeof(NavalAcademyLogic)).gameObject;
+        // Its processor slots are shown.
+        if (script is CaptainEnhancementsLogic ce)
+            foreach (var slot in ce.m_redProcessors.Concat(ce.m_blueProcessors).Concat(ce.m_greenProcessors)) slot.gameObject.SetActive(true);
         if (script is AssemblyLinePanelLogic a)
             for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++) a.m_shipsBeingBuiltPanel[i].m_index = i;
     }
@@ -202,6 +214,7 @@ static class Program
                     TMP_Text t => t.text, Text t => t.text, TMP_InputField f => f.text,
                     Image i when i.sprite => "[sprite " + i.sprite.name + "]",
                     Image i when i.fillAmount != 1 => $"[fill {i.fillAmount:0.00}]",
+                    Image i when !i.color.Equals(new Color(1, 1, 1)) => "[color " + i.color + "]",
                     Toggle t => t.isOn ? "[on]" : "[off]",
                     Slider v => $"[value {v.value:0.00}]",
                     Dropdown d when d._options.Count > 0 => d._options[d.value],
