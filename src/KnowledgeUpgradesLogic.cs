@@ -63,7 +63,7 @@ public class KnowledgeUpgradesLogic : MonoBehaviour
             Dictionary<int, int> tech = m_knowledgeTechTypeToScrollViewMap[m_knowledgeInUpgradeType].GetTech();
 
             int techUpgradeId = int.Parse(m_knowledgeInUpgrade);
-            m_startResearchLogic.SetPanelInformation(timeRemaining, upgradeInformation[m_knowledgeInUpgradeSubType][tech[techUpgradeId]]["prenium"], true);
+            m_startResearchLogic.SetPanelInformation(timeRemaining, upgradeInformation[m_knowledgeInUpgradeSubType][tech[techUpgradeId] + 1]["prenium"], true);
         }
     }
 

@@ -195,6 +195,7 @@ static class Program
                     Dropdown d when d._options.Count > 0 => d._options[d.value],
                     _ => null,
                 };
+                if (c is Graphic shade && shade.color.a < 1 && !string.IsNullOrEmpty(s)) s += " [dimmed]";
                 if (!string.IsNullOrEmpty(s)) Console.WriteLine(path + ": " + s.Replace("\r", "").Replace("\n", "\\n"));
                 printed |= !string.IsNullOrEmpty(s);
             }
