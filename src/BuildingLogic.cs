@@ -138,8 +138,8 @@ public abstract class BuildingLogic : MonoBehaviour
         int cordinateX = Int32.Parse(coordinates["x"]);
         int cordinateY = Int32.Parse(coordinates["y"]);
         int cordinateZ = Int32.Parse(coordinates["z"]);
-        // Cost keys are numeric; slot 0 is read as seconds, 1 ore, 2 dark matter and 5 prenium,
-        // and a missing key throws.
+        // Cost keys are numeric, as UpgradeResourcesEnum: 0 ore, 1 dark matter, 2 prenium and 5
+        // seconds; a missing key throws.
         Dictionary<int, int> resourcesForNextUpgrade = JsonConvert.DeserializeObject<Dictionary<int, int>>(JsonConvert.SerializeObject(buildingData["resources_for_next_upgrade"]));
 
         // Cast through ushort to match the enum's underlying type; values outside the enum still
@@ -149,10 +149,10 @@ public abstract class BuildingLogic : MonoBehaviour
         transform.localPosition = m_coordinates;
         m_level = Int32.Parse(JsonConvert.SerializeObject(buildingData["level"]));
         m_maxLevel = Int32.Parse(JsonConvert.SerializeObject(buildingData["max_level"]));
-        m_secondsForNextUpgrade = resourcesForNextUpgrade[0];
-        m_oreForNextUpgrade = resourcesForNextUpgrade[1];
-        m_darkMatterForNextUpgrade = resourcesForNextUpgrade[2];
-        m_preniumForNextUpgrade = resourcesForNextUpgrade[5];
+        m_secondsForNextUpgrade = resourcesForNextUpgrade[(int)UpgradeResourcesEnum.TimeToUpgrade];
+        m_oreForNextUpgrade = resourcesForNextUpgrade[(int)UpgradeResourcesEnum.Ore];
+        m_darkMatterForNextUpgrade = resourcesForNextUpgrade[(int)UpgradeResourcesEnum.DarkMatter];
+        m_preniumForNextUpgrade = resourcesForNextUpgrade[(int)UpgradeResourcesEnum.Prenium];
 
         m_timeToUpgrade = Double.Parse(JsonConvert.SerializeObject(buildingData["time_to_upgrade"]));
 

@@ -168,6 +168,7 @@ public class NewGroundBaseBuildingLogic : GroundBuildingLogic
                                         ResourcesLogic resources,
                                         UpgradesLogic upgrades)
     {
+        m_buildingId = (int)BuildingType.NewGroundBaseBuilding;
         m_movePanel = movePanel;
         m_groundBaseLogic = groundBaseLogic;
         m_resourcesLogic = resources;

@@ -33,6 +33,21 @@ static class Program
             script.gameObject.SetActive(false);
         if (script is AssemblyLinePanelLogic a)
             for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++) a.m_shipsBeingBuiltPanel[i].m_index = i;
+        // A building's panels stay closed until opened; the ground base is 2000 by 1000; the new
+        // building's square is the object it places; each building type in the new-building panel
+        // has its own entry and cost popup.
+        if (script is BuildingLogic bl) foreach (var panel in new[] { bl.m_panel, bl.m_informationPanel, bl.m_upgradePanel }) panel.SetActive(false);
+        if (script is GroundBaseLogic gb) gb.m_parent.GetComponent<RectTransform>().sizeDelta = new Vector2(2000, 1000);
+        if (script is NewGroundBaseBuildingLogic ng) ng.m_buildingImage = ng.GetComponent<Image>();
+        NewBuildingSelectionPanelLogic Own(NewBuildingSelectionPanelLogic entry)
+        {
+            entry = UnityEngine.Object.Instantiate(entry);
+            entry.m_resourcesRequiredToBuildPanel = UnityEngine.Object.Instantiate(entry.m_resourcesRequiredToBuildPanel);
+            return entry;
+        }
+        if (script is NewBuildingPanelLogic np)
+            (np.m_quarrySelectionPanel, np.m_processingPlantSelectionPanel, np.m_mineSelectionPanel, np.m_hedgehogSelectionPanel, np.m_sentryTowerSelectionPanel)
+                = (Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel));
     }
 
     static void Main()
@@ -90,9 +105,18 @@ static class Program
         return t;
     }
 
-    // "Script" is the scene's own instance (made when first named); "Script#n" the n-th live copy (from 1).
+    // "Script" is the scene's own instance (made when first named); "Script#n" the n-th live copy (from 1);
+    // "Script.field[i].field" a script the scene holds in a field (slots, rows, entries).
     static MonoBehaviour Script(string spec)
     {
+        int dot = spec.LastIndexOf('.');
+        if (dot > 0)
+        {
+            var owner = Script(spec.Substring(0, dot));
+            var part = spec.Substring(dot + 1).Split('[', ']');
+            object held = Field(owner.GetType(), part[0]).GetValue(owner);
+            return (MonoBehaviour)(part.Length > 1 ? ((IList)held)[int.Parse(part[1])] : held);
+        }
         int hash = spec.IndexOf('#');
         var type = ScriptType(hash < 0 ? spec : spec.Substring(0, hash));
         if (hash < 0)
@@ -143,14 +167,19 @@ static class Program
         return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
+    static FieldInfo Field(Type type, string name)
+    {
+        FieldInfo field = null;
+        for (var t = type; field == null && t != null; t = t.BaseType)
+            field = t.GetField(name, All | BindingFlags.DeclaredOnly);
+        return field ?? throw new Exception($"no field {type.Name}.{name}");
+    }
+
     // As typing or clicking would: input fields, toggles, sliders and dropdowns fire their change events.
     static void Set(string target, string text)
     {
         var (script, name) = Member(target);
-        FieldInfo field = null;
-        for (var t = script.GetType(); field == null && t != null; t = t.BaseType)
-            field = t.GetField(name, All | BindingFlags.DeclaredOnly);
-        if (field == null) throw new Exception($"no field {script.GetType().Name}.{name}");
+        FieldInfo field = Field(script.GetType(), name);
         object value = field.IsStatic ? field.GetValue(null) : field.GetValue(script);
         // A GameObject field: whichever control it holds (an input field if none yet).
         if (value is GameObject g)
@@ -190,6 +219,7 @@ static class Program
                     TMP_Text t => t.text, Text t => t.text, TMP_InputField f => f.text,
                     Image i when i.sprite => "[sprite " + i.sprite.name + "]",
                     Image i when i.fillAmount != 1 => $"[fill {i.fillAmount:0.00}]",
+                    Image i when !i.color.Equals(new Color(1, 1, 1, 1)) => "[color " + i.color + "]",
                     Toggle t => t.isOn ? "[on]" : "[off]",
                     Slider v => $"[value {v.value:0.00}]",
                     Dropdown d when d._options.Count > 0 => d._options[d.value],
@@ -198,6 +228,7 @@ static class Program
                 if (!string.IsNullOrEmpty(s)) Console.WriteLine(path + ": " + s.Replace("\r", "").Replace("\n", "\\n"));
                 printed |= !string.IsNullOrEmpty(s);
             }
+            if (g.transform.localPosition is var at && (at.x != 0 || at.y != 0)) { Console.WriteLine(path + ": [position " + at + "]"); printed = true; }
             var turn = g.transform.localRotation.euler;
             if (turn.x != 0 || turn.y != 0 || turn.z != 0) Console.WriteLine(path + ": [rotation " + turn + "]");
             else if (!printed) Console.WriteLine(path);

@@ -184,6 +184,7 @@ namespace UnityEngine
             if (t.IsAbstract || s_filling.Contains(t)) return null;
             var c = (MonoBehaviour)Attach(new GameObject(name, owner.transform, false), t);
             Fill(c);
+            sceneSetup?.Invoke(c);
             return c;
         }
 
