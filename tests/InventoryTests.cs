@@ -19,7 +19,7 @@ public class InventoryTests
         return Regex.Split(shown, @"(?m)^(?=\w+( \(inactive\))?\n)").Where(v => v.Length > 0).ToArray();
     }
 
-    static int Slots(string view) => Regex.Matches(view, @"m_itemPanel/InventoryItemLogic\(Clone\)\n").Count;
+    static int Slots(string view) => Regex.Matches(view, @"m_itemPanel/InventoryItemLogic\(Clone\)(: \[position [^\]]*\])?\n").Count;
 
     [Fact]
     public void InventoryShowsTheItemsInSlotsAndFiltersByType()
