@@ -36,6 +36,8 @@ static class Program
         if (script is SocialButtonLogic social) social.m_allianceCanvas = Runtime.Singleton(typeof(AlliancesLogic)).gameObject;
         if (script is CouncilBuildingLogic council) council.m_council = Runtime.Singleton(typeof(AlliancesLogic)).gameObject;
         if (script is AlliancesLogic alliances) alliances.m_userAlliancePanel = Runtime.Singleton(typeof(UserAllianceLogic)).gameObject;
+        // The ship designer's hull information panels open on demand.
+        if (script is ShipPanelLogic hulls) foreach (var panel in hulls.m_shipInformationPanels) panel.SetActive(false);
         if (script is AssemblyLinePanelLogic a)
             for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++) a.m_shipsBeingBuiltPanel[i].m_index = i;
     }
@@ -193,7 +195,7 @@ static class Program
                 string s = c switch
                 {
                     TMP_Text t => t.text, Text t => t.text, TMP_InputField f => f.text,
-                    Image i when i.sprite => "[sprite " + i.sprite.name + "]",
+                    Image i when i.sprite => "[sprite " + i.sprite.name + "]" + (i.color.a < 1 ? $" [alpha {i.color.a:0.00}]" : ""),
                     Image i when i.fillAmount != 1 => $"[fill {i.fillAmount:0.00}]",
                     Toggle t => t.isOn ? "[on]" : "[off]",
                     Slider v => $"[value {v.value:0.00}]",
