@@ -114,9 +114,8 @@ public class AssemblyLinePanelLogic : MonoBehaviour
             return;
         }
 
-        // The flag is cleared before dequeuing, so only one queued update is handled per frame.
-        // Any further entries wait until another AddAsyncUpdate sets the flag again.
-        m_readyForAsyncUpdate = false;
+        // One queued update is handled per frame; the flag stays set while more are waiting.
+        m_readyForAsyncUpdate = m_asyncUpdatesQueue.Count > 1;
   
         // The queued entry's "ship_designs" value is round-tripped through JSON to turn whatever
         // object type it holds into a plain string-keyed dictionary. The entry must contain that
@@ -261,6 +260,10 @@ public class AssemblyLinePanelLogic : MonoBehaviour
 
     public void SetDesignPanelInformation(int designPanelIndex)
     {
+        // The slot's labels are made anew on each call, so those of the design shown before go.
+        foreach (Transform label in m_designInformationPanels[designPanelIndex].transform)
+            Destroy(label.gameObject);
+
         // Invalid information
         if(designPanelIndex < 0 || m_page*5+designPanelIndex >= m_listOfDesigns.Count)
         {
@@ -280,8 +283,6 @@ public class AssemblyLinePanelLogic : MonoBehaviour
         int spaceSizeY = 30;
         int counter = 0; 
 
-        // Each call adds new text objects under the panel and never removes the old ones. Calling
-        // this twice for the same slot stacks a second set of labels over the first.
         GameObject shipDesignName = Instantiate(m_designInformationPanelText, m_designInformationPanels[designPanelIndex].transform);
         shipDesignName.GetComponent<TMP_Text>().text = m_listOfDesigns[index].GetShipDesignName();
         shipDesignName.transform.localPosition = new Vector3(0, startY-spaceSizeY*counter++, 0);
@@ -535,8 +536,8 @@ public class AssemblyLinePanelLogic : MonoBehaviour
         {
             Debug.Log(JsonConvert.SerializeObject(designEntry.Value));
             AssemblyLineDesignInformationLogic assemblyLineDesignInfo = new AssemblyLineDesignInformationLogic(JsonConvert.DeserializeObject<Dictionary<string, System.Object>>(JsonConvert.SerializeObject(designEntry.Value)));
-            // Designs are appended to the list and the list is never cleared. Each call adds every
-            // received design again after the ones already held.
+            // Designs are appended after the ones already held: a pushed design adds to the list,
+            // while GetDesigns empties it first, so a reload replaces it.
             m_listOfDesigns.Add(assemblyLineDesignInfo);
         }
         SetDesignButtons();
@@ -552,6 +553,7 @@ public class AssemblyLinePanelLogic : MonoBehaviour
         if(returnBuffer != "-1")
         {
             Dictionary<string, System.Object> shipDesignsDictionary = JsonConvert.DeserializeObject<Dictionary<string, System.Object>>(returnBuffer); 
+            m_listOfDesigns.Clear();
             ParseDesigns(shipDesignsDictionary);
         }
     }
@@ -607,8 +609,7 @@ public class AssemblyLinePanelLogic : MonoBehaviour
         string returnBuffer =  NetworkingLogic.SendAndReceiveData(data);
         if(returnBuffer != "-1")
         {   
-            // GetDesigns runs ParseDesigns, which appends to m_listOfDesigns rather than replacing
-            // it. The count checked below includes the designs loaded before.
+            // GetDesigns replaces m_listOfDesigns with the designs still enabled.
             GetDesigns();
 
             // Updating the information 

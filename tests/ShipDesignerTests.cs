@@ -96,6 +96,7 @@ public class ShipDesignerTests
             set DesignLogic.m_designNameInputField Gunboat
             call DesignLogic.ChangeDesignName
             call DesignLogic.OnAddDesignButtonClick
+            call AssemblyLineLogic.OnEnterAssemblyLineClick
             frames 5
             show DesignLogic
             show AssemblyLinePanelLogic

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the ship designer's part (what the player may fit, the designs).
+// Stand-in for the game's server: the ship designer and the assembly line (designs, ship builds, built ships).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,9 +8,16 @@ sealed partial class Game
 {
     const int AsyncShipDesigns = 4;
     static readonly string[] s_partCatalogues = { "ships", "weapons", "defenses", "passive_additions" };
+    /// <summary>What get/ships gives of a design, beside number_of_ships.</summary>
+    static readonly string[] s_builtShipKeys = { "ship_design_name", "ship_name", "ship_id", "weapons", "defenses", "passive_additions", "total_attack", "total_shields", "total_integrity" };
 
     /// <summary>world "ship_designs": each design's parts by name, {"&lt;addition_id&gt;":count}, the hull's among them.</summary>
     static JObject Designs(Account me) => (JObject)me.World["ship_designs"];
+
+    static JArray DisabledDesigns(Account me) => (JArray)me.World["disabled_ship_designs"];
+
+    /// <summary>world "ship_builds": the builds under way, each with the time its last ship is done.</summary>
+    static JArray Builds(Account me) => (JArray)me.World["ship_builds"];
 
     /// <summary>The catalogue ("ships", "weapons", ...) that holds this key, or null.</summary>
     string CatalogueOf(string key) => s_partCatalogues.FirstOrDefault(c => m_catalogues[c][key] != null);
@@ -41,6 +48,10 @@ sealed partial class Game
             design[CatalogueOf(part.Name)][part.Name] = new JObject { ["number_of_additions"] = part.Value, ["name"] = m_catalogues[CatalogueOf(part.Name)][part.Name]["name"] };
         return design;
     }
+
+    /// <summary>The player's enabled design by this name, or null.</summary>
+    JObject EnabledDesign(Account me, string name) =>
+        Designs(me)[name] is JObject parts && !DisabledDesigns(me).Any(d => (string)d == name) ? Design(name, parts) : null;
 
     [Handles("get/user_ship_types", "get/user_weapon_types", "get/user_defense_types", "get/user_passive_types")]
     string GetUserTypes(Account me, Dictionary<string, string> request)
@@ -81,5 +92,108 @@ sealed partial class Game
 
     [Handles("get/designs")]
     string GetDesigns(Account me, Dictionary<string, string> request) =>
-        new JObject(Designs(me).Properties().Select(p => new JProperty(p.Name, Design(p.Name, (JObject)p.Value)))).ToString(Newtonsoft.Json.Formatting.None);
+        new JObject(Designs(me).Properties().Select(p => EnabledDesign(me, p.Name)).Where(d => d != null)
+            .Select(d => new JProperty((string)d["ship_design_name"], d))).ToString(Newtonsoft.Json.Formatting.None);
+
+    [Handles("cancel/disable_ship_design")]
+    string DisableShipDesign(Account me, Dictionary<string, string> request)
+    {
+        if (EnabledDesign(me, Field(request, "ship_design_name")) == null)
+            return "-1";
+        DisabledDesigns(me).Add(Field(request, "ship_design_name"));
+        return "1";
+    }
+
+    /// <summary>Refused (-1) when the design is not enabled or the player cannot pay for that many; else the ships queue as one build.</summary>
+    [Handles("create_ships")]
+    string CreateShips(Account me, Dictionary<string, string> request)
+    {
+        JObject design = EnabledDesign(me, Field(request, "ship_design_name"));
+        if (design == null || !int.TryParse(Field(request, "number_of_ships"), out int count) || count < 1)
+            return "-1";
+        JToken cost = design["resources_per_ship"];
+        if (!Pay(me, count * (long)cost["ore"], count * (long)cost["dark_matter"], count * (long)cost["prenium"]))
+            return "-1";
+        var build = new JObject
+        {
+            ["ship_build_index"] = Builds(me).Select(b => (int)b["ship_build_index"] + 1).DefaultIfEmpty(0).Max(),
+            ["name_of_design"] = design["ship_design_name"], ["ship_id"] = design["ship_id"], ["total_ships_remaining"] = count,
+            ["time_per_ship"] = design["time_per_ship"], ["end_of_upgrade_time"] = Now + count * (long)design["time_per_ship"],
+        };
+        Builds(me).Add(build);
+        FinishNextShip(me, build);
+        return ResourcesReply(me);
+    }
+
+    /// <summary>
+    /// The build's next ship joins the player's ships (world "ships", by design, as get/ships gives
+    /// them) when its time comes; a cancel or speed-up in between makes this one do nothing.
+    /// </summary>
+    void FinishNextShip(Account me, JObject build)
+    {
+        long end = (long)build["end_of_upgrade_time"];
+        After(end - ((long)build["total_ships_remaining"] - 1) * (long)build["time_per_ship"] - Now, () =>
+        {
+            if (build.Parent == null || (long)build["end_of_upgrade_time"] != end)
+                return;
+            string name = (string)build["name_of_design"];
+            var ships = (JObject)me.World["ships"];
+            if (ships[name] == null)
+            {
+                JObject design = Design(name, (JObject)Designs(me)[name]);
+                ships[name] = new JObject(s_builtShipKeys.Select(k => new JProperty(k, design[k]))) { ["number_of_ships"] = 0 };
+            }
+            ships[name]["number_of_ships"] = (int)ships[name]["number_of_ships"] + 1;
+            build["total_ships_remaining"] = (int)build["total_ships_remaining"] - 1;
+            if ((int)build["total_ships_remaining"] == 0)
+                build.Remove();
+            else
+                FinishNextShip(me, build);
+        });
+    }
+
+    [Handles("get/ships")]
+    string GetShips(Account me, Dictionary<string, string> request) => me.World["ships"].ToString(Newtonsoft.Json.Formatting.None);
+
+    /// <summary>A build as get/ship_building_times lists it.</summary>
+    static JObject BuildingTime(JObject build) => new JObject
+    {
+        ["ship_build_index"] = build["ship_build_index"], ["time_remaining"] = Math.Max(0, (long)build["end_of_upgrade_time"] - Now),
+        ["end_of_upgrade_time"] = build["end_of_upgrade_time"], ["name_of_design"] = build["name_of_design"],
+        ["total_ships_remaining"] = build["total_ships_remaining"], ["ship_id"] = build["ship_id"],
+    };
+
+    static JObject Build(Account me, Dictionary<string, string> request) =>
+        Builds(me).Cast<JObject>().FirstOrDefault(b => (string)b["ship_build_index"] == Field(request, "ship_build_index"));
+
+    [Handles("get/ship_building_times")]
+    string GetShipBuildingTimes(Account me, Dictionary<string, string> request) =>
+        new JArray(Builds(me).Cast<JObject>().Select(BuildingTime)).ToString(Newtonsoft.Json.Formatting.None);
+
+    /// <summary>The unbuilt ships' cost comes back.</summary>
+    [Handles("cancel/ship_build")]
+    string CancelShipBuild(Account me, Dictionary<string, string> request)
+    {
+        JObject build = Build(me, request);
+        if (build == null)
+            return "-1";
+        int count = (int)build["total_ships_remaining"];
+        JToken cost = Design((string)build["name_of_design"], (JObject)Designs(me)[(string)build["name_of_design"]])["resources_per_ship"];
+        Refund(me, count * (long)cost["ore"], count * (long)cost["dark_matter"], count * (long)cost["prenium"]);
+        build.Remove();
+        return ResourcesReply(me);
+    }
+
+    /// <summary>Prenium for time, as world.json "ship_build_speed_up" says: the build's remaining ships are all done that much sooner.</summary>
+    [Handles("decrease/ship_build_time")]
+    string DecreaseShipBuildTime(Account me, Dictionary<string, string> request)
+    {
+        JObject build = Build(me, request);
+        JToken speedUp = m_catalogues["ship_build_speed_up"];
+        if (build == null || (long)build["end_of_upgrade_time"] <= Now || !Pay(me, 0, 0, (long)speedUp["prenium"]))
+            return "-1";
+        build["end_of_upgrade_time"] = Math.Max(Now, (long)build["end_of_upgrade_time"] - (long)speedUp["seconds"]);
+        FinishNextShip(me, build);
+        return new JObject { ["resources"] = Resources(me), ["ship_building_time"] = BuildingTime(build) }.ToString(Newtonsoft.Json.Formatting.None);
+    }
 }

@@ -38,8 +38,18 @@ static class Program
         if (script is AlliancesLogic alliances) alliances.m_userAlliancePanel = Runtime.Singleton(typeof(UserAllianceLogic)).gameObject;
         // The ship designer's hull information panels open on demand.
         if (script is ShipPanelLogic hulls) foreach (var panel in hulls.m_shipInformationPanels) panel.SetActive(false);
+        // The assembly line opens from its building's "enter"; its rows are always there, each with its cancel confirmation hidden.
+        if (script is AssemblyLineLogic line) line.m_assemblyLine = Runtime.Singleton(typeof(AssemblyLinePanelLogic)).gameObject;
         if (script is AssemblyLinePanelLogic a)
-            for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++) a.m_shipsBeingBuiltPanel[i].m_index = i;
+        {
+            a.gameObject.SetActive(false);
+            for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++)
+            {
+                a.m_shipsBeingBuiltPanel[i].m_index = i;
+                a.m_shipsBeingBuiltPanel[i].gameObject.SetActive(true);
+                a.m_shipsBeingBuiltPanel[i].m_cancelShipBuildPanel.SetActive(false);
+            }
+        }
     }
 
     static void Main()
@@ -98,8 +108,16 @@ static class Program
     }
 
     // "Script" is the scene's own instance (made when first named); "Script#n" the n-th live copy (from 1).
+    // "Script.field[i]" is the i-th element of a script's array (rows and slots the scene holds).
     static MonoBehaviour Script(string spec)
     {
+        int dot = spec.IndexOf('.');
+        if (dot > 0)
+        {
+            var owner = Script(spec.Substring(0, dot));
+            var element = spec.Substring(dot + 1).Split('[', ']');
+            return (MonoBehaviour)((Array)owner.GetType().GetField(element[0]).GetValue(owner)).GetValue(int.Parse(element[1]));
+        }
         int hash = spec.IndexOf('#');
         var type = ScriptType(hash < 0 ? spec : spec.Substring(0, hash));
         if (hash < 0)
