@@ -55,8 +55,20 @@ static class Program
         // Its processor slots are shown.
         if (script is CaptainEnhancementsLogic ce)
             foreach (var slot in ce.m_redProcessors.Concat(ce.m_blueProcessors).Concat(ce.m_greenProcessors)) slot.gameObject.SetActive(true);
+        // The ship designer's hull information panels open on demand.
+        if (script is ShipPanelLogic hulls) foreach (var panel in hulls.m_shipInformationPanels) panel.SetActive(false);
+        // The assembly line opens from its building's "enter"; its rows are always there, each with its cancel confirmation hidden.
+        if (script is AssemblyLineLogic line) line.m_assemblyLine = Runtime.Singleton(typeof(AssemblyLinePanelLogic)).gameObject;
         if (script is AssemblyLinePanelLogic a)
-            for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++) a.m_shipsBeingBuiltPanel[i].m_index = i;
+        {
+            a.gameObject.SetActive(false);
+            for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++)
+            {
+                a.m_shipsBeingBuiltPanel[i].m_index = i;
+                a.m_shipsBeingBuiltPanel[i].gameObject.SetActive(true);
+                a.m_shipsBeingBuiltPanel[i].m_cancelShipBuildPanel.SetActive(false);
+            }
+        }
         // A building's panels stay closed until opened; the ground base is 2000 by 1000; the new
         // building's square is the object it places; each building type in the new-building panel
         // has its own entry and cost popup.
