@@ -87,6 +87,8 @@ public class GalacticShopLogic : MonoBehaviour
         m_currentPage = 0;
         m_currentShopType = ShopItemTypeEnum.All;
 
+        // The last visit's cards go, or they would stay beside the new page.
+        ICommonFunctions.ClearChildren(m_shopItemsPanel.transform);
         GetShopItems();
         // Shows the first page of the All list. At this point only the new items exist and all of
         // them start inactive.

@@ -29,7 +29,8 @@ public class InventoryItemLogic : ItemLogic
          ItemTypeEnum.ITEM_TYPE_FIGHTER,
          ItemTypeEnum.ITEM_TYPE_BOMBER,
          ItemTypeEnum.ITEM_TYPE_DESTROYER,
-         ItemTypeEnum.ITEM_TYPE_CRUISER
+         ItemTypeEnum.ITEM_TYPE_CRUISER,
+         ItemTypeEnum.ShipBlueprint, ItemTypeEnum.WeaponBlueprint, ItemTypeEnum.DefenseBlueprint, ItemTypeEnum.Passive, ItemTypeEnum.CaptainItem
     };
 
     InventoryLogic m_inventoryLogic;

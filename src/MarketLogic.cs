@@ -156,8 +156,8 @@ public class MarketLogic : MonoBehaviour, ICommonFunctions {
                 marketItemLogic.gameObject.SetActive(false);
             }
 
-            // Don't show the items if the user is selling
-            if (playerSelling && marketItemLogic.GetUserName() == m_username) {
+            // In cancel mode only the player's own listings are shown
+            if (playerSelling && marketItemLogic.GetUserName() != m_username) {
                 marketItemLogic.gameObject.SetActive(false);
             }
         }

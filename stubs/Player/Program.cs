@@ -55,6 +55,11 @@ static class Program
         // Its processor slots are shown.
         if (script is CaptainEnhancementsLogic ce)
             foreach (var slot in ce.m_redProcessors.Concat(ce.m_blueProcessors).Concat(ce.m_greenProcessors)) slot.gameObject.SetActive(true);
+        // The market and the shop open from the social panel, the market from its building too; its filters start on.
+        if (script is MarketLogic || script is GalacticShopLogic) script.gameObject.SetActive(false);
+        if (script is SocialButtonLogic sb) (sb.m_marketCanvas, sb.m_shopPanel) = (Runtime.Singleton(typeof(MarketLogic)).gameObject, Runtime.Singleton(typeof(GalacticShopLogic)).gameObject);
+        if (script is MarketBuildingLogic mb) mb.m_market = Runtime.Singleton(typeof(MarketLogic)).gameObject;
+        if (script is MarketLogic ml) foreach (var t in new[] { ml.m_allItemsToggle, ml.m_shipBpsToggle, ml.m_weaponsToggle, ml.m_defenseToggle, ml.m_passiveToggle, ml.m_captainsToggle }) t.isOn = true;
         if (script is AssemblyLinePanelLogic a)
             for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++) a.m_shipsBeingBuiltPanel[i].m_index = i;
         // A building's panels stay closed until opened; the ground base is 2000 by 1000; the new
