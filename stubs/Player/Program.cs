@@ -34,7 +34,8 @@ static class Program
         // So are the alliance screens; the alliance screen opens from the social panel and the council, the own-alliance panel from it.
         if (script is AlliancesLogic || script is UserAllianceLogic) script.gameObject.SetActive(false);
         if (script is SocialButtonLogic social)
-            (social.m_allianceCanvas, social.m_navalAcademyCanvas) = (Runtime.Singleton(typeof(AlliancesLogic)).gameObject, Runtime.Singleton(typeof(NavalAcademyLogic)).gameObject);
+            (social.m_allianceCanvas, social.m_navalAcademyCanvas, social.m_marketCanvas, social.m_shopPanel) = (Runtime.Singleton(typeof(AlliancesLogic)).gameObject,
+                Runtime.Singleton(typeof(NavalAcademyLogic)).gameObject, Runtime.Singleton(typeof(MarketLogic)).gameObject, Runtime.Singleton(typeof(GalacticShopLogic)).gameObject);
         if (script is CouncilBuildingLogic council) council.m_council = Runtime.Singleton(typeof(AlliancesLogic)).gameObject;
         if (script is AlliancesLogic alliances) alliances.m_userAlliancePanel = Runtime.Singleton(typeof(UserAllianceLogic)).gameObject;
         // So is the inventory screen, on the social panel's inventory canvas: it fills itself when
@@ -59,6 +60,10 @@ static class Program
         if (script is ShipPanelLogic hulls) foreach (var panel in hulls.m_shipInformationPanels) panel.SetActive(false);
         // The assembly line opens from its building's "enter"; its rows are always there, each with its cancel confirmation hidden.
         if (script is AssemblyLineLogic line) line.m_assemblyLine = Runtime.Singleton(typeof(AssemblyLinePanelLogic)).gameObject;
+        // The market and the shop open from the social panel, the market from its building too; its filters start on.
+        if (script is MarketLogic || script is GalacticShopLogic) script.gameObject.SetActive(false);
+        if (script is MarketBuildingLogic mb) mb.m_market = Runtime.Singleton(typeof(MarketLogic)).gameObject;
+        if (script is MarketLogic ml) foreach (var t in new[] { ml.m_allItemsToggle, ml.m_shipBpsToggle, ml.m_weaponsToggle, ml.m_defenseToggle, ml.m_passiveToggle, ml.m_captainsToggle }) t.isOn = true;
         if (script is AssemblyLinePanelLogic a)
         {
             a.gameObject.SetActive(false);
