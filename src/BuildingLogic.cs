@@ -128,6 +128,11 @@ public abstract class BuildingLogic : MonoBehaviour
 
     public abstract void UpdateMove();
 
+    /// <summary>
+    /// The bounding boxes of the buildings on this building's own base.
+    /// </summary>
+    protected virtual Dictionary<int, List<float>> UnsafeAreas => GroundBaseLogic.m_unsafeAreas;
+
     public void SetBaseBuildingInformation(MoveBuildingPanelLogic movePanel, Dictionary<String, System.Object> buildingData, ResourcesLogic resources, UpgradesLogic upgrades)
     {
         m_movePanel = movePanel;
@@ -231,7 +236,7 @@ public abstract class BuildingLogic : MonoBehaviour
         float width = GetComponent<Image>().GetComponent<RectTransform>().sizeDelta.x / 2;
         float height = GetComponent<Image>().GetComponent<RectTransform>().sizeDelta.y / 2;
 
-        foreach (KeyValuePair<int, List<float>> pair in GroundBaseLogic.m_unsafeAreas)
+        foreach (KeyValuePair<int, List<float>> pair in UnsafeAreas)
         {
             if (pair.Key == m_buildingId)
             {
@@ -347,7 +352,7 @@ public abstract class BuildingLogic : MonoBehaviour
 
                 // Updates the stored unsafe area under the move panel's current id so later
                 // overlap checks see the new spot.
-                GroundBaseLogic.m_unsafeAreas[m_movePanel.GetMoveBuildingId()] = new List<float>() { leftBound, bottomBound, rightBound, topBound };
+                UnsafeAreas[m_movePanel.GetMoveBuildingId()] = new List<float>() { leftBound, bottomBound, rightBound, topBound };
             }
             else
             {

@@ -13,6 +13,9 @@ public class BuildingUpgradeItemLogic : MonoBehaviour
 {
     private GroundBaseLogic m_groundBaseLogic;
 
+    // The port base (set in the scene), whose map holds the port's building ids.
+    public GridPanelLogic m_portBaseLogic;
+
     private int m_upgradeKey;
     private double m_upgradeEndTime;
     private int m_totalUpgradeTime;
@@ -38,7 +41,7 @@ public class BuildingUpgradeItemLogic : MonoBehaviour
         // stops its Update calls.
         if (secondsRemaining < 0)
         {
-            BuildingLogic buildingLogic = m_groundBaseLogic.GetBuildingIdToLogicMap()[m_upgradeKey];
+            BuildingLogic buildingLogic = GetBuildingInUpgrade();
             Color temp = buildingLogic.m_buildingImage.color;
             buildingLogic.m_buildingImage.color = new Color(temp.r, temp.g, temp.b, 1);
             gameObject.SetActive(false);
@@ -47,6 +50,14 @@ public class BuildingUpgradeItemLogic : MonoBehaviour
         TimeSpan t = TimeSpan.FromSeconds(secondsRemaining);
         String formattedTime = t.ToString(@"dd\:hh\:mm\:ss");
         m_timeRemainingText.text = formattedTime;
+    }
+
+    /// <summary>
+    /// The building in upgrade, from the map of the base that holds its id.
+    /// </summary>
+    BuildingLogic GetBuildingInUpgrade()
+    {
+        return m_groundBaseLogic.GetBuildingIdToLogicMap().GetValueOrDefault(m_upgradeKey) ?? m_portBaseLogic.GetBuildingIdToLogicMap()[m_upgradeKey];
     }
 
     public void InitBuildingUpgradeItem(int key, Dictionary<string, string> upgradeDetailsDictionary, GroundBaseLogic groundBaseLogic)
@@ -98,7 +109,7 @@ public class BuildingUpgradeItemLogic : MonoBehaviour
         if (received_upgrade_dictionary.Count > 0)
         {
             var level = int.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(received_upgrade_dictionary["level"]));
-            BuildingLogic buildingLogic = m_groundBaseLogic.GetBuildingIdToLogicMap()[m_upgradeKey];
+            BuildingLogic buildingLogic = GetBuildingInUpgrade();
             // Level 0 means the building was new and never built, so it is hidden. Otherwise it
             // goes back to full opacity.
             if (level == 0)

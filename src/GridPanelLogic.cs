@@ -97,10 +97,13 @@ public class GridPanelLogic : MonoBehaviour, ICommonFunctions
         m_xClicks = 0;
         m_yClicks = 0;
         CreateGrid();
+        // Buildings are loaded before the map goes to the move panel, as on the ground base.
+        GetBuildings();
 
         // The move panel gets the same dictionary instance, so later changes to it are visible
         // there too.
         m_moveBuildingPanel.AddSpaceBaseBuildingIdToLogicMap(m_buildingIdToLogicDictionary);
+        m_newportBaseBuildingLogic.SetNewBuildingBaseInformation(m_moveBuildingPanel, this, m_resourcesLogic, m_upgradesLogic);
 
         // Actual loading of coordinates on login.
         m_fleets = new Dictionary<int, PortBaseFleetLogic>();
@@ -210,6 +213,10 @@ public class GridPanelLogic : MonoBehaviour, ICommonFunctions
         // Update types not listed here are dequeued and dropped.
         switch (updateType)
         {
+            // A port building that was built or upgraded.
+            case BackgroundLogic.PortBaseAsyncUpdatesEnum.NewBuilding:
+                SetBuilding(JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(updatesDictionary["building_data"])));
+                break;
             case BackgroundLogic.PortBaseAsyncUpdatesEnum.NewMission:
                 m_portLogic.MaxMissionAsyncUpdate(updatesDictionary);
                 break;
@@ -429,6 +436,8 @@ public class GridPanelLogic : MonoBehaviour, ICommonFunctions
 
         ((PortBaseBuildingLogic)m_buildingIdToLogicDictionary[buildingId]).SetGroundBaseBuildingInformation(this);
         m_buildingIdToLogicDictionary[buildingId].SetDerivedBuildingInformation(buildingData);
+        // A defence's slot stays hidden until a building stands in it.
+        m_buildingIdToLogicDictionary[buildingId].gameObject.SetActive(true);
 
         // TryAdd keeps the first box; a building that is fetched again does not refresh its unsafe
         // area.

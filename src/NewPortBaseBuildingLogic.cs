@@ -124,9 +124,9 @@ public class NewPortBaseBuildingLogic : PortBaseBuildingLogic
 
         int newBuildingId = -1;
         Dictionary<int, BuildingLogic> buildingIdToLogicMap = m_portBaseLogic.GetBuildingIdToLogicMap();
-        // Each type owns a block of 20 ids; type 5 searches from id 100 up to 100 plus that type's
-        // maximum count.
-        int buildingIdOffset = 20 * ((ushort)m_selectedBuildingType);
+        // Each type's ids start at its first id in the port's map (GridPanelLogic.Initialize):
+        // hedgehogs search from 110 and sentry towers from 150, up to that type's maximum count.
+        int buildingIdOffset = m_selectedBuildingType == BuildingLogic.BuildingType.Hedgehog ? 110 : 150;
         for(int i=buildingIdOffset; i < buildingIdOffset + NewBuildingPanelLogic.s_buildingTypeToMaxNumberOfBuildings[m_selectedBuildingType]; ++i)
         {
             // Every id in the range must already be in the map, or the indexer throws
@@ -143,6 +143,8 @@ public class NewPortBaseBuildingLogic : PortBaseBuildingLogic
 
     public void SetNewBuildingBaseInformation(MoveBuildingPanelLogic movePanel, GridPanelLogic portBaseLogic, ResourcesLogic resources, UpgradesLogic upgrades)
     {
+        // The placeholder's key in the port's map.
+        m_buildingId = 255;
         m_movePanel = movePanel;
         m_portBaseLogic = portBaseLogic;
         m_resourcesLogic = resources;

@@ -10,6 +10,8 @@ public class PortBaseBuildingLogic : BuildingLogic
     // These variables are the assigned by the GridPanelLogic class.
     protected GridPanelLogic m_portBaseLogic;
 
+    protected override Dictionary<int, List<float>> UnsafeAreas => GridPanelLogic.m_unsafeAreas;
+
     // Description: Specified as Ground Base to allow for future expansion towards space base buildings.
     // This function is called by the GridPanelLogic script and prepares the building for future events.
     public void SetGroundBaseBuildingInformation(GridPanelLogic portBaseLogic)

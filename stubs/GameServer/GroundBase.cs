@@ -119,8 +119,8 @@ sealed partial class Game
     }
 
     /// <summary>
-    /// At the upgrade's end the level rises and the record is pushed, unless it was cancelled or
-    /// moved meanwhile (a speed-up schedules its own end).
+    /// At the upgrade's end the level rises and the record is pushed (a port building's to the
+    /// port base), unless it was cancelled or moved meanwhile (a speed-up schedules its own end).
     /// </summary>
     void FinishUpgradeAtItsEnd(Account me, string id) => After((long)Buildings(me)[id]["upgrade_end_time"] - Now, () =>
     {
@@ -131,7 +131,10 @@ sealed partial class Game
         building["level"] = (int)building["level"] + 1;
         building.Remove("upgrade_end_time");
         building.Remove("total_upgrade_time");
-        Push(me, new JObject { ["async_update_type"] = AsyncGroundBase, ["building_data"] = Record(me, id) });
+        var push = new JObject { ["async_update_type"] = AsyncGroundBase, ["building_data"] = Record(me, id) };
+        if ((string)building["base"] == "port")
+            (push["async_update_type"], push["port_base_async_update_type"]) = (AsyncPortBase, PortBaseNewBuilding);
+        Push(me, push);
     });
 
     [Handles("get/building_upgrade_information")]

@@ -74,7 +74,10 @@ static class Program
         // has its own entry and cost popup.
         if (script is BuildingLogic bl) foreach (var panel in new[] { bl.m_panel, bl.m_informationPanel, bl.m_upgradePanel }) panel.SetActive(false);
         if (script is GroundBaseLogic gb) gb.m_parent.GetComponent<RectTransform>().sizeDelta = new Vector2(2000, 1000);
-        if (script is NewGroundBaseBuildingLogic ng) ng.m_buildingImage = ng.GetComponent<Image>();
+        if (script is NewGroundBaseBuildingLogic || script is NewPortBaseBuildingLogic) ((BuildingLogic)script).m_buildingImage = script.GetComponent<Image>();
+        // The view buttons switch between the game's ground base, port base and galaxy.
+        if (script is ButtonsLogic views && Runtime.singletons.GetValueOrDefault(typeof(GroundBaseLogic)) is GroundBaseLogic ground)
+            (views.m_groundBase, views.m_spaceBase, views.m_galaxy) = (ground.gameObject, Runtime.Singleton(typeof(GridPanelLogic)).gameObject, Runtime.Singleton(typeof(GalaxyPanelLogic)).gameObject);
         NewBuildingSelectionPanelLogic Own(NewBuildingSelectionPanelLogic entry)
         {
             entry = UnityEngine.Object.Instantiate(entry);
