@@ -149,6 +149,9 @@ public class FleetDesignerPanel : MonoBehaviour {
     }
 
     public void OnCloseFleetDesignerClick() {
+        // Closing leaves edit mode, so the designer opens next on a new fleet.
+        m_fleetToEdit = "";
+        m_portBaseFleetToEdit = -1;
         m_fleetDesignerPanel.SetActive(false);
     }
 
@@ -244,7 +247,7 @@ public class FleetDesignerPanel : MonoBehaviour {
         m_captainImages[captainImageIndex].transform.Find("FleetCaptainBorderImage").GetComponent<UnityEngine.UI.Image>().color = new Color(1, 1, 1, 1);
 
         // Slots past the end of the captain list are hidden, not left showing an old face.
-        if (m_currentCaptainPage * m_captainImages.Length + index >= m_captainList.Count) {
+        if (index >= m_captainList.Count) {
             captainImageTransform.gameObject.SetActive(false);
 
             return;
@@ -275,7 +278,8 @@ public class FleetDesignerPanel : MonoBehaviour {
     }
 
     public void OnNextCaptainPageClick() {
-        if (m_currentCaptainPage * m_captainImages.Length > m_captainImages.Length - 1) {
+        // Stops when the next page would start past the last captain.
+        if ((m_currentCaptainPage + 1) * m_captainImages.Length >= m_captainList.Count) {
             return;
         }
 

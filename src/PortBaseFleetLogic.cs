@@ -53,8 +53,12 @@ public class PortBaseFleetLogic : FleetLogic
         FleetDesignerPanel fleetDesignerPanel, MoveFleetPanelLogic movePanel, ResourcesLogic resourcesLogic)
     {
         // Post-increment on the shared static counter, so every instance created in this session
-        // gets a distinct id and the first one is 0.
-        this.m_id = PortBaseFleetLogic.s_portBaseFleetId++;
+        // gets a distinct id and the first one is 0. A fleet set up again (an edit) keeps its id,
+        // the key the base holds it under.
+        if (this.m_portBaseGridPanelLogic == null)
+        {
+            this.m_id = PortBaseFleetLogic.s_portBaseFleetId++;
+        }
 
         // Fleet movement variables //
         this.m_portBaseGridPanelLogic = gridPanelLogic;
@@ -73,8 +77,7 @@ public class PortBaseFleetLogic : FleetLogic
         this.m_direction = (string)value["direction"];
 
         // Variables specific only this class //
-        this.m_coordinates.Add(int.Parse(temp["x"]));
-        this.m_coordinates.Add(int.Parse(temp["y"]));
+        this.m_coordinates = new List<int> { int.Parse(temp["x"]), int.Parse(temp["y"]) };
 
         // Misc. variables //
         this.m_isClicked = false; // Created as non-clicked
@@ -284,7 +287,7 @@ public class PortBaseFleetLogic : FleetLogic
         this.m_resourcesLogic.UpdateResourcesNoTCPCall(receivedData);
         if (receivedData != "-1")
         {
-            this.m_initialDarkMatter = Int32.Parse(this.m_resourcesLogic.m_darkMatterText.text);
+            this.m_initialDarkMatter = this.m_darkMatter;
             this.SetMaxDarkMatter();
             this.m_fleetDarkMatterText.text = this.m_darkMatter.ToString();
         }

@@ -58,8 +58,7 @@ public class AssemblyLineTests
             call AssemblyLinePanelLogic.m_shipsBeingBuiltPanel[0].DecreaseShipBuildTime
             call AssemblyLinePanelLogic.m_shipsBeingBuiltPanel[0].DecreaseShipBuildTime
             frames 10
-            # as opening the fleet designer does
-            call FleetDesignerPanel.ResetFleetDesigner
+            call ShipsButtonLogic.ToggleFleetDesignerCanvas
             show FleetDesignerPanel
             show AssemblyLinePanelLogic
             ");
@@ -69,7 +68,8 @@ public class AssemblyLineTests
         Assert.Contains("m_shipsBeingBuiltPanel[0]/m_designNameText: Starter\n", shown);
         Assert.Matches(@"m_shipsBeingBuiltPanel\[0\]/m_timeRemainingText: 00:00:01:1\d\n", shown);
         Assert.Contains("ResourcesLogic/m_oreText: 865\nResourcesLogic/m_darkMatterText: 465\nResourcesLogic/m_preniumText: 95\n", shown);
-        Assert.Contains("FleetDesignerPanel/m_shipsAvailablePanels[0]/ShipsAvailableText: 1\n", shown);
+        // The new player's four Starters and the one built.
+        Assert.Contains("FleetDesignerPanel/m_shipsAvailablePanels[0]/ShipsAvailableText: 5\n", shown);
         // The finished row is empty again.
         Assert.Equal(1, shown.Split("m_shipsBeingBuiltPanel[0]/m_designNameText: Starter").Length - 1);
     }

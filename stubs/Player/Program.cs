@@ -81,6 +81,19 @@ static class Program
             entry.m_resourcesRequiredToBuildPanel = UnityEngine.Object.Instantiate(entry.m_resourcesRequiredToBuildPanel);
             return entry;
         }
+        // The fleet designer is its own canvas, hidden until the ships panel or a fleet's edit opens it;
+        // it shows four captains a page and nine fleet slots in a three by three grid.
+        if (script is FleetDesignerPanel fd)
+        {
+            foreach (var extra in fd.m_captainImages.Skip(4).Concat(fd.m_fleetSlotPanels.Skip(9))) extra.SetActive(false);
+            (fd.m_fleetDesignerPanel, fd.m_captainImages, fd.m_fleetSlotPanels) = (fd.gameObject, fd.m_captainImages.Take(4).ToArray(), fd.m_fleetSlotPanels.Take(9).ToArray());
+            for (int i = 0; i < 9; i++) fd.m_fleetSlotPanels[i].transform.localPosition = new Vector3(150 * (i % 3), -150 * (i / 3), 0);
+            fd.gameObject.SetActive(false);
+        }
+        // The resources start first, as the project's script execution order would have them: the
+        // base's fleets read the player's dark matter as BackgroundLogic sets them up.
+        if (script is ResourcesLogic) { Runtime.behaviours.Remove(script); Runtime.behaviours.Insert(0, script); }
+        if (script is ShipsButtonLogic sb) sb.m_fleetDesignerCanvas = Runtime.Singleton(typeof(FleetDesignerPanel)).gameObject;
         if (script is NewBuildingPanelLogic np)
             (np.m_quarrySelectionPanel, np.m_processingPlantSelectionPanel, np.m_mineSelectionPanel, np.m_hedgehogSelectionPanel, np.m_sentryTowerSelectionPanel)
                 = (Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel));
@@ -126,6 +139,7 @@ static class Program
             case "quit": Runtime.Quit(); return 0;
             case "frames": return int.Parse(target);
             case "key": Runtime.PressKey(target); return 1;
+            case "mouse": Input._mouse = new Vector3(float.Parse(target, CultureInfo.InvariantCulture), float.Parse(rest, CultureInfo.InvariantCulture), 0); return 1;
             case "scene": PrintScene(); return 1;
             case "show": Show(Script(target)); return 1;
             case "call": Call(target, rest); return 1;
