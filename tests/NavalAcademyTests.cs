@@ -61,7 +61,7 @@ public class NavalAcademyTests
         Assert.Contains("m_captainDisplayNameText: Gamma Engineer", views[2]);
     }
 
-    // Dismissing a captain who is in a fleet (refused) is tested with fleets (issue 13): no fleet can be made yet.
+    // Dismissing a captain who is in a fleet (refused): FleetTests.DismissingACaptainInAFleetIsRefused.
 
     [Fact]
     public void ProcessorsAreEquippedOnTheChosenCaptainOnly()
