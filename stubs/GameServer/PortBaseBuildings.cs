@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 sealed partial class Game
 {
-    const int AsyncPortBase = 1, PortBaseNewBuilding = 0;
+    const int PortBaseNewBuilding = 0;
 
     /// <summary>The battle at the player's base (world "space_base_battle"), -1 while it is not under attack.</summary>
     [Handles("get/enter_space_base_battle")]
