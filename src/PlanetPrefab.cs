@@ -91,6 +91,7 @@ public class PlanetPrefab : MonoBehaviour
 
     public void OnEnterPlanetClick()
     {
+        m_galaxyPanelLogic.SetCurrentlySelectedUserId(m_userId);
         m_galaxyPanelLogic.OnEnterPlanetClick();
     }
 }

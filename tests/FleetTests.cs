@@ -13,7 +13,7 @@ public class FleetTests
     const string OpenDesigner = "call ShipsButtonLogic.ToggleFleetDesignerCanvas\n";
 
     /// <summary>The fleet designer's create or edit request: Starters by slot, range Max, target Max Attack.</summary>
-    static string Fleet(string name, string captain, params int[] starters) => JsonConvert.SerializeObject(new Dictionary<string, string>
+    internal static string Fleet(string name, string captain, params int[] starters) => JsonConvert.SerializeObject(new Dictionary<string, string>
     {
         ["fleet_name"] = name, ["captain"] = captain, ["preferred_weapon_range"] = "1", ["fleet_to_target"] = "2",
         ["slots"] = JsonConvert.SerializeObject(Enumerable.Range(0, 9).Select(i => i < starters.Length ? new[] { "Starter", starters[i].ToString() } : new[] { "None", "0" })),
@@ -24,7 +24,7 @@ public class FleetTests
     /// designer makes them), then signed in on the player for these commands; the client stays
     /// signed in for the test's checks.
     /// </summary>
-    static (string shown, Client client) Base(Action<Client> prepare, string commands)
+    internal static (string shown, Client client) Base(Action<Client> prepare, string commands)
     {
         var (email, name) = Game.NewUser();
         var client = new Client();

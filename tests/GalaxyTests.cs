@@ -1,0 +1,56 @@
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// The galaxy (issue 14): every player's planet and the suns, placed by their coordinates (500 a
+// unit), sending fleets and entering a planet.
+public class GalaxyTests
+{
+    public GalaxyTests() => Game.StartServer();
+
+    /// <summary>A second player, signed up now, and its user id: planets come in sign-up order, so PlanetPrefab#id is its planet and the next player's is #id+1.</summary>
+    static (Client client, int id) Defender()
+    {
+        var client = Client.SignUp(out _);
+        return (client, JObject.Parse(client.Send("get/all_galaxy_view_planets"))["players"].Count());
+    }
+
+    [Fact]
+    public void PlanetsAndSunsStandAtTheirCoordinatesAndTheArrowKeysPan()
+    {
+        var (defender, id) = Defender();
+        // The player's planet is the next; the two suns come after every player's planet.
+        var (shown, client) = FleetTests.Base(c => { }, $@"
+            call ButtonsLogic.OnGalaxyClick
+            show PlanetPrefab#{id + 1}
+            show PlanetPrefab#{id + 3}
+            key RightArrow
+            key UpArrow
+            show PlanetPrefab#{id + 1}
+            show PlanetPrefab#{id + 2}
+            call PlanetPrefab#{id}.OnPlanetClick
+            show PlanetPrefab#{id}
+            call PlanetPrefab#{id}.OnSendFleetsButtonClick
+            show PlanetPrefab#{id}
+            show GalaxyPanelLogic
+            ");
+        string[] views = Regex.Split(shown, @"(?m)^PlanetPrefab\(Clone\)(?=[:\n])").Skip(1).ToArray();
+        // Four planets a row from (1, 0).
+        int x = 500 * (1 + id % 4), y = 500 * (id / 4);
+        Assert.StartsWith(At(x, y), views[0]);
+        Assert.Contains("/m_panel/m_sandPlanetPrefab(Clone)\n", views[0]);
+        Assert.DoesNotContain("m_planetOptionsPanel", views[0]);
+        Assert.StartsWith(At(1500, -1000), views[1]);
+        Assert.Contains("/m_panel/m_redSunPrefab(Clone)\n", views[1]);
+        // Right and up move the map the other way.
+        Assert.StartsWith(At(x - 500, y - 500), views[2]);
+        Assert.StartsWith(At(-500, -500), views[3]);
+        Assert.Contains("PlanetPrefab(Clone)/m_planetOptionsPanel\n", views[4]);
+        Assert.DoesNotContain("m_planetOptionsPanel", views[5]);
+        Assert.Contains("GalaxyPanelLogic/m_fleetOptionsPanel\n", shown);
+        defender.Dispose();
+        client.Dispose();
+    }
+
+    static string At(int x, int y) => $": [position ({x}.00, {y}.00, 0.00)]\n";
+}
