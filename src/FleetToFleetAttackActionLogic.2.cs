@@ -9,12 +9,10 @@ using UnityEngine;
 /// </summary>
 public partial class FleetToFleetAttackActionLogic : ActionLogic
 {
-    private string m_fleetId;
     private string m_defendingFleetId;
     private SlotAttack m_attack;
     private Dictionary<int, DefendingSlot> m_defendingSlots = new Dictionary<int, DefendingSlot>();
 
-    private bool m_attackerIsAttacker;
     private bool m_defendingFleetAlive;
 
     // Buffs
@@ -49,7 +47,7 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
         string defendingFleetId = JsonConvert.SerializeObject(defendingFleetDictionary["id"]);
         m_defendingFleetId = JsonConvert.DeserializeObject<string>(defendingFleetId);
 
-        m_attackerIsAttacker = attackingFleetStatus;
+        m_isAttacker = attackingFleetStatus;
         m_defendingFleetAlive = defendingFleetAlive;
 
         bool attackingFleetMovesRemaining = Int32.Parse(attackingFleetMovesRemainingString) == 0;
@@ -124,19 +122,9 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
         return m_defendingSlots;
     }
 
-    public string GetFleetId()
-    {
-        return m_fleetId;
-    }
-
     public string GetDefendingFleetId()
     {
         return m_defendingFleetId;
-    }
-
-    public bool GetIsAttacker()
-    {
-        return m_attackerIsAttacker;
     }
 
     public bool GetDefendingFleetAlive()

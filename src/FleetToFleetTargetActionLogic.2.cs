@@ -38,8 +38,9 @@ public partial class FleetToFleetTargetActionLogic : ActionLogic
 
     /// <summary>
     /// Picks the middle occupied slot of the first defender and derives a diagonal marker offset of
-    /// movesRemaining * 75, nudged 25 units left or right for slots 1 and 2. Recurses while source
-    /// and destination are 75 or more apart on either axis.
+    /// movesRemaining * 75, nudged 25 units left or right for slots 1 and 2. When source and
+    /// destination are 75 or more apart on either axis it runs once more as a first run, which
+    /// puts the source on the destination and so ends.
     /// </summary>
     public void CoordinateGenerator(bool firstRun, Dictionary<string, PortBattleFleetLogic> defenders)
     {
@@ -106,7 +107,7 @@ public partial class FleetToFleetTargetActionLogic : ActionLogic
 
         if (Math.Abs(compoundedX) >= 75 || Math.Abs(compoundedY) >= 75)
         {
-            CoordinateGenerator(false, defenders);
+            CoordinateGenerator(true, defenders);
         }
     }
 

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 /// </summary>
 public partial class FleetToPortDefenseAttackActionLogic : ActionLogic
 {
-    private string m_fleetId;
     private string m_portDefenseId;
     private float m_maxHealth;
     private int m_totalDamage;
@@ -28,11 +27,6 @@ public partial class FleetToPortDefenseAttackActionLogic : ActionLogic
         string defendingBuildingDestroyedString = JsonConvert.SerializeObject(updatesTotalDictionary["burned"]);
         m_defendingBuildingAlive = Int32.Parse(defendingBuildingDestroyedString) != 1;
 
-    }
-
-    public string GetFleetId()
-    {
-        return m_fleetId;
     }
 
     public string GetPortDefenseId()

@@ -40,8 +40,9 @@ public partial class FleetToPortDefenseTargetActionLogic : ActionLogic
     }
 
     /// <summary>
-    /// Called with firstRun false, so the source is never replaced. If the source and first defense
-    /// are 75 or more apart, the call repeats with the same inputs.
+    /// Called with firstRun false, so the source is kept. If the source and first defense are 75 or
+    /// more apart, it runs once more as a first run, which puts the source on the defense and so
+    /// ends.
     /// </summary>
     public void CoordinateGenerator(bool firstRun, Dictionary<string, PortBattleBuildingLogic> defenders)
     {
@@ -64,7 +65,7 @@ public partial class FleetToPortDefenseTargetActionLogic : ActionLogic
 
         if (Math.Abs(compoundedX) >= 75 || Math.Abs(compoundedY) >= 75)
         {
-            CoordinateGenerator(false, defenders);
+            CoordinateGenerator(true, defenders);
         }
     }
 

@@ -537,7 +537,7 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
 
                     statsPrefab.transform.Find("UserNameText").GetComponent<TMP_Text>().text = statsList[1];
                     statsPrefab.transform.Find("AllianceNameText").GetComponent<TMP_Text>().text = statsList[2];
-                    statsPrefab.transform.Find("ShipDesignNameText").GetComponent<TMP_Text>().text = statsList[4];
+                    statsPrefab.transform.Find("ShipDesignNameText").GetComponent<TMP_Text>().text = statsList[5];
                     statsPrefab.transform.Find("ShipsKilledText").GetComponent<TMP_Text>().text = "Ships Killed: " + statsList[3];
                 }
             }

@@ -9,8 +9,6 @@ using UnityEngine;
 /// </summary>
 public partial class RouteActionLogic : ActionLogic
 {
-    private string m_fleetId;
-    private bool m_isAttacker;
     private int m_movesRemaining;
     private List<List<int>> m_moves;
 
@@ -73,16 +71,6 @@ public partial class RouteActionLogic : ActionLogic
     public int MovesRemaining()
     {
         return m_movesRemaining;
-    }
-
-    public string GetFleetId()
-    {
-        return m_fleetId;
-    }
-
-    public bool GetIsAttacker()
-    {
-        return m_isAttacker;
     }
 
     public string GetAttackingDirection()

@@ -86,6 +86,25 @@ static class Program
             entry.m_resourcesRequiredToBuildPanel = UnityEngine.Object.Instantiate(entry.m_resourcesRequiredToBuildPanel);
             return entry;
         }
+        // The battle view is the port battle panel, holding the grid, hidden until a battle opens it and
+        // leaving for the same space base; its stats panels, end-of-battle panel and stop button are hidden
+        // until shown, its nine slot panels a side and the info panel's weapon and defence panels are there.
+        if (script is PortBattlePanelLogic) script.gameObject.SetActive(false);
+        if (script is PortLogic port)
+        {
+            port.m_portBattleGridLogic.transform.SetParent(port.m_portBattle.transform);
+            (port.m_portBattleGridLogic.m_portBattle, port.m_portBattleGridLogic.m_spaceBase) = (port.m_portBattle.gameObject, port.m_spaceBase);
+        }
+        if (script is PortBattleGridLogic grid)
+        {
+            grid.m_endOfBattlePanel.SetActive(false);
+            grid.m_stopMissionButton.SetActive(false);
+            foreach (var slot in grid.m_attackingFleetSlotPanels.Take(9).Concat<MonoBehaviour>(grid.m_defendingFleetSlotPanels.Take(9))) slot.gameObject.SetActive(true);
+        }
+        if (script is PortBattleFleetLogic battleFleet) battleFleet.m_fleetStatsPanel.SetActive(false);
+        if (script is PortBattleInfoPanel info)
+            foreach (var panel in info.m_attackingFleetWeaponPrefabs.Concat<MonoBehaviour>(info.m_defendingFleetDefensePrefabs)) panel.gameObject.SetActive(true);
+        if (script is PortBattleWeaponInfoPanelLogic weapon) weapon.m_hitRatePanel.SetActive(false);
         if (script is NewBuildingPanelLogic np)
             (np.m_quarrySelectionPanel, np.m_processingPlantSelectionPanel, np.m_mineSelectionPanel, np.m_hedgehogSelectionPanel, np.m_sentryTowerSelectionPanel)
                 = (Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel));
