@@ -55,7 +55,7 @@ sealed class Battle
 /// </summary>
 sealed partial class Game
 {
-    const int AsyncPortBase = 1, PortBasePreviousFleet = 3, AsyncUserInformation = 100;
+    const int AsyncUserInformation = 100;
     static readonly string[] s_weaponTypes = { "bomb", "railgun", "beam", "missile", "drones", "beam" };
 
     readonly List<Battle> m_battles = new List<Battle>();
@@ -91,8 +91,8 @@ sealed partial class Game
         foreach (var group in battle.Fleets.Where(f => f.Owner != null).GroupBy(f => f.Owner))
         {
             foreach (BattleFleet fleet in group)
-                Fleets(group.Key)[fleet.Name]["in_use"] = 1;
-            Push(group.Key, new JObject { ["async_update_type"] = AsyncPortBase, ["port_base_async_update_type"] = PortBasePreviousFleet, ["disable_fleets"] = new JArray(group.Select(f => f.Name)) });
+                Fleet(group.Key, fleet.Name)["in_use"] = 1;
+            PushFleetChanges(group.Key, disable: group.Select(f => f.Name).ToList());
         }
         SendBattle(battle, BattleMessage(battle, new JObject()));
         After((double)BattleRules["seconds_per_round"], () => PlayRound(battle));
@@ -106,7 +106,7 @@ sealed partial class Game
     static List<(Account owner, string fleet)> FreeFleets(Account me, string fleets, int max)
     {
         var names = fleets.Split(';', StringSplitOptions.RemoveEmptyEntries).Distinct().ToList();
-        if (names.Count == 0 || names.Count > max || names.Any(n => !(Fleets(me)[n] is JObject f) || (int)f["in_use"] != 0
+        if (names.Count == 0 || names.Count > max || names.Any(n => !(Fleet(me, n) is JObject f) || (int)f["in_use"] != 0
             || !f["slots"].Any(s => s is JArray slot && (int)slot[1] > 0)))
             return null;
         return names.Select(n => (me, n)).ToList();
@@ -165,7 +165,7 @@ sealed partial class Game
 
     BattleFleet PlayerFleet(Battle battle, Account owner, string name, bool attacker, Account planet)
     {
-        JObject record = (JObject)Fleets(owner)[name];
+        JObject record = Fleet(owner, name);
         int[] cell = planet == owner ? new[] { (int)record["coordinates"]["x"], (int)record["coordinates"]["y"] } : StartCell(battle, attacker);
         var fleet = NewBattleFleet(battle, attacker, cell, owner.UserName, AllianceOf(owner));
         (fleet.Owner, fleet.Name) = (owner, name);
@@ -173,15 +173,14 @@ sealed partial class Game
         for (int i = 0; i < 9; i++)
             if (slots[i] is JArray slot && (string)slot[0] is string design && (int)slot[1] > 0)
                 fleet.Slots[i] = NewSlot(design, (JObject)Designs(owner)[design], (int)slot[1]);
-        fleet.MaxDarkMatter = (long?)record["max_dark_matter"] ?? fleet.Manned.Sum(s => s.Ships * s.DarkMatterStorage);
-        fleet.DarkMatter = (long?)record["current_dark_matter"] ?? fleet.MaxDarkMatter;
+        (fleet.DarkMatter, fleet.MaxDarkMatter) = ((long)record["dark_matter"], MaxDarkMatter(owner, record));
         return fleet;
     }
 
-    /// <summary>A mission's fleet: {"user_name","alliance_name","slots":[[design, ships], ...]} with designs from mission_designs.</summary>
+    /// <summary>A mission's fleet: {"user_name","alliance_name",["position",]"slots":[[design, ships], ...]} with designs from mission_designs.</summary>
     BattleFleet MissionFleet(Battle battle, JObject data)
     {
-        var fleet = NewBattleFleet(battle, false, StartCell(battle, false), (string)data["user_name"], (string)data["alliance_name"]);
+        var fleet = NewBattleFleet(battle, false, data["position"]?.ToObject<int[]>() ?? StartCell(battle, false), (string)data["user_name"], (string)data["alliance_name"]);
         JArray slots = (JArray)data["slots"];
         for (int i = 0; i < slots.Count; i++)
             fleet.Slots[i] = NewSlot((string)slots[i][0], (JObject)BattleRules["mission_designs"][(string)slots[i][0]], (int)slots[i][1]);
@@ -213,17 +212,22 @@ sealed partial class Game
         };
     }
 
-    /// <summary>The planet's hedgehogs and sentry towers (port buildings 110-119, 150-153) at their coordinates.</summary>
+    /// <summary>The player's free fleets with ships: a base's defenders at home, as StartBattle takes them.</summary>
+    static List<(Account owner, string fleet)> FleetsAtHome(Account me) =>
+        Fleets(me).Properties().Where(f => (int)f.Value["in_use"] == 0 && f.Value["slots"].Any(s => (int)s[1] > 0)).Select(f => (me, f.Name)).ToList();
+
+    /// <summary>The planet's hedgehogs and sentry towers (port buildings 110-119, 150-153) at the cells under their coordinates.</summary>
     IEnumerable<BattleDefence> Defences(Account planet)
     {
         JToken rules = BattleRules["port_defense"];
+        int Cell(JToken at) => Math.Clamp((int)Math.Round(((double)at + 937) / 75), 0, 23);
         foreach (JProperty building in Buildings(planet).Properties())
             if (int.Parse(building.Name) is int id && (id >= 110 && id <= 119 || id >= 150 && id <= 153))
             {
                 int level = (int)building.Value["level"];
                 yield return new BattleDefence
                 {
-                    Id = building.Name, X = (int)building.Value["coordinates"]["x"], Y = (int)building.Value["coordinates"]["y"], Level = level,
+                    Id = building.Name, X = Cell(building.Value["coordinates"]["x"]), Y = Cell(building.Value["coordinates"]["y"]), Level = level,
                     Health = level * (long)rules["health"], MaxHealth = level * (long)rules["health"], Attack = level * (long)rules["attack"], Range = (int)rules["range"],
                 };
             }
@@ -452,32 +456,18 @@ sealed partial class Game
     /// <summary>The fleet keeps the ships it has left and its dark matter and is free again; one with no ships left is gone, its captain free.</summary>
     void ReturnFleet(BattleFleet fleet)
     {
-        JObject record = (JObject)Fleets(fleet.Owner)[fleet.Name];
-        var push = new JObject { ["async_update_type"] = AsyncPortBase, ["port_base_async_update_type"] = PortBasePreviousFleet };
+        JObject record = Fleet(fleet.Owner, fleet.Name);
         if (fleet.Ships == 0)
         {
+            Captains(fleet.Owner)[(string)record["captain"]]["in_use"] = 0;
             record.Parent.Remove();
-            if (Captains(fleet.Owner)[(string)record["captain"]] is JToken captain)
-                captain["in_use"] = 0;
-            push["destroy_fleets"] = new JArray(fleet.Name);
+            PushFleetChanges(fleet.Owner, destroy: new[] { fleet.Name });
+            return;
         }
-        else
-        {
-            for (int i = 0; i < 9; i++)
-                if (fleet.Slots[i] != null)
-                    record["slots"][i][1] = fleet.Slots[i].Ships;
-            record["current_dark_matter"] = fleet.DarkMatter;
-            record["in_use"] = 0;
-            push["edit_fleets"] = new JObject { [fleet.Name] = FleetReply(fleet.Owner, fleet.Name) };
-            push["enable_fleets"] = new JArray(fleet.Name);
-        }
-        Push(fleet.Owner, push);
+        for (int i = 0; i < 9; i++)
+            if (fleet.Slots[i] != null)
+                record["slots"][i][1] = fleet.Slots[i].Ships;
+        (record["dark_matter"], record["in_use"]) = (fleet.DarkMatter, 0);
+        PushFleetChanges(fleet.Owner, edit: new[] { fleet.Name }, enable: new[] { fleet.Name });
     }
-}
-
-// Until the port base's fleets are merged (issue 13).
-sealed partial class Game
-{
-    static JObject Fleets(Account me) => (JObject)me.World["fleets"];
-    JObject FleetReply(Account me, string name) => (JObject)Fleets(me)[name];
 }

@@ -79,19 +79,36 @@ static class Program
         // has its own entry and cost popup.
         if (script is BuildingLogic bl) foreach (var panel in new[] { bl.m_panel, bl.m_informationPanel, bl.m_upgradePanel }) panel.SetActive(false);
         if (script is GroundBaseLogic gb) gb.m_parent.GetComponent<RectTransform>().sizeDelta = new Vector2(2000, 1000);
-        if (script is NewGroundBaseBuildingLogic ng) ng.m_buildingImage = ng.GetComponent<Image>();
+        if (script is NewGroundBaseBuildingLogic || script is NewPortBaseBuildingLogic) ((BuildingLogic)script).m_buildingImage = script.GetComponent<Image>();
+        // The view buttons switch between the game's ground base, port base and galaxy.
+        if (script is ButtonsLogic views && Runtime.singletons.GetValueOrDefault(typeof(GroundBaseLogic)) is GroundBaseLogic ground)
+            (views.m_groundBase, views.m_spaceBase, views.m_galaxy) = (ground.gameObject, Runtime.Singleton(typeof(GridPanelLogic)).gameObject, Runtime.Singleton(typeof(GalaxyPanelLogic)).gameObject);
         NewBuildingSelectionPanelLogic Own(NewBuildingSelectionPanelLogic entry)
         {
             entry = UnityEngine.Object.Instantiate(entry);
             entry.m_resourcesRequiredToBuildPanel = UnityEngine.Object.Instantiate(entry.m_resourcesRequiredToBuildPanel);
             return entry;
         }
-        // The battle view is the port battle panel, holding the grid, hidden until a battle opens it and
-        // leaving for the same space base; its stats panels, end-of-battle panel and stop button are hidden
+        // The fleet designer is its own canvas, hidden until the ships panel or a fleet's edit opens it;
+        // it shows four captains a page and nine fleet slots in a three by three grid.
+        if (script is FleetDesignerPanel fd)
+        {
+            foreach (var extra in fd.m_captainImages.Skip(4).Concat(fd.m_fleetSlotPanels.Skip(9))) extra.SetActive(false);
+            (fd.m_fleetDesignerPanel, fd.m_captainImages, fd.m_fleetSlotPanels) = (fd.gameObject, fd.m_captainImages.Take(4).ToArray(), fd.m_fleetSlotPanels.Take(9).ToArray());
+            for (int i = 0; i < 9; i++) fd.m_fleetSlotPanels[i].transform.localPosition = new Vector3(150 * (i % 3), -150 * (i / 3), 0);
+            fd.gameObject.SetActive(false);
+        }
+        // The resources start first, as the project's script execution order would have them: the
+        // base's fleets read the player's dark matter as BackgroundLogic sets them up.
+        if (script is ResourcesLogic) { Runtime.behaviours.Remove(script); Runtime.behaviours.Insert(0, script); }
+        if (script is ShipsButtonLogic sb) sb.m_fleetDesignerCanvas = Runtime.Singleton(typeof(FleetDesignerPanel)).gameObject;
+        // The battle view is the port battle panel, holding the grid, hidden until a battle opens it from
+        // the space base and leaving for it; its stats panels, end-of-battle panel and stop button are hidden
         // until shown, its nine slot panels a side and the info panel's weapon and defence panels are there.
         if (script is PortBattlePanelLogic) script.gameObject.SetActive(false);
         if (script is PortLogic port)
         {
+            port.m_spaceBase = Runtime.Singleton(typeof(GridPanelLogic)).gameObject;
             port.m_portBattleGridLogic.transform.SetParent(port.m_portBattle.transform);
             (port.m_portBattleGridLogic.m_portBattle, port.m_portBattleGridLogic.m_spaceBase) = (port.m_portBattle.gameObject, port.m_spaceBase);
         }
@@ -150,6 +167,7 @@ static class Program
             case "quit": Runtime.Quit(); return 0;
             case "frames": return int.Parse(target);
             case "key": Runtime.PressKey(target); return 1;
+            case "mouse": Input._mouse = new Vector3(float.Parse(target, CultureInfo.InvariantCulture), float.Parse(rest, CultureInfo.InvariantCulture), 0); return 1;
             case "scene": PrintScene(); return 1;
             case "show": Show(Script(target)); return 1;
             case "call": Call(target, rest); return 1;
