@@ -647,6 +647,11 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
         else if (m_actions[0] is FleetToFleetAttackActionLogic)
         {
             FleetToFleetAttackActionLogic attackAction = (FleetToFleetAttackActionLogic)m_actions[0];
+            PortBattleFleetLogic defendingFleet = !attackAction.GetIsAttacker() ? m_attackers[attackAction.GetDefendingFleetId()] : m_defenders[attackAction.GetDefendingFleetId()];
+            foreach (KeyValuePair<int, FleetToFleetAttackActionLogic.DefendingSlot> defendingSlot in attackAction.GetAttack().GetDefendingSlots())
+            {
+                defendingFleet.SetSlotShipCount(defendingSlot.Key, Int32.Parse(defendingSlot.Value.GetDefendingSlotRemainingShips()));
+            }
             UpdateFleetToFleetPostActionLogic(attackAction);
         }
         else if (m_actions[0] is PortDefenseToFleetAttackActionLogic)

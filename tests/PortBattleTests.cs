@@ -1,0 +1,149 @@
+using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using Xunit;
+
+// Port battles (issue 15): a mission battle started from the port panel and watched on the battle
+// view. Mission 1 sends two Pirate Raiders (each 100 attack, range 4) from cell (14, 14) against fleet
+// Alpha (two Starters in each of slots 0 and 1, range 5) from cell (5, 5); a round every 4 seconds:
+// round 1 both close in, rounds 2-4 they fire; Alpha loses a Starter and destroys both Raiders.
+public class PortBattleTests
+{
+    public PortBattleTests() => Game.StartServer();
+
+    /// <summary>
+    /// A new player (four built Starters) with fleet Alpha, signed in on the player, sends Alpha on
+    /// mission 1 from the port panel and runs these commands; the client stays signed in for the
+    /// test's checks.
+    /// </summary>
+    static (string shown, Client client, string name) Mission(string commands)
+    {
+        var (email, name) = Game.NewUser();
+        var client = new Client();
+        client.Token = client.Send("user_sign_up", ("email", email), ("password", "secret123"), ("username", name), ("build_version", "v0.0.1t"));
+        string slots = JsonConvert.SerializeObject(Enumerable.Range(0, 9).Select(i => i < 2 ? new[] { "Starter", "2" } : new[] { "None", "0" }));
+        client.Send("create_fleet", ("fleet", JsonConvert.SerializeObject(new { fleet_name = "Alpha", captain = "1", preferred_weapon_range = "1", fleet_to_target = "2", slots })));
+        client.Send("add/set_dark_matter", ("fleet_name", "Alpha"), ("dark_matter", "40"));
+        string shown = Game.Play(Game.SignIn(email) + @"frames 10
+            call PortLogic.OnPortClick
+            call PortLogic.OnMissionsButtonClick
+            call PortOptionFleetLogic#1.OnFleetPanelClick
+            call PortLogic.m_regularMissionPanels[0].OnMissionClick
+            call PortLogic.OnFightClick
+            " + commands);
+        Assert.DoesNotContain("\nException: ", shown);
+        return (shown, client, name);
+    }
+
+    /// <summary>The battle view every half second, this many times.</summary>
+    static string Watch(int times) => string.Concat(Enumerable.Repeat("frames 25\nshow PortBattleGridLogic\n", times));
+
+    static string[] Views(string shown) => ("\n" + shown).Split("\nPortBattleGridLogic\n").Skip(1).ToArray();
+
+    const string Marker = "PortBattleGridLogic/m_parent/m_tile(Clone): [color RGBA(1.000, 0.000, 0.000, 1.000)]";
+
+    [Fact]
+    public void AWatchedBattlePlaysItsRoundsToTheLastStack()
+    {
+        var (shown, _, _) = Mission(Watch(30) + "frames 600\nshow PortBattleGridLogic\n");
+        string[] views = Views(shown);
+        // Round 0: the fleets at their cells, Alpha at (5, 5).
+        Assert.Contains("m_parent/PortBattleFleetLogic(Clone): [position (-525.00, -525.00, 0.00)]\n", views[0]);
+        Assert.Contains("m_roundNumberDigitTwo: [sprite UI/0]\n", views[0]);
+        // The Raiders' route, two cells toward Alpha, seen under way and at its end cell (12, 12).
+        var steps = Regex.Matches(shown, @"PortBattleFleetLogic\(Clone\): \[position \((-?\d+)\.00, \1\.00, 0\.00\)\]").Select(m => int.Parse(m.Groups[1].Value)).ToHashSet();
+        Assert.Contains(-37, steps);
+        Assert.Contains(steps, x => x > -37 && x < 150);
+        Assert.Contains(views, v => v.Contains(Marker));
+        // Alpha's attacks on the Raiders' slot 0 (facing SW: panel 2) show their damage.
+        Assert.Contains(views, v => v.Contains("m_defendingFleetSlotPanels[2]/PortBattleFleetSlotStatsPanel/m_shieldsDamageText: 40\n"));
+        // At the end: Alpha's slot 1 has lost a Starter (three left in all), the Raiders' stack is
+        // gone with their fleet, and round 4 shows.
+        string last = views[^1];
+        Assert.Contains("m_attackingFleetSlotPanels[0]/FleetSlotCountText: 2\nPortBattleGridLogic/m_attackingFleetSlotPanels[0]/FirePoint\n", last);
+        Assert.Contains("m_attackingFleetSlotPanels[1]/FleetSlotCountText: 1\n", last);
+        Assert.Contains("m_defendingFleetSlotPanels[2]/Image: [sprite Ships/10001/SW]\nPortBattleGridLogic/m_defendingFleetSlotPanels[2]/ShieldPoint\n", last);
+        Assert.Contains("m_backgroundImage/m_stackDestroyedExplosion(Clone)", last);
+        Assert.Single(Regex.Matches(last, @"m_parent/PortBattleFleetLogic\(Clone\)[:\n]"));
+        Assert.Contains("m_parent/PortBattleFleetLogic(Clone)/m_fleetShipCountText: 3\n", last);
+        Assert.Contains("m_roundNumberDigitTwo: [sprite UI/4]\n", last);
+    }
+
+    [Fact]
+    public void TheEndOfBattleShowsTotalsKillsAndTheFleetsLeftAtTheBase()
+    {
+        var (shown, client, name) = Mission("frames 1150\nshow PortBattleGridLogic\ncall PortBattleGridLogic.CloseEndOfBattlePanel\nframes 5\nshow GridPanelLogic\n");
+        string end = Views(shown)[0];
+        Assert.Contains("PortBattleGridLogic/m_endOfBattlePanel\n", end);
+        Assert.Contains("PortBattleGridLogic/m_attackersTotalLost: 1\nPortBattleGridLogic/m_attackersTotalShips: 4\nPortBattleGridLogic/m_defendersTotalLost: 2\nPortBattleGridLogic/m_defendersTotalShips: 2\n", end);
+        string[] rows = end.Split("m_endOfBattleStatsPanelPrefab(Clone)\n").Skip(1).ToArray();
+        Assert.Equal(2, rows.Length);
+        // Most kills first: the design name, user, alliance and kills of each player with kills.
+        foreach (string expected in new[] { "ShipImage: [sprite Ships/10000/SE]", "UserNameText: " + name, "ShipDesignNameText: Starter", "ShipsKilledText: Ships Killed: 2" })
+            Assert.Contains(expected + "\n", rows[0]);
+        foreach (string expected in new[] { "UserNameText: Pirates", "AllianceNameText: Red Claw", "ShipDesignNameText: Pirate Raider", "ShipsKilledText: Ships Killed: 1" })
+            Assert.Contains(expected + "\n", rows[1]);
+        // Back on the base, Alpha is free again with the ships it has left.
+        Assert.Contains("GridPanelLogic/m_parent/PortBaseFleetLogic(Clone)/m_fleetShipCountText: 3\n", shown);
+        Assert.Contains("\"in_use\":0", client.Send("get/fleets"));
+    }
+
+    [Fact]
+    public void StoppingAMissionClosesTheViewAndTheBattle()
+    {
+        var (shown, client, _) = Mission("frames 20\nshow PortBattleGridLogic\ncall PortBattleGridLogic.OnStopBattleClick\nframes 10\nshow PortBattlePanelLogic\nshow GridPanelLogic\n");
+        Assert.Contains("PortBattleGridLogic/m_stopMissionButton\n", Views(shown)[0]);
+        Assert.Contains("PortBattlePanelLogic (inactive)\n", shown);
+        Assert.Contains("GridPanelLogic/m_parent/PortBaseFleetLogic(Clone)/m_fleetShipCountText: 4\n", shown);
+        Assert.Equal("0", client.Send("get/is_in_port_battle"));
+        Assert.Contains("\"in_use\":0", client.Send("get/fleets"));
+    }
+
+    [Fact]
+    public void HoveringAFleetOrAWeaponPanelTogglesItsStatsPanel()
+    {
+        const string Weapon = "PortBattleInfoPanel.m_attackingFleetWeaponPrefabs[0]";
+        var (shown, _, _) = Mission($@"frames 20
+            call PortBattleFleetLogic#1.OnFleetEnter
+            call {Weapon}.OnPanelPointerEnter
+            show PortBattleFleetLogic#1
+            show PortBattleInfoPanel
+            call PortBattleFleetLogic#1.OnFleetLeave
+            call {Weapon}.OnPanelPointerLeave
+            show PortBattleFleetLogic#1
+            show PortBattleInfoPanel
+            ");
+        string[] hovered = shown.Split("PortBattleFleetLogic(Clone): [position (-525.00, -525.00, 0.00)]\n").Skip(1).ToArray();
+        Assert.Contains("PortBattleFleetLogic(Clone)/m_fleetStatsPanel\n", hovered[0]);
+        Assert.Contains("PortBattleInfoPanel/m_attackingFleetWeaponPrefabs[0]/m_hitRatePanel\n", hovered[0]);
+        Assert.DoesNotContain("m_fleetStatsPanel", hovered[1]);
+        Assert.DoesNotContain("m_hitRatePanel", hovered[1]);
+    }
+
+    [Fact]
+    public void ArrowKeysPanTheBattleGrid()
+    {
+        var (shown, _, _) = Mission("frames 5\nkey RightArrow\nkey UpArrow\nkey UpArrow\nshow PortBattleGridLogic\n");
+        Assert.Contains("PortBattleGridLogic/m_gridPanel: [position (-10.00, -20.00, 0.00)]\n", shown);
+    }
+
+    [Fact]
+    public void AWonBattleThatCrossesALevelShowsTheNewLevel()
+    {
+        var (shown, client, _) = Mission("show UserInformationLogic\nframes 1100\nshow UserInformationLogic\n");
+        string[] headers = ("\n" + shown).Split("\nUserInformationLogic\n").Skip(1).ToArray();
+        Assert.Contains("UserInformationLogic/m_level: 1\n", headers[0]);
+        Assert.Contains("UserInformationLogic/m_level: 2\n", headers[1]);
+        Assert.Equal("2", client.Send("get/user_level"));
+    }
+
+    /// <summary>The target marker used to recurse without end whenever the fleets stood a cell or more apart.</summary>
+    [Fact]
+    public void TheMarkerAppearsAtTheAttackerWithTheFleetsFarApart()
+    {
+        var (shown, _, _) = Mission(Watch(20));
+        string aimed = Views(shown).First(v => v.Contains(Marker));
+        // Alpha at (8, 8) and the Raiders at (12, 12), four cells apart.
+        Assert.Contains("m_parent/m_tile(Clone): [position (-300.00, -300.00, -200.00)]\n", aimed);
+        Assert.Contains("m_parent/PortBattleFleetLogic(Clone): [position (-37.00, -37.00, 0.00)]\n", aimed);
+    }
+}
