@@ -115,7 +115,7 @@ sealed partial class Game
     [Handles("get/all_mission_data")]
     string GetAllMissionData(Account me, Dictionary<string, string> request) => new JObject
     {
-        ["all_missions"] = new JObject(((JObject)m_catalogues["missions"]).Properties().Where(p => p.Name != "//").Select(p => new JProperty(p.Name,
+        ["all_missions"] = new JObject(((JObject)m_catalogues["missions"]).Properties().Select(p => new JProperty(p.Name,
             new JObject(new[] { "mission_title", "requirements", "max_fleets", "captain_experience" }.Select(k => new JProperty(k, p.Value[k])))))),
         ["max_regular_mission"] = me.World["max_regular_mission"],
     }.ToString(Formatting.None);
