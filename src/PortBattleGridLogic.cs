@@ -537,7 +537,7 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
 
                     statsPrefab.transform.Find("UserNameText").GetComponent<TMP_Text>().text = statsList[1];
                     statsPrefab.transform.Find("AllianceNameText").GetComponent<TMP_Text>().text = statsList[2];
-                    statsPrefab.transform.Find("ShipDesignNameText").GetComponent<TMP_Text>().text = statsList[4];
+                    statsPrefab.transform.Find("ShipDesignNameText").GetComponent<TMP_Text>().text = statsList[5];
                     statsPrefab.transform.Find("ShipsKilledText").GetComponent<TMP_Text>().text = "Ships Killed: " + statsList[3];
                 }
             }
@@ -647,6 +647,11 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
         else if (m_actions[0] is FleetToFleetAttackActionLogic)
         {
             FleetToFleetAttackActionLogic attackAction = (FleetToFleetAttackActionLogic)m_actions[0];
+            PortBattleFleetLogic defendingFleet = !attackAction.GetIsAttacker() ? m_attackers[attackAction.GetDefendingFleetId()] : m_defenders[attackAction.GetDefendingFleetId()];
+            foreach (KeyValuePair<int, FleetToFleetAttackActionLogic.DefendingSlot> defendingSlot in attackAction.GetAttack().GetDefendingSlots())
+            {
+                defendingFleet.SetSlotShipCount(defendingSlot.Key, Int32.Parse(defendingSlot.Value.GetDefendingSlotRemainingShips()));
+            }
             UpdateFleetToFleetPostActionLogic(attackAction);
         }
         else if (m_actions[0] is PortDefenseToFleetAttackActionLogic)
