@@ -52,5 +52,30 @@ public class GalaxyTests
         client.Dispose();
     }
 
-    static string At(int x, int y) => $": [position ({x}.00, {y}.00, 0.00)]\n";
+    [Fact]
+    public void FleetsSentToAPlanetAreInUseAndEnteringItFirstShowsItsBattle()
+    {
+        var (defender, id) = Defender();
+        Assert.Equal("1", defender.Send("create_fleet", ("fleet", FleetTests.Fleet("Home", "1", 4))));
+        // The galaxy's fleet options come after the port panel's.
+        var (shown, client) = FleetTests.Base(c => Assert.Equal("1", c.Send("create_fleet", ("fleet", FleetTests.Fleet("Alpha", "1", 2)))), $@"
+            call ButtonsLogic.OnGalaxyClick
+            call PlanetPrefab#{id}.OnPlanetClick
+            call PlanetPrefab#{id}.OnSendFleetsButtonClick
+            call PortOptionFleetLogic#2.OnFleetPanelClick
+            call GalaxyPanelLogic.OnSendFleetsClick
+            show GalaxyPanelLogic
+            ");
+        Assert.DoesNotContain("GalaxyPanelLogic/m_fleetOptionsPanel\n", shown);
+        Assert.Equal(1, (int)JObject.Parse(client.Send("get/fleets"))["Alpha"]["in_use"]);
+        Assert.Equal(1, (int)JObject.Parse(defender.Send("get/fleets"))["Home"]["in_use"]);
+        // Another player enters the planet straight away.
+        var (watched, watcher) = FleetTests.Base(c => { }, $"call ButtonsLogic.OnGalaxyClick\ncall PlanetPrefab#{id}.OnEnterPlanetClick\nframes 5\nshow PortBattlePanelLogic\n");
+        Assert.Equal(2, Regex.Matches(watched, @"PortBattlePanelLogic/PortBattleGridLogic/m_parent/PortBattleFleetLogic\(Clone\)[:\n]").Count);
+        foreach (var c in new[] { defender, client, watcher })
+            c.Dispose();
+    }
+
+    /// <summary>How show begins an object at this place (nothing at the origin).</summary>
+    static string At(int x, int y) => x == 0 && y == 0 ? "\n" : $": [position ({x}.00, {y}.00, 0.00)]\n";
 }

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: its port panel part (the coliseum and tournament queues, shared by all players; the missions are the battle part's).
+// Stand-in for the game's server: its port panel part (the coliseum and tournament queues, shared by all players, and the coliseum's pairing; the missions are the battle part's).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,13 +15,12 @@ sealed partial class Game
         new JObject(queue.Select(q => new JProperty(q.player.Id.ToString(), q.player.UserName))).ToString(Formatting.None);
 
     /// <summary>
-    /// The player joins the queue with its fleets unless it is in it already or a fleet is unknown
-    /// or in use; refused, the reply is {} (the client then stays out of the queue).
+    /// The player joins the queue with its fleets unless it is in it already or in a battle, or its
+    /// fleets are not free (FreeFleets); refused, the reply is {} (the client then stays out of the queue).
     /// </summary>
-    static string EnterQueue(List<(Account player, string fleets)> queue, Account me, string fleets)
+    string EnterQueue(List<(Account player, string fleets)> queue, Account me, string fleets)
     {
-        string[] names = fleets.Split(';', StringSplitOptions.RemoveEmptyEntries);
-        if (names.Length == 0 || queue.Any(q => q.player == me) || names.Any(name => !(Fleet(me, name) is JObject fleet) || (int)fleet["in_use"] != 0))
+        if (queue.Any(q => q.player == me) || BattleOf(me) != null || FreeFleets(me, fleets, int.MaxValue) == null)
             return "{}";
         queue.Add((me, fleets));
         return QueueReply(queue);
@@ -33,8 +32,23 @@ sealed partial class Game
         return QueueReply(queue);
     }
 
+    /// <summary>
+    /// The reply is the queue the player entered; then the first two players whose fleets are still
+    /// free are paired into a battle between their fleets (the first queued attacks) and leave it.
+    /// </summary>
     [Handles("enter_coliseum")]
-    string EnterColiseum(Account me, Dictionary<string, string> request) => EnterQueue(m_coliseumQueue, me, Field(request, "fleets"));
+    string EnterColiseum(Account me, Dictionary<string, string> request)
+    {
+        string reply = EnterQueue(m_coliseumQueue, me, Field(request, "fleets"));
+        m_coliseumQueue.RemoveAll(q => BattleOf(q.player) != null || FreeFleets(q.player, q.fleets, int.MaxValue) == null);
+        if (m_coliseumQueue.Count >= 2)
+        {
+            var (attacker, defender) = (m_coliseumQueue[0], m_coliseumQueue[1]);
+            m_coliseumQueue.RemoveRange(0, 2);
+            StartBattle(FreeFleets(attacker.player, attacker.fleets, int.MaxValue), FreeFleets(defender.player, defender.fleets, int.MaxValue));
+        }
+        return reply;
+    }
 
     [Handles("cancel/remove_user_from_coliseum_queue")]
     string LeaveColiseum(Account me, Dictionary<string, string> request) => LeaveQueue(m_coliseumQueue, me);

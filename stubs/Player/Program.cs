@@ -83,11 +83,16 @@ static class Program
         // The view buttons switch between the game's ground base, port base and galaxy.
         if (script is ButtonsLogic views && Runtime.singletons.GetValueOrDefault(typeof(GroundBaseLogic)) is GroundBaseLogic ground)
             (views.m_groundBase, views.m_spaceBase, views.m_galaxy) = (ground.gameObject, Runtime.Singleton(typeof(GridPanelLogic)).gameObject, Runtime.Singleton(typeof(GalaxyPanelLogic)).gameObject);
-        // The port's panel and its tabs open from the port; a planet's options and the galaxy's fleet options from a planet.
+        // The port's panel and its tabs open from the port; a planet's options and the galaxy's fleet options from a
+        // planet, whose battle the galaxy opens on the port battle panel.
         if (script is PortLogic portPanel)
             foreach (var panel in new[] { portPanel.m_portPanel, portPanel.m_missionsPanel, portPanel.m_coliseumPanel, portPanel.m_tournamentPanel, portPanel.m_portOptionsPanel }) panel.SetActive(false);
         if (script is PlanetPrefab planet) planet.m_planetOptionsPanel.SetActive(false);
-        if (script is GalaxyPanelLogic galaxy) galaxy.m_fleetOptionsPanel.SetActive(false);
+        if (script is GalaxyPanelLogic galaxy)
+        {
+            galaxy.m_fleetOptionsPanel.SetActive(false);
+            galaxy.m_portBattle = Runtime.Singleton(typeof(PortBattlePanelLogic)).gameObject;
+        }
         NewBuildingSelectionPanelLogic Own(NewBuildingSelectionPanelLogic entry)
         {
             entry = UnityEngine.Object.Instantiate(entry);
