@@ -18,7 +18,6 @@ sealed class Account
     public string Email, UserName, Salt, PasswordHash, RememberMeToken = "";
     public JObject Profile;   // level, experience, permissions, alliance_name, alliance_image_index
     public JObject World;     // this player's state, each screen's under its own keys (world.json "new_player.world")
-    public JObject Replies;   // replies no handler computes yet: the reply to each get/... request
     public long LastOnline;   // Unix seconds of the player's latest request
 }
 
@@ -122,27 +121,9 @@ sealed partial class Game
                         { "alliance_image_index", AllianceOf(shown) == "" ? "-1" : shown.Profile["alliance_image_index"].ToString() },
                     });
                 default:
-                    return m_handlers.TryGetValue(type, out var handler) ? handler(me, request) : FromWorld(me, type, request);
+                    return m_handlers.TryGetValue(type, out var handler) ? handler(me, request) : "-1";
             }
         }
-    }
-
-    /// <summary>
-    /// Answers from the player's world: first "type?field=value" for the request's other fields
-    /// (in name order), then "type". A string is sent as it is, anything else as compact JSON.
-    /// </summary>
-    static string FromWorld(Account me, string type, Dictionary<string, string> request)
-    {
-        IEnumerable<string> keys = request.Where(kv => kv.Key != "type" && kv.Key != "token")
-            .OrderBy(kv => kv.Key, StringComparer.Ordinal)
-            .Select(kv => type + "?" + kv.Key + "=" + kv.Value)
-            .Append(type);
-        foreach (string key in keys)
-        {
-            if (me.Replies.TryGetValue(key, out JToken reply))
-                return reply.Type == JTokenType.String ? (string)reply : reply.ToString(Formatting.None);
-        }
-        return "-1";
     }
 
     string SignUp(Dictionary<string, string> request)
@@ -162,7 +143,6 @@ sealed partial class Game
             Salt = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)),
             Profile = (JObject)m_newPlayer["profile"].DeepClone(),
             World = (JObject)m_newPlayer["world"].DeepClone(),
-            Replies = (JObject)m_newPlayer["replies"].DeepClone(),
         };
         account.PasswordHash = Hash(account.Salt, password);
         m_accountsByEmail.Add(email, account);
