@@ -27,8 +27,7 @@ public class FleetTests
     internal static (string shown, Client client) Base(Action<Client> prepare, string commands)
     {
         var (email, name) = Game.NewUser();
-        var client = new Client();
-        client.Token = client.Send("user_sign_up", ("email", email), ("password", "secret123"), ("username", name), ("build_version", "v0.0.1t"));
+        var client = Client.SignUp(email, name);
         prepare(client);
         string shown = Game.Play(Game.SignIn(email) + "frames 10\n" + commands);
         Assert.DoesNotContain("Exception", shown);

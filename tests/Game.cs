@@ -117,8 +117,14 @@ public sealed class Client : IDisposable
     {
         var (email, user) = Game.NewUser();
         name = user;
+        return SignUp(email, user);
+    }
+
+    /// <summary>Signs up this account, for a test to prepare before the player signs in with the email.</summary>
+    public static Client SignUp(string email, string name)
+    {
         var client = new Client();
-        client.Token = client.Send("user_sign_up", ("email", email), ("password", "secret123"), ("username", user), ("build_version", "v0.0.1t"));
+        client.Token = client.Send("user_sign_up", ("email", email), ("password", "secret123"), ("username", name), ("build_version", "v0.0.1t"));
         return client;
     }
 

@@ -13,14 +13,6 @@ public class GroundBaseTests
         return Game.Play(Game.SignUp(email, name) + "frames 10\n" + commands);
     }
 
-    /// <summary>A new player signed up over the protocol, for a test to prepare before the player signs in.</summary>
-    static Client SignUp(string email, string name)
-    {
-        var client = new Client();
-        client.Token = client.Send("user_sign_up", ("email", email), ("password", "secret123"), ("username", name), ("build_version", "v0.0.1t"));
-        return client;
-    }
-
     static string Move(string building, int x, int y) => $@"
         call {building}.OnMove
         set MoveBuildingPanelLogic.m_xCoordinatesInputField {x}
@@ -146,7 +138,7 @@ public class GroundBaseTests
     public void AtTheMaximumANewQuarryIsRefused()
     {
         var (email, name) = Game.NewUser();
-        using (Client client = SignUp(email, name))
+        using (Client client = Client.SignUp(email, name))
             for (int i = 1; i <= 3; i++)
                 client.Send("add/building", ("coordinates", $"{{\"x\":{200 * i},\"y\":-300,\"z\":0}}"), ("building_type", "2"));
         string shown = Game.Play(Game.SignIn(email) + @"frames 10
@@ -179,7 +171,7 @@ public class GroundBaseTests
     public void TopBarShowsResourcesAndTheExtractorsRates()
     {
         var (email, name) = Game.NewUser();
-        using (Client client = SignUp(email, name))
+        using (Client client = Client.SignUp(email, name))
             client.Send("upgrade_building", ("building_id", "40"));
         Thread.Sleep(3500);
         string shown = Game.Play(Game.SignIn(email) + "frames 10\nshow ResourcesLogic\n");

@@ -10,9 +10,8 @@ public class PortBaseBuildingTests
     static string Port(string commands, params (int type, int x, int y)[] defences)
     {
         var (email, name) = Game.NewUser();
-        using (var client = new Client())
+        using (var client = Client.SignUp(email, name))
         {
-            client.Token = client.Send("user_sign_up", ("email", email), ("password", "secret123"), ("username", name), ("build_version", "v0.0.1t"));
             foreach (var (type, x, y) in defences)
                 client.Send("add/building", ("coordinates", $"{{\"x\":{x},\"y\":{y},\"z\":0}}"), ("building_type", type.ToString()));
         }

@@ -18,8 +18,7 @@ public class PortBattleTests
     static (string shown, Client client, string name) Mission(string commands)
     {
         var (email, name) = Game.NewUser();
-        var client = new Client();
-        client.Token = client.Send("user_sign_up", ("email", email), ("password", "secret123"), ("username", name), ("build_version", "v0.0.1t"));
+        var client = Client.SignUp(email, name);
         string slots = JsonConvert.SerializeObject(Enumerable.Range(0, 9).Select(i => i < 2 ? new[] { "Starter", "2" } : new[] { "None", "0" }));
         client.Send("create_fleet", ("fleet", JsonConvert.SerializeObject(new { fleet_name = "Alpha", captain = "1", preferred_weapon_range = "1", fleet_to_target = "2", slots })));
         client.Send("add/set_dark_matter", ("fleet_name", "Alpha"), ("dark_matter", "40"));

@@ -99,15 +99,16 @@ sealed partial class Game
         return battle;
     }
 
+    /// <summary>A fleet that can go into a battle: free (not in use) and manned.</summary>
+    static bool Ready(JToken fleet) => (int)fleet["in_use"] == 0 && fleet["slots"].Any(s => (int)s[1] > 0);
+
     /// <summary>
-    /// The player's fleets named in "A;B;": null unless there are 1 to max of them, each known, free
-    /// and manned.
+    /// The player's fleets named in "A;B;": null unless there are 1 to max of them, each known and Ready.
     /// </summary>
     static List<(Account owner, string fleet)> FreeFleets(Account me, string fleets, int max)
     {
         var names = fleets.Split(';', StringSplitOptions.RemoveEmptyEntries).Distinct().ToList();
-        if (names.Count == 0 || names.Count > max || names.Any(n => !(Fleet(me, n) is JObject f) || (int)f["in_use"] != 0
-            || !f["slots"].Any(s => s is JArray slot && (int)slot[1] > 0)))
+        if (names.Count == 0 || names.Count > max || names.Any(n => !(Fleet(me, n) is JObject f) || !Ready(f)))
             return null;
         return names.Select(n => (me, n)).ToList();
     }
@@ -214,7 +215,7 @@ sealed partial class Game
 
     /// <summary>The player's free fleets with ships: a base's defenders at home, as StartBattle takes them.</summary>
     static List<(Account owner, string fleet)> FleetsAtHome(Account me) =>
-        Fleets(me).Properties().Where(f => (int)f.Value["in_use"] == 0 && f.Value["slots"].Any(s => (int)s[1] > 0)).Select(f => (me, f.Name)).ToList();
+        Fleets(me).Properties().Where(f => Ready(f.Value)).Select(f => (me, f.Name)).ToList();
 
     /// <summary>The planet's hedgehogs and sentry towers (port buildings 110-119, 150-153) at the cells under their coordinates.</summary>
     IEnumerable<BattleDefence> Defences(Account planet)

@@ -17,9 +17,6 @@ sealed partial class Game
     /// <summary>The player's fleet by this name, or null.</summary>
     static JObject Fleet(Account me, string name) => Fleets(me)[name] as JObject;
 
-    /// <summary>world "ships": the built ships by design not in a fleet, as get/ships gives them.</summary>
-    static JObject BuiltShips(Account me) => (JObject)me.World["ships"];
-
     /// <summary>What its ships' designs store, each times its count.</summary>
     long MaxDarkMatter(Account me, JObject fleet) =>
         fleet["slots"].Where(s => (int)s[1] > 0).Sum(s => (int)s[1] * (long)Design((string)s[0], (JObject)Designs(me)[(string)s[0]])["total_dark_matter_storage"]);

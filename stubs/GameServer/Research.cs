@@ -31,10 +31,10 @@ sealed partial class Game
     /// <summary>"ship", "equipment" or "knowledge" from the request type ("add/ship_tech", "get/knowledge_in_upgrade" ...).</summary>
     static string ResearchClass(Dictionary<string, string> request) => Field(request, "type").Split('/')[1].Split('_')[0];
 
-    /// <summary>{"key": value} over the catalogue the request type names (get/ship..., get/weapon..., get/defense..., get/passive...); null values are left out.</summary>
+    /// <summary>{"key": value} over the catalogue the request type names (get/[user_]ship..., get/[user_]weapon..., get/[user_]defense..., get/[user_]passive...); null values are left out.</summary>
     string ByKey(Dictionary<string, string> request, Func<JProperty, JToken> value)
     {
-        string type = Field(request, "type");
+        string type = Field(request, "type").Replace("get/user_", "get/");
         string name = type.StartsWith("get/ship") ? "ships" : type.StartsWith("get/weapon") ? "weapons" : type.StartsWith("get/defense") ? "defenses" : "passive_additions";
         return new JObject(((JObject)m_catalogues[name]).Properties().Select(p => new JProperty(p.Name, value(p))).Where(p => p.Value.Type != JTokenType.Null)).ToString(Formatting.None);
     }
@@ -51,7 +51,9 @@ sealed partial class Game
     string GetInformation(Account me, Dictionary<string, string> request) =>
         ByKey(request, item => new JObject(((JObject)item.Value).Properties().Where(p => p.Name != "research" && p.Name != "prerequisites")));
 
-    [Handles("get/ship_tech", "get/weapon_tech", "get/defense_addition_tech", "get/passive_addition_tech")]
+    /// <summary>Which hulls and equipment the player has: the research screens' lists and the ship designer's (get/user_*_types).</summary>
+    [Handles("get/ship_tech", "get/weapon_tech", "get/defense_addition_tech", "get/passive_addition_tech",
+        "get/user_ship_types", "get/user_weapon_types", "get/user_defense_types", "get/user_passive_types")]
     string GetTech(Account me, Dictionary<string, string> request) => ByKey(request, item => Researched(me, item.Name) ? "1" : "0");
 
     [Handles("get/ship_tech_has_prereqs", "get/weapon_tech_has_prereqs", "get/defense_tech_has_prereqs", "get/passive_tech_has_prereqs")]

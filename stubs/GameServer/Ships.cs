@@ -14,6 +14,9 @@ sealed partial class Game
     /// <summary>world "ship_designs": each design's parts by name, {"&lt;addition_id&gt;":count}, the hull's among them.</summary>
     static JObject Designs(Account me) => (JObject)me.World["ship_designs"];
 
+    /// <summary>world "ships": the built ships by design not in a fleet, as get/ships gives them.</summary>
+    static JObject BuiltShips(Account me) => (JObject)me.World["ships"];
+
     static JArray DisabledDesigns(Account me) => (JArray)me.World["disabled_ship_designs"];
 
     /// <summary>world "ship_builds": the builds under way, each with the time its last ship is done.</summary>
@@ -53,23 +56,15 @@ sealed partial class Game
     JObject EnabledDesign(Account me, string name) =>
         Designs(me)[name] is JObject parts && !DisabledDesigns(me).Any(d => (string)d == name) ? Design(name, parts) : null;
 
-    [Handles("get/user_ship_types", "get/user_weapon_types", "get/user_defense_types", "get/user_passive_types")]
-    string GetUserTypes(Account me, Dictionary<string, string> request)
-    {
-        string catalogue = s_partCatalogues[Array.IndexOf(new[] { "get/user_ship_types", "get/user_weapon_types", "get/user_defense_types", "get/user_passive_types" }, Field(request, "type"))];
-        return new JObject(((JObject)m_catalogues[catalogue]).Properties().Select(p => new JProperty(p.Name, Researched(me, p.Name) ? "1" : "0"))).ToString(Newtonsoft.Json.Formatting.None);
-    }
-
     /// <summary>Refused (-1) when the name is taken, a part is not researched, there is not one hull or the additions exceed its slot space.</summary>
     [Handles("add/ship_design")]
     string AddShipDesign(Account me, Dictionary<string, string> request)
     {
         string name = Field(request, "ship_design_name");
         JObject parts = JObject.Parse(Field(request, "ship_design"));
-        var researched = me.World["research"]["researched"].Select(k => (string)k).ToHashSet();
         var hulls = parts.Properties().Where(p => CatalogueOf(p.Name) == "ships").ToList();
         if (Designs(me)[name] != null || hulls.Count != 1 || (int)hulls[0].Value != 1
-            || parts.Properties().Any(p => !researched.Contains(p.Name) || (int)p.Value < 1))
+            || parts.Properties().Any(p => !Researched(me, p.Name) || (int)p.Value < 1))
             return "-1";
         long slotSpace = parts.Properties().Except(hulls).Sum(p => (long)p.Value * (long)m_catalogues[CatalogueOf(p.Name)][p.Name]["slot_space"]);
         if (slotSpace > (long)m_catalogues["ships"][hulls[0].Name]["slot_space"])
@@ -126,7 +121,7 @@ sealed partial class Game
             if (build.Parent == null || (long)build["end_of_upgrade_time"] != end)
                 return;
             string name = (string)build["name_of_design"];
-            var ships = (JObject)me.World["ships"];
+            JObject ships = BuiltShips(me);
             if (ships[name] == null)
             {
                 JObject design = Design(name, (JObject)Designs(me)[name]);
@@ -142,7 +137,7 @@ sealed partial class Game
     }
 
     [Handles("get/ships")]
-    string GetShips(Account me, Dictionary<string, string> request) => me.World["ships"].ToString(Newtonsoft.Json.Formatting.None);
+    string GetShips(Account me, Dictionary<string, string> request) => BuiltShips(me).ToString(Newtonsoft.Json.Formatting.None);
 
     /// <summary>A build as get/ship_building_times lists it.</summary>
     static JObject BuildingTime(JObject build) => new JObject

@@ -86,18 +86,18 @@ static class Program
         // The port's panel and its tabs open from the port; a planet's options and the galaxy's fleet options from a
         // planet, whose battle the galaxy opens on the port battle panel.
         if (script is PortLogic portPanel)
+        {
             foreach (var panel in new[] { portPanel.m_portPanel, portPanel.m_missionsPanel, portPanel.m_coliseumPanel, portPanel.m_tournamentPanel, portPanel.m_portOptionsPanel }) panel.SetActive(false);
+            // The battle view (below) is the port battle panel, holding the grid, left for the space base.
+            portPanel.m_spaceBase = Runtime.Singleton(typeof(GridPanelLogic)).gameObject;
+            portPanel.m_portBattleGridLogic.transform.SetParent(portPanel.m_portBattle.transform);
+            (portPanel.m_portBattleGridLogic.m_portBattle, portPanel.m_portBattleGridLogic.m_spaceBase) = (portPanel.m_portBattle.gameObject, portPanel.m_spaceBase);
+        }
         if (script is PlanetPrefab planet) planet.m_planetOptionsPanel.SetActive(false);
         if (script is GalaxyPanelLogic galaxy)
         {
             galaxy.m_fleetOptionsPanel.SetActive(false);
             galaxy.m_portBattle = Runtime.Singleton(typeof(PortBattlePanelLogic)).gameObject;
-        }
-        NewBuildingSelectionPanelLogic Own(NewBuildingSelectionPanelLogic entry)
-        {
-            entry = UnityEngine.Object.Instantiate(entry);
-            entry.m_resourcesRequiredToBuildPanel = UnityEngine.Object.Instantiate(entry.m_resourcesRequiredToBuildPanel);
-            return entry;
         }
         // The fleet designer is its own canvas, hidden until the ships panel or a fleet's edit opens it;
         // it shows four captains a page and nine fleet slots in a three by three grid.
@@ -116,12 +116,6 @@ static class Program
         // the space base and leaving for it; its stats panels, end-of-battle panel and stop button are hidden
         // until shown, its nine slot panels a side and the info panel's weapon and defence panels are there.
         if (script is PortBattlePanelLogic) script.gameObject.SetActive(false);
-        if (script is PortLogic port)
-        {
-            port.m_spaceBase = Runtime.Singleton(typeof(GridPanelLogic)).gameObject;
-            port.m_portBattleGridLogic.transform.SetParent(port.m_portBattle.transform);
-            (port.m_portBattleGridLogic.m_portBattle, port.m_portBattleGridLogic.m_spaceBase) = (port.m_portBattle.gameObject, port.m_spaceBase);
-        }
         if (script is PortBattleGridLogic grid)
         {
             grid.m_endOfBattlePanel.SetActive(false);
@@ -132,6 +126,12 @@ static class Program
         if (script is PortBattleInfoPanel info)
             foreach (var panel in info.m_attackingFleetWeaponPrefabs.Concat<MonoBehaviour>(info.m_defendingFleetDefensePrefabs)) panel.gameObject.SetActive(true);
         if (script is PortBattleWeaponInfoPanelLogic weapon) weapon.m_hitRatePanel.SetActive(false);
+        NewBuildingSelectionPanelLogic Own(NewBuildingSelectionPanelLogic entry)
+        {
+            entry = UnityEngine.Object.Instantiate(entry);
+            entry.m_resourcesRequiredToBuildPanel = UnityEngine.Object.Instantiate(entry.m_resourcesRequiredToBuildPanel);
+            return entry;
+        }
         if (script is NewBuildingPanelLogic np)
             (np.m_quarrySelectionPanel, np.m_processingPlantSelectionPanel, np.m_mineSelectionPanel, np.m_hedgehogSelectionPanel, np.m_sentryTowerSelectionPanel)
                 = (Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel), Own(np.m_quarrySelectionPanel));
