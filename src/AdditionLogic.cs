@@ -100,4 +100,9 @@ public class AdditionLogic
     {
         return this.m_preniumCost;
     }
+
+    public virtual float GetDarkMatterConsumption()
+    {
+        return this.m_darkMatterConsumption;
+    }
 }

@@ -533,8 +533,7 @@ public class AdditionPanelLogic : MonoBehaviour
         // other stats.
         currentPanel.transform.Find("StatsPanel/DamageText").GetComponent<TMP_Text>().text = attackAddition.GetAttackPower();
         currentPanel.transform.Find("StatsPanel/DamageRangeText").GetComponent<TMP_Text>().text = attackAddition.GetWeaponRange();
-        // The consumption field shows GetDarkMatterCost, the same value as DarkMatterText.
-        currentPanel.transform.Find("StatsPanel/DarkMatterConsumptionText").GetComponent<TMP_Text>().text = attackAddition.GetDarkMatterCost().ToString();
+        currentPanel.transform.Find("StatsPanel/DarkMatterConsumptionText").GetComponent<TMP_Text>().text = attackAddition.GetDarkMatterConsumption().ToString();
         currentPanel.transform.Find("StatsPanel/NumberOfRoundsReloadText").GetComponent<TMP_Text>().text = attackAddition.GetNumberOfReloadRounds().ToString();
         currentPanel.transform.Find("StatsPanel/AdditionCostText").GetComponent<TMP_Text>().text = attackAddition.GetSlotSpace().ToString();
     }

@@ -64,9 +64,9 @@ public class AlliancesLogic : MonoBehaviour, ICommonFunctions
         m_userAlliancePanel.SetActive(false);
         m_allianceSummaryPanel.SetActive(true);
 
-        // Reset without reloading the preview sprite, so the image keeps whatever emblem was shown
-        // last until an arrow is pressed.
+        // Back to the first emblem (file 1), and the preview shows it.
         m_newAllianceImageIndex = 0;
+        m_newAllianceImage.sprite = Resources.Load<Sprite>("AllianceImages/1");
     }
 
     void OnDisable()

@@ -201,6 +201,7 @@ public class AssemblyLinePanelLogic : MonoBehaviour
 
         m_page--;
         SetDesignButtons();
+        SetDesignInformation();
     }
 
     public void OnNextDesignPageClick()
@@ -214,6 +215,7 @@ public class AssemblyLinePanelLogic : MonoBehaviour
 
         m_page++;
         SetDesignButtons();
+        SetDesignInformation();
     }
 
     public void OnCreateButtonClicked()

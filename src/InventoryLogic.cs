@@ -19,8 +19,8 @@ public class InventoryLogic : MonoBehaviour, ICommonFunctions
             Dictionary<string, string> itemUpdate = JsonConvert.DeserializeObject<Dictionary<string, string>>(JsonConvert.SerializeObject(itemUpdateObject));
             AddItem(itemUpdate);
         }
-        // displays the inventory (on the main thread)
-        SetInventory();
+        // displays the inventory as a filter does (on the main thread)
+        FilterOnItem((int)m_filter);
     }
 
     public void AddItem(Dictionary<string, string> inventoryItemDictionary)

@@ -44,6 +44,7 @@ public class MarketItemLogic : MonoBehaviour {
         // the seller types a price.
         m_price = itemDictionary.ContainsKey("price") ? Int32.Parse(itemDictionary["price"]) : 0;
         m_isCash = itemDictionary.ContainsKey("is_cash") ? Int32.Parse(itemDictionary["is_cash"]) : 0;
+        m_numberOfItems = itemDictionary.ContainsKey("number_of_items") ? Int32.Parse(itemDictionary["number_of_items"]) : 0;
 
         m_marketLogic = marketLogic;
         
@@ -65,7 +66,6 @@ public class MarketItemLogic : MonoBehaviour {
         // Bottom part of the market item
         m_userNameText.text = m_userName;
         m_priceText.text = m_price.ToString();
-        // m_numberOfItems is never assigned here, so this always shows 0.
         m_numberOfItemsText.text = m_numberOfItems.ToString();
 
         // Only an is_cash value of exactly 1 picks the cash icon; any other value shows the

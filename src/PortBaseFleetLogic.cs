@@ -243,29 +243,30 @@ public class PortBaseFleetLogic : FleetLogic
 
     public void SetFleetDarkMatter()
     {
-        this.SetMaxDarkMatter();
+        string maxDarkMatter = this.GetDarkMatterLimit();
         // TryParse writes m_darkMatter even on failure, where it becomes 0.
         bool isNumeric = Int32.TryParse(this.m_fleetDarkMatterInputField.text, out this.m_darkMatter);
-        Debug.Log(this.m_maxDarkMatter);
+        Debug.Log(maxDarkMatter);
         // Rewrites the field text only: non-numeric or negative input shows "0", and input above
         // the maximum shows the maximum. m_darkMatter keeps the value that was parsed.
         if (!isNumeric || this.m_darkMatter < 0)
         {
             this.m_fleetDarkMatterInputField.text = "0";
         }
-        else if (this.m_darkMatter > Int32.Parse(this.m_maxDarkMatter))
+        else if (this.m_darkMatter > Int32.Parse(maxDarkMatter))
         {
-            this.m_fleetDarkMatterInputField.text = this.m_maxDarkMatter;
+            this.m_fleetDarkMatterInputField.text = maxDarkMatter;
         }
     }
     
-    private void SetMaxDarkMatter()
+    private string GetDarkMatterLimit()
     {
         Debug.Log(Int32.Parse(this.m_resourcesLogic.m_darkMatterText.text));
         Debug.Log(this.m_maxDarkMatter);
-        // Keeps the smaller of the current maximum and the player's available dark matter, both
-        // held as text. Int32.Parse throws if either text is not an integer.
-        this.m_maxDarkMatter = (Int32.Parse(this.m_maxDarkMatter) <= Int32.Parse(this.m_resourcesLogic.m_darkMatterText.text)) ? (this.m_maxDarkMatter).ToString() : this.m_resourcesLogic.m_darkMatterText.text;
+        // The smaller of the fleet's capacity and the player's available dark matter plus what the
+        // fleet holds, both held as text; the capacity stays. Int32.Parse throws if either text is
+        // not an integer.
+        return Math.Min(Int32.Parse(this.m_maxDarkMatter), Int32.Parse(this.m_resourcesLogic.m_darkMatterText.text) + this.m_initialDarkMatter).ToString();
     }
 
     public void OnFleetAddDarkMatterClick()
@@ -288,7 +289,6 @@ public class PortBaseFleetLogic : FleetLogic
         if (receivedData != "-1")
         {
             this.m_initialDarkMatter = this.m_darkMatter;
-            this.SetMaxDarkMatter();
             this.m_fleetDarkMatterText.text = this.m_darkMatter.ToString();
         }
 
@@ -386,10 +386,10 @@ public class PortBaseFleetLogic : FleetLogic
     {
         // Focus is taken away from field only after clicking, so no need to call it
         List<int> coordinates = GetFleetCoordinates();
-        int coordinatesX = -950;
-        int coordinatesY = -950;
-        // A grid index in 0..23 maps to -950 + index * 75. Index 0 gives -950 and index 23 gives
-        // 775.
+        int coordinatesX = -937;
+        int coordinatesY = -937;
+        // A grid index in 0..23 maps to -937 + index * 75, as the fleet is placed when loaded.
+        // Index 0 gives -937 and index 23 gives 788.
         int fleetCoordinatesX = coordinatesX + (coordinates[0] * m_sizeOfBlock);
         int fleetCoordinatesY = coordinatesY + (coordinates[1] * m_sizeOfBlock);
         this.transform.localPosition = new Vector3(fleetCoordinatesX, fleetCoordinatesY, 0.0f); // the moment of truth // 

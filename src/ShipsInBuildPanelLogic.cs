@@ -107,10 +107,10 @@ public class ShipsInBuildPanelLogic : MonoBehaviour
             // text.
             String formattedTime = t.ToString(@"dd\:hh\:mm\:ss");
             m_timeRemainingText.text = formattedTime;
-            // Estimates the ships still to build in proportion to time left, e.g. 30 of 120
-            // seconds with 8 ships gives 2. If the starting seconds were zero this would divide by
-            // zero, but the branch only runs while time remains.
-            m_shipsRemainingText.text = ((int)((float)secondsRemaining / (float)m_secondsAtStart * (float)m_shipsAtStart)).ToString();
+            // Estimates the ships not yet finished in proportion to time left, rounded up, e.g. 30
+            // of 120 seconds with 8 ships gives 2 and 31 gives 3. If the starting seconds were zero
+            // this would divide by zero, but the branch only runs while time remains.
+            m_shipsRemainingText.text = ((secondsRemaining * m_shipsAtStart + m_secondsAtStart - 1) / m_secondsAtStart).ToString();
         }
         else
         {

@@ -66,6 +66,19 @@ public class AllianceTests
     }
 
     [Fact]
+    public void ReopenedScreenPreviewsTheFirstEmblemAndTheOneShownIsCreated()
+    {
+        var (email, name) = Game.NewUser();
+        string step = "call AlliancesLogic.IncreaseAllianceImageIndex\n", toggle = "call SocialButtonLogic.ToggleAllianceCanvas\n";
+        string shown = Game.Play(Game.SignUp(email, name) + "frames 10\n" + toggle + step + step + step + toggle + toggle + "show AlliancesLogic\n" + step + step
+            + $"set AlliancesLogic.m_newAllianceNameInputField A{name}\ncall AlliancesLogic.OnSendAllianceCreation\n" + toggle + toggle
+            + "show AlliancesLogic\ncall AlliancesLogic.OnEnterAllianceClick\nshow UserAllianceLogic\n");
+        Assert.Contains("AlliancesLogic/m_newAllianceImage: [sprite AllianceImages/1]", shown.Split("A" + name)[0]);
+        Assert.Contains($"m_allianceNameText: A{name}\nAlliancesLogic/m_alliancesScrollViewContentContainer/AllianceItemLogic(Clone)/m_allianceImage: [sprite AllianceImages/3]\n", shown);
+        Assert.Contains("UserAllianceLogic/m_allianceImage: [sprite AllianceImages/3]", shown);
+    }
+
+    [Fact]
     public void RequestToJoinReachesTheAdmiral()
     {
         using var admiral = Client.SignUp(out string admiralName);

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 // The assembly line: designs, building ships, ships in build, disabling a design (issue 11).
@@ -43,6 +44,26 @@ public class AssemblyLineTests
         Assert.DoesNotContain("m_designInformationPanels[1]/", pages[2]);
         Assert.Contains("AssemblyLinePanelLogic/m_shipDesignNameText: D5\n", pages[2]);
         Assert.Contains("AssemblyLinePanelLogic/m_totalShieldsText: 50\n", pages[2]);
+    }
+
+    [Fact]
+    public void AfterAPageTurnTheDetailCostsAndCreateAreTheSelectedSlotsDesign()
+    {
+        string shown = Game.Play(Entered("D1", "D2", "D3", "D4", "D5") + "call AssemblyLinePanelLogic.OnDesignButtonClicked 0\ncall AssemblyLinePanelLogic.OnNextDesignPageClick\n"
+            + Create(2) + "show AssemblyLinePanelLogic\n");
+        // D5, the frigate alone: 2 x (100 ore, 20 dark matter, 5 prenium).
+        Assert.Contains("AssemblyLinePanelLogic/m_shipDesignNameText: D5\n", shown);
+        Assert.Contains("AssemblyLinePanelLogic/m_oreText: 200\nAssemblyLinePanelLogic/m_darkMatterText: 40\nAssemblyLinePanelLogic/m_preniumText: 10\n", shown);
+        Assert.Contains("m_shipsBeingBuiltPanel[0]/m_designNameText: D5\n", shown);
+    }
+
+    [Fact]
+    public void TheRowCountsTheShipsNotYetFinished()
+    {
+        string row = "show AssemblyLinePanelLogic.m_shipsBeingBuiltPanel[0]\n", speedUp = "call AssemblyLinePanelLogic.m_shipsBeingBuiltPanel[0].DecreaseShipBuildTime\n";
+        string shown = Game.Play(Entered() + Create(2) + "frames 2\n" + row + speedUp + speedUp + "frames 950\n" + row + speedUp + "frames 2\n" + row);
+        // Two Starters, 156 seconds; two speed-ups leave 36, and after 19 of them the second ship alone; a third ends the build.
+        Assert.Equal(new[] { ": 2", ": 1", "" }, Regex.Matches(shown, @"m_shipsBeingBuiltPanel\[0\]/m_shipsRemainingText(.*)").Select(m => m.Groups[1].Value));
     }
 
     [Fact]

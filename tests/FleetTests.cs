@@ -92,6 +92,25 @@ public class FleetTests
     }
 
     [Fact]
+    public void DarkMatterIsLoweredWithNoneFreeAndRaisedAgain()
+    {
+        static string Set(int darkMatter) => $"call PortBaseFleetLogic#1.OnFleetAddDarkMatterOpen\nset PortBaseFleetLogic#1.m_fleetDarkMatterInputField {darkMatter}\n"
+            + "call PortBaseFleetLogic#1.SetFleetDarkMatter\ncall PortBaseFleetLogic#1.OnFleetAddDarkMatterClick\nshow ResourcesLogic\n";
+        // 30 in Alpha, the other 470 spent on four upgrades.
+        var (shown, client) = Base(c =>
+        {
+            c.Send("create_fleet", ("fleet", Fleet("Alpha", "2", 3, 1)));
+            c.Send("add/set_dark_matter", ("fleet_name", "Alpha"), ("dark_matter", "30"));
+            foreach (string building in new[] { "1", "5", "6", "8" })
+                c.Send("upgrade_building", ("building_id", building));
+        }, Set(20) + Set(30) + "show PortBaseFleetLogic#1\n");
+        Assert.Equal(new[] { "10", "0" }, Regex.Matches(shown, "ResourcesLogic/m_darkMatterText: (.*)").Select(m => m.Groups[1].Value));
+        Assert.Contains("m_fleetDarkMatterText: 30\n", shown);
+        Assert.Equal(30, (int)JObject.Parse(client.Send("get/fleets"))["Alpha"]["current_dark_matter"]);
+        client.Dispose();
+    }
+
+    [Fact]
     public void TurningShowsTheNextDirectionAndIsKept()
     {
         var (shown, client) = WithAlpha("call PortBaseFleetLogic#1.OnFleetTurnClick\ncall PortBaseFleetLogic#1.OnFleetTurnClick\nshow PortBaseFleetLogic#1\n");
@@ -101,23 +120,22 @@ public class FleetTests
     }
 
     [Fact]
-    public void MovingThroughTheMovePanelPlacesTheFleetAndIsKept()
+    public void MovingThroughTheMovePanelPlacesTheFleetAndReopeningItKeepsThePlace()
     {
-        var (shown, client) = WithAlpha(@"
-            call PortBaseFleetLogic#1.OnFleetMoveClick
-            show MoveFleetPanelLogic
-            set MoveFleetPanelLogic.m_xCoordinatesInputField 3
-            set MoveFleetPanelLogic.m_yCoordinatesInputField -2
+        const string open = "call PortBaseFleetLogic#1.OnFleetMoveClick\nshow MoveFleetPanelLogic\n";
+        var (shown, client) = WithAlpha(open + @"
+            set MoveFleetPanelLogic.m_xCoordinatesInputField 4
+            set MoveFleetPanelLogic.m_yCoordinatesInputField 7
             call MoveFleetPanelLogic.MovePanelCoordinatesChange
-            show PortBaseFleetLogic#1
             call MoveFleetPanelLogic.MovePanelConfirmClick
             show MoveFleetPanelLogic
-            ");
-        // Cell (0, 1) is 12 and 11 left of and below the centre; the new place is cell (15, 10).
+            " + open + "call MoveFleetPanelLogic.MovePanelConfirmClick\nshow PortBaseFleetLogic#1\n");
+        // Cell (0, 1) is 12 and 11 left of and below the centre; the new place is cell (16, 19), placed as on loading.
         Assert.Contains("MoveFleetPanelLogic/m_xCoordinatesInputField: -12\nMoveFleetPanelLogic/m_yCoordinatesInputField: -11\n", shown);
-        Assert.Contains("PortBaseFleetLogic(Clone): [position (175.00, -200.00, 0.00)]\n", shown);
         Assert.Contains("MoveFleetPanelLogic (inactive)", shown);
-        Assert.Contains("\"coordinates\":{\"x\":15,\"y\":10}", client.Send("get/fleets"));
+        Assert.Contains("MoveFleetPanelLogic/m_xCoordinatesInputField: 4\nMoveFleetPanelLogic/m_yCoordinatesInputField: 7\n", shown.Substring(shown.LastIndexOf("MoveFleetPanelLogic\n")));
+        Assert.Contains("PortBaseFleetLogic(Clone): [position (263.00, 488.00, 0.00)]\n", shown);
+        Assert.Contains("\"coordinates\":{\"x\":16,\"y\":19}", client.Send("get/fleets"));
         client.Dispose();
     }
 

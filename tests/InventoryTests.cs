@@ -82,6 +82,27 @@ public class InventoryTests
     }
 
     [Fact]
+    public void PushedNewItemsTakeTheirSlotsAndAUsedUpCardGoes()
+    {
+        var views = Views(OpenInventory + @"call SocialButtonLogic.ToggleShopPanel
+            frames 2
+            call ShopItemLogic#6.OnBuyItemClick
+            call BuildButtonLogic.ToggleFabricationCenterPanel
+            call FabricationPanelLogic.FilterOnItem 9
+            call FabricationItemLogic#2.OnItemClick
+            set FabricationPanelLogic.m_numberOfItemsToMergeInputField 2
+            call FabricationPanelLogic.OnMergeItemsClick
+            frames 3
+            show InventoryLogic
+            ");
+        // The shop's processor 400005 and the merge's two implants 1000001 in slots; the four implants 1000000 used up.
+        Assert.Equal(35, Slots(views[0]));
+        Assert.Contains("m_itemImage: [sprite Items/13/1]\nInventoryLogic/m_itemPanel/InventoryItemLogic(Clone)/m_levelText: 1\nInventoryLogic/m_itemPanel/InventoryItemLogic(Clone)/m_numberOfItemsText: 1\n", views[0]);
+        Assert.Contains("m_itemImage: [sprite Items/9/100]\nInventoryLogic/m_itemPanel/InventoryItemLogic(Clone)/m_levelText: 2\nInventoryLogic/m_itemPanel/InventoryItemLogic(Clone)/m_numberOfItemsText: 2\n", views[0]);
+        Assert.DoesNotContain("m_levelText: 1\nInventoryLogic/m_itemPanel/InventoryItemLogic(Clone)/m_numberOfItemsText: 0\n", views[0]);
+    }
+
+    [Fact]
     public void AUseGivingPreniumAndABlueprintListsBoth()
     {
         var views = Views(OpenInventory + "call InventoryItemLogic#1.UseItemClick\nshow UsedItemPanelLogic\n");

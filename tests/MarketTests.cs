@@ -25,8 +25,8 @@ public class MarketTests
 
     static JObject Listings(Client client) => JObject.Parse(client.Send("get/market_items"));
 
-    static string Sell(Client seller, string itemId, string price, string isCash = "0") =>
-        seller.Send("add/market_item", ("item_id", itemId), ("price", price), ("is_cash", isCash), ("number_of_items", "1"));
+    static string Sell(Client seller, string itemId, string price, string isCash = "0", string count = "1") =>
+        seller.Send("add/market_item", ("item_id", itemId), ("price", price), ("is_cash", isCash), ("number_of_items", count));
 
     static string Listing(string itemType, string itemId, string currency, string seller, string price) =>
         $"{Card}m_itemImage: [sprite Items/{itemType}/{itemId}]\n{Card}m_cashOrPreniumImage: [sprite Materials/{currency}/{currency}]\n{Card}m_userNameText: {seller}\n{Card}m_priceText: {price}\n";
@@ -44,6 +44,17 @@ public class MarketTests
         Assert.DoesNotContain(ship, views[1]);
         Assert.Contains(implant, views[1]);
         Assert.Contains(ship, views[2]);
+    }
+
+    [Fact]
+    public void ListingsShowHowManyItemsTheyHold()
+    {
+        using var seller = Client.SignUp(out string sellerName);
+        Sell(seller, "10000", "13", count: "2");
+        Sell(seller, "1000000", "14", count: "3");
+        var views = Views(OpenMarket + "show MarketLogic\n", out _);
+        Assert.Contains(Listing("5", "10000", "Prenium", sellerName, "13") + Card + "m_numberOfItemsText: 2\n", views[0]);
+        Assert.Contains(Listing("9", "1000000", "Prenium", sellerName, "14") + Card + "m_numberOfItemsText: 3\n", views[0]);
     }
 
     [Fact]

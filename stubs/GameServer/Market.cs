@@ -19,7 +19,7 @@ sealed partial class Game
     [Handles("get/inventory_to_sell")]
     string GetInventoryToSell(Account me, Dictionary<string, string> request) =>
         new JObject(Inventory(me).Properties().Where(item => MarketItemTypes.Contains((int)item.Value["item_type"]))
-            .Select(item => new JProperty(item.Name, new JObject { ["item_id"] = item.Name, ["item_type"] = item.Value["item_type"] }))).ToString(Formatting.None);
+            .Select(item => new JProperty(item.Name, new JObject { ["item_id"] = item.Name, ["item_type"] = item.Value["item_type"], ["number_of_items"] = item.Value["number_of_items"] }))).ToString(Formatting.None);
 
     /// <summary>The items leave the seller's inventory into a new listing; -1 when the player lacks them.</summary>
     [Handles("add/market_item")]
