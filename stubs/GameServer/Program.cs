@@ -68,7 +68,10 @@ static class Program
                 string json;
                 while ((json = ReadObject(ssl)) != null)
                 {
-                    string reply = game.Handle(JsonConvert.DeserializeObject<Dictionary<string, string>>(json));
+                    string reply;
+                    // A request the stand-in can't take is refused, as the client reads -1, and the connection stays.
+                    try { reply = game.Handle(JsonConvert.DeserializeObject<Dictionary<string, string>>(json)); }
+                    catch (Exception e) { Console.Error.WriteLine("request refused: " + e.Message); reply = "-1"; }
                     if (reply == null)
                         continue;
                     ssl.Write(Utf8.GetBytes(reply.Length + ";" + reply));
