@@ -63,6 +63,7 @@ public class AssemblyLinePanelLogic : MonoBehaviour
     {
         m_page = 0;
         m_currentButtonSelected = 0;
+        SetDesignButtons();
         if(m_listOfDesigns.Count > 0)
         {
             // Highlights slot 0 on page 0 whenever the panel opens, matching the reset selection

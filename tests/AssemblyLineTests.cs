@@ -6,10 +6,10 @@ public class AssemblyLineTests
     public AssemblyLineTests() => Game.StartServer();
 
     /// <summary>A new player (one design, "Starter": frigate, railgun, deflector shield) submits these designs (the frigate alone) and enters the assembly line.</summary>
-    static string Entered(params string[] designs)
+    internal static string Entered(params string[] designs)
     {
         var (email, name) = Game.NewUser();
-        return Game.SignUp(email, name) + "frames 10\n"
+        return Game.SignUp(email, name) + "frames 10\ncall ShipsButtonLogic.ToggleShipDesignerCanvas\n"
             + string.Concat(designs.Select(d => $"set DesignLogic.m_designNameInputField {d}\ncall DesignLogic.ChangeDesignName\ncall DesignLogic.OnAddDesignButtonClick\n"))
             + "call AssemblyLineLogic.OnEnterAssemblyLineClick\nframes 10\n";
     }

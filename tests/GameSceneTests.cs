@@ -77,7 +77,7 @@ public class GameSceneTests
         {
             ("SocialButtonLogic", "ToggleInventoryCanvas", "m_inventoryCanvas"),
             ("ShipsButtonLogic", "ToggleShipsPanel", "m_shipsPanel"),
-            ("ResearchButtonLogic", "ToggleKnowledgeUpgradesCanvas", "m_knowledgeUpgradesCanvas"),
+            ("ResearchButtonLogic", "ToggleResearchPanel", "m_researchPanel"),
             ("BuildButtonLogic", "ToggleBuildPanel", "m_buildPanel"),
             ("SettingsButtonLogic", "ToggleSettingsPanel", "m_settingsPanel"),
         };

@@ -12,6 +12,9 @@ public class ResearchTests
         return Game.SignUp(email, name) + "frames 10\n" + commands;
     }
 
+    const string Ships = "call AerospaceEngineeringBuildingLogic.OnEnterAerospaceEngineeringClick\n", Equipment = "call EquipmentEngineeringBuildingLogic.OnEnterEquipmentEngineering\n",
+        Knowledge = "call UniversityBuildingLogic.OnEnterUniversityClick\n", Designer = "call ShipsButtonLogic.ToggleShipDesignerCanvas\n";
+
     /// <summary>The research panel's countdown, in seconds (the last one shown).</summary>
     static int TimeShown(string shown) =>
         Regex.Matches(shown, @"m_timeRequiredText: 00:00:00:(\d\d)").Last().Groups[1].Value is var s ? int.Parse(s) : -1;
@@ -19,7 +22,7 @@ public class ResearchTests
     [Fact]
     public void ResearchedShipLeavesTheListAndReachesTheDesigner()
     {
-        string[] shown = Game.Play(Start(@"
+        string[] shown = Game.Play(Start(Designer + Ships + @"
             show ShipPanelLogic
             call ShipUpgradeLogic#1.OnShipUpgradeClick
             show StartResearchLogic
@@ -43,7 +46,7 @@ public class ResearchTests
     [Fact]
     public void ResearchedWeaponLeavesTheListAndUnlocksTheNext()
     {
-        string[] shown = Game.Play(Start(@"
+        string[] shown = Game.Play(Start(Designer + Equipment + @"
             call EquipmentUpgradesLogic.OnWeaponTypeClicked 4
             show EquipmentUpgradesLogic
             call EquipmentUpgradesLogic.OnWeaponTypeClicked 3
@@ -81,7 +84,7 @@ public class ResearchTests
         var (email, name) = Game.NewUser();
         string choose = string.Concat(s_branches.Select((branch, i) =>
             $"call KnowledgeUpgradesLogic.OnUpgradeTypeClick {i}\ncall {branch}BranchLogic.SetStartResearch 0\nshow StartResearchLogic\n"));
-        string shown = Game.Play(Game.SignUp(email, name) + "frames 10\n" + choose + @"
+        string shown = Game.Play(Game.SignUp(email, name) + "frames 10\n" + Knowledge + choose + @"
             call KnowledgeUpgradesLogic.OnUpgradeTypeClick 7
             call SpecialBranchLogic.SetStartResearch 0
             call StartResearchLogic.OnStartResearchClick
@@ -96,14 +99,14 @@ public class ResearchTests
         Assert.Contains("m_preniumText: 93", shown);
         Assert.InRange(TimeShown(shown), 1, 2);
 
-        shown = Game.Play(Game.SignIn(email) + "frames 10\ncall KnowledgeUpgradesLogic.OnUpgradeTypeClick 7\ncall SpecialBranchLogic.SetStartResearch 0\nshow StartResearchLogic\n");
+        shown = Game.Play(Game.SignIn(email) + "frames 10\n" + Knowledge + "call KnowledgeUpgradesLogic.OnUpgradeTypeClick 7\ncall SpecialBranchLogic.SetStartResearch 0\nshow StartResearchLogic\n");
         Assert.Contains("m_preniumRequiredText: 14\nStartResearchLogic/m_timeRequiredText: 00:00:00:06", shown);
     }
 
     [Fact]
     public void RunningResearchIsSpedUpAndCancelled()
     {
-        string[] shown = Game.Play(Start(@"
+        string[] shown = Game.Play(Start(Ships + @"
             call ShipUpgradesLogic.OnShipClassClick 3
             call ShipUpgradeLogic#4.OnShipUpgradeClick
             call StartResearchLogic.OnStartResearchClick
@@ -127,7 +130,7 @@ public class ResearchTests
     [Fact]
     public void ResearchWithoutItsPrerequisiteIsRefused()
     {
-        string shown = Game.Play(Start(@"
+        string shown = Game.Play(Start(Ships + @"
             call ShipUpgradesLogic.OnShipClassClick 1
             show ShipUpgradesLogic
             call ShipUpgradeLogic#2.OnShipUpgradeClick

@@ -11,6 +11,7 @@ public class ShipDesignerTests
         var (email, name) = Game.NewUser();
         return Game.SignUp(email, name) + @"
             frames 10
+            call ShipsButtonLogic.ToggleShipDesignerCanvas
             call AdditionPanelLogic.OnAdditionClick 0
             call AdditionPanelLogic.OnWeaponTypeClicked 1
             call AdditionPanelLogic.OnAdditionClick 0
@@ -25,6 +26,7 @@ public class ShipDesignerTests
         var (email, name) = Game.NewUser();
         string shown = Game.Play(Game.SignUp(email, name) + @"
             frames 10
+            call ShipsButtonLogic.ToggleShipDesignerCanvas
             call ShipPanelLogic.OnShipClick 1
             call DesignLogic.UpdateDesigner
             call ShipPanelLogic.ToggleShipInformationPanel 1

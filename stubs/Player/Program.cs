@@ -58,15 +58,26 @@ static class Program
             foreach (var slot in ce.m_redProcessors.Concat(ce.m_blueProcessors).Concat(ce.m_greenProcessors)) slot.gameObject.SetActive(true);
         // The ship designer's hull information panels open on demand.
         if (script is ShipPanelLogic hulls) foreach (var panel in hulls.m_shipInformationPanels) panel.SetActive(false);
-        // The assembly line opens from its building's "enter"; its rows are always there, each with its cancel confirmation hidden.
+        // The assembly line opens from its building's "enter" and closes by its own close; its rows are always there, each with its cancel confirmation hidden.
         if (script is AssemblyLineLogic line) line.m_assemblyLine = Runtime.Singleton(typeof(AssemblyLinePanelLogic)).gameObject;
+        // The ship, equipment and knowledge research screens open from their buildings' enter and the research panel, which closes them;
+        // the ship designer, holding its panels, from the ships panel. The university holds its branches.
+        if (script is AerospaceEngineeringBuildingLogic ae) ae.m_aerospaceEngineering = Runtime.Singleton(typeof(ShipUpgradesLogic)).gameObject;
+        if (script is EquipmentEngineeringBuildingLogic ee) ee.m_equipmentEngineering = Runtime.Singleton(typeof(EquipmentUpgradesLogic)).gameObject;
+        if (script is UniversityBuildingLogic ub) ub.m_university = Runtime.Singleton(typeof(KnowledgeUpgradesLogic)).gameObject;
+        if (script is ResearchButtonLogic rb)
+            (rb.m_shipUpgradesCanvas, rb.m_equipmentUpgradeCanvas, rb.m_knowledgeUpgradesCanvas) = (Runtime.Singleton(typeof(ShipUpgradesLogic)).gameObject,
+                Runtime.Singleton(typeof(EquipmentUpgradesLogic)).gameObject, Runtime.Singleton(typeof(KnowledgeUpgradesLogic)).gameObject);
+        if (script is ShipUpgradesLogic || script is EquipmentUpgradesLogic || script is KnowledgeUpgradesLogic || script is ShipDesignerLogic) script.gameObject.SetActive(false);
+        if (script is KnowledgeUpgradesLogic ku) foreach (var f in ku.GetType().GetFields()) if (f.GetValue(ku) is KnowledgeTechLogic branch) branch.transform.SetParent(ku.transform);
+        if (script is ShipDesignerLogic sd) foreach (var panel in new MonoBehaviour[] { sd.m_designLogic, sd.m_additionPanelLogic, sd.m_shipPanelLogic }) panel.transform.SetParent(sd.transform);
         // The market and the shop open from the social panel, the market from its building too; its filters start on.
         if (script is MarketLogic || script is GalacticShopLogic) script.gameObject.SetActive(false);
         if (script is MarketBuildingLogic mb) mb.m_market = Runtime.Singleton(typeof(MarketLogic)).gameObject;
         if (script is MarketLogic ml) foreach (var t in new[] { ml.m_allItemsToggle, ml.m_shipBpsToggle, ml.m_weaponsToggle, ml.m_defenseToggle, ml.m_passiveToggle, ml.m_captainsToggle }) t.isOn = true;
         if (script is AssemblyLinePanelLogic a)
         {
-            a.gameObject.SetActive(false);
+            (a.m_assemblyLinePanel = a.gameObject).SetActive(false);
             for (int i = 0; i < a.m_shipsBeingBuiltPanel.Length; i++)
             {
                 a.m_shipsBeingBuiltPanel[i].m_index = i;
@@ -111,7 +122,8 @@ static class Program
         // The resources start first, as the project's script execution order would have them: the
         // base's fleets read the player's dark matter as BackgroundLogic sets them up.
         if (script is ResourcesLogic) { Runtime.behaviours.Remove(script); Runtime.behaviours.Insert(0, script); }
-        if (script is ShipsButtonLogic sb) sb.m_fleetDesignerCanvas = Runtime.Singleton(typeof(FleetDesignerPanel)).gameObject;
+        if (script is ShipsButtonLogic sb)
+            (sb.m_fleetDesignerCanvas, sb.m_shipDesignerCanvas) = (Runtime.Singleton(typeof(FleetDesignerPanel)).gameObject, Runtime.Singleton(typeof(ShipDesignerLogic)).gameObject);
         // The battle view is the port battle panel, holding the grid, hidden until a battle opens it from
         // the space base and leaving for it; its stats panels, end-of-battle panel and stop button are hidden
         // until shown, its nine slot panels a side and the info panel's weapon and defence panels are there.
