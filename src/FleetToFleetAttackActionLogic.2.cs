@@ -70,6 +70,7 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
                 var slotAttackDictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(slotAttackObject));
 
                 m_attack = new SlotAttack(slotAttackDictionary);
+                SetAdditions(slotAttackObject);
             }
 
             var defendingSlots = JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(defendingFleetDictionary["defending_slots"]));
@@ -393,6 +394,7 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
 
             var defendingSlotMaxHealthString = JsonConvert.SerializeObject(defendingSlotDictionary["integrity_health"]);
             m_defendingSlotMaxHealth = Single.Parse(defendingSlotMaxHealthString);
+            SetShieldsAndIntegrity(defendingSlotDictionary);
         }
 
         public string GetDefendingSlotIntegrityDamage()

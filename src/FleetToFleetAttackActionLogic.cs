@@ -134,15 +134,24 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
         public DefendingSlot(int key, Dictionary<string, object> defendingSlotDictionary)
         {
             m_defendingSlot = key;
-            m_defendingSlotCurrentShields = float.Parse(JsonConvert.SerializeObject(defendingSlotDictionary["ds_is"]));
-            m_defendingSlotCurrentIntegrity = float.Parse(JsonConvert.SerializeObject(defendingSlotDictionary["ds_ii"]));
-            m_defendingSlotMaxShields = float.Parse(JsonConvert.SerializeObject(defendingSlotDictionary["ds_ms"]));
-            m_defendingSlotMaxIntegrity = float.Parse(JsonConvert.SerializeObject(defendingSlotDictionary["ds_mi"]));
+            SetShieldsAndIntegrity(defendingSlotDictionary);
             // The damage and remaining-ship fields are raw JSON text and are not parsed, so string
             // values keep their quotes.
             m_defendingSlotShieldsDamage = JsonConvert.SerializeObject(defendingSlotDictionary["ds_sd"]);
             m_defendingSlotIntegrityDamage = JsonConvert.SerializeObject(defendingSlotDictionary["ds_id"]);
             m_defendingSlotRemainingShips = JsonConvert.SerializeObject(defendingSlotDictionary["ds_rs"]);
+        }
+
+        /// <summary>
+        /// The slot's shields and integrity before the hit and at their most, which the slot's bars
+        /// show; both constructors read them from the slot's entry.
+        /// </summary>
+        private void SetShieldsAndIntegrity(Dictionary<string, object> defendingSlotDictionary)
+        {
+            m_defendingSlotCurrentShields = float.Parse(JsonConvert.SerializeObject(defendingSlotDictionary["ds_is"]));
+            m_defendingSlotCurrentIntegrity = float.Parse(JsonConvert.SerializeObject(defendingSlotDictionary["ds_ii"]));
+            m_defendingSlotMaxShields = float.Parse(JsonConvert.SerializeObject(defendingSlotDictionary["ds_ms"]));
+            m_defendingSlotMaxIntegrity = float.Parse(JsonConvert.SerializeObject(defendingSlotDictionary["ds_mi"]));
         }
 
         public int GetDefendingSlotIndex()
@@ -171,17 +180,26 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
     private List<PortBattleDefenseAdditionLogic> m_defenseAdditionTypes = new List<PortBattleDefenseAdditionLogic>();
 
 
-    /// <summary>
-    /// The "weapons" and "defenses" entries must be objects whose values are objects with
-    /// string-convertible fields. The outer keys are ignored, and the lists keep the order in which
-    /// the entries are enumerated.
-    /// </summary>
     // The extra parameter only tells this base-version constructor apart from the .2 one with the
     // same parameter types; its value is not read.
     public FleetToFleetAttackActionLogic(string fleetId, bool isAttacker, object data, string id, string direction, bool defendingFleetAlive, bool baseFormat) : base(fleetId, isAttacker)
     {
         m_attack = new SlotAttack(data);
+        SetAdditions(data);
 
+        m_defendingFleetId = id;
+        m_defendingFleetDirection = direction;
+        m_defendingFleetAlive = defendingFleetAlive;
+    }
+
+    /// <summary>
+    /// Reads the attacking slot's weapons and the defending slot's defenses from the attack's
+    /// entry, for either constructor. The "weapons" and "defenses" entries must be objects whose
+    /// values are objects with string-convertible fields. The outer keys are ignored, and the lists
+    /// keep the order in which the entries are enumerated.
+    /// </summary>
+    private void SetAdditions(object data)
+    {
         Dictionary<string, object> dict = JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(data));
         Dictionary<string, object> weaponDict = JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(dict["weapons"]));
         foreach (KeyValuePair<string, object> kv in weaponDict)
@@ -200,10 +218,6 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
             PortBattleDefenseAdditionLogic d = new PortBattleDefenseAdditionLogic(defense["defense"], defense["nod"]);
             m_defenseAdditionTypes.Add(d);
         }
-
-        m_defendingFleetId = id;
-        m_defendingFleetDirection = direction;
-        m_defendingFleetAlive = defendingFleetAlive;
     }
 
     public List<PortBattleWeaponAdditionLogic> GetAttackingAdditions()

@@ -37,33 +37,28 @@ public partial class FleetToFleetTargetActionLogic : ActionLogic
     }
 
     /// <summary>
-    /// Picks the middle occupied slot of the first defender and derives a diagonal marker offset of
-    /// movesRemaining * 75, nudged 25 units left or right for slots 1 and 2. When source and
-    /// destination are 75 or more apart on either axis it runs once more as a first run, which
-    /// puts the source on the destination and so ends.
+    /// Picks the middle occupied slot of the first defender that still has ships and derives a
+    /// diagonal marker offset of movesRemaining * 75, nudged 25 units left or right for slots 1 and
+    /// 2. When source and destination are 75 or more apart on either axis it runs once more as a
+    /// first run, which puts the source on the destination; the first run does not recurse.
     /// </summary>
     public void CoordinateGenerator(bool firstRun, Dictionary<string, PortBattleFleetLogic> defenders)
     {
         int index = -1;
         int totalDefenderCount = 0;
-        foreach (KeyValuePair<string, PortBattleFleetLogic> currentDefender in defenders)
+        PortBattleFleetLogic destinationFleet = defenders.Values.FirstOrDefault(defender => defender.GetSlotShipCounts().Any(count => count > 0)) ?? defenders.Values.First();
+        var slotShipCounts = destinationFleet.GetSlotShipCounts();
+        for (int i = 0; i < slotShipCounts.Count; i++)
         {
-            List<int> slotCounts = currentDefender.Value.GetSlotShipCounts();
-            for (int i = 0; i < slotCounts.Count; i++)
+            if (slotShipCounts[i] > 0)
             {
-                if (slotCounts[i] > 0)
+                totalDefenderCount += 1;
+                if (index == -1)
                 {
-                    totalDefenderCount += 1;
-                    if (index == -1)
-                    {
-                        index = i;
-                    }
+                    index = i;
                 }
             }
         }
-
-        PortBattleFleetLogic destinationFleet = defenders.Values.First();
-        var slotShipCounts = destinationFleet.GetSlotShipCounts();
 
         if (firstRun)
         {
@@ -79,11 +74,11 @@ public partial class FleetToFleetTargetActionLogic : ActionLogic
 
         int deltaPosition = (m_movesRemaining) * 75;
         // Integer halving: 5 occupied slots give index 2. The walk below steps down to the nearest
-        // slot that still has ships.
+        // slot that still has ships, and stops at slot 0.
         index = Mathf.FloorToInt(totalDefenderCount / 2);
 
         // Finding a set of active ships
-        while (slotShipCounts[index] <= 0)
+        while (index > 0 && slotShipCounts[index] <= 0)
         {
                 index -= 1;
         }
@@ -105,7 +100,7 @@ public partial class FleetToFleetTargetActionLogic : ActionLogic
         float compoundedX = (m_sourceFleet.transform.localPosition.x - destinationFleet.transform.localPosition.x);
         float compoundedY = (m_sourceFleet.transform.localPosition.y - destinationFleet.transform.localPosition.y);
 
-        if (Math.Abs(compoundedX) >= 75 || Math.Abs(compoundedY) >= 75)
+        if (!firstRun && (Math.Abs(compoundedX) >= 75 || Math.Abs(compoundedY) >= 75))
         {
             CoordinateGenerator(true, defenders);
         }

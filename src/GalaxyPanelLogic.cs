@@ -11,6 +11,7 @@ public class GalaxyPanelLogic : MonoBehaviour, ICommonFunctions
     public Image m_backgroundImage;
     public GameObject m_galaxyPanel;
     public GameObject m_portBattle;
+    public PortBattleGridLogic m_portBattleGridLogic;
 
     /// <summary>
     /// These count pan steps from the starting view. They are kept within -20 to 20 on each axis.
@@ -78,6 +79,13 @@ public class GalaxyPanelLogic : MonoBehaviour, ICommonFunctions
     public void OnEnable()
     {
         m_backgroundImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("Landscapes/SpaceLandscape");
+
+        // OnDisable destroyed the planets and fleet options that Initialize made: they are made
+        // anew, as the galaxy and the player's fleets are now.
+        if (m_planets != null && m_planets.Count > 0 && !m_planets[0])
+        {
+            Initialize();
+        }
     }
 
     /// <summary>
@@ -94,9 +102,10 @@ public class GalaxyPanelLogic : MonoBehaviour, ICommonFunctions
 
     void OnDisable()
     {
-        // Destroys the planet objects, but m_planets still holds references to them until
-        // Initialize runs again.
+        // Destroys the planet objects and fleet options; m_planets still holds references to them
+        // until OnEnable runs Initialize again.
         ICommonFunctions.ClearChildren(m_galaxyPanel.transform);
+        ICommonFunctions.ClearChildren(m_fleetOptionsContentContainer);
     }
 
     void GetAllGalaxyViewPlanets()
@@ -188,6 +197,9 @@ public class GalaxyPanelLogic : MonoBehaviour, ICommonFunctions
             return;
         }
 
+        // The battle these fleets start is shown from a clear grid.
+        m_portBattleGridLogic.TryClearData();
+
         Dictionary<string, string> getDictionary = new Dictionary<string, string>();
         getDictionary.Add("type", "add/send_fleets");
         getDictionary.Add("token", NetworkingLogic.m_authenticationToken);
@@ -205,6 +217,8 @@ public class GalaxyPanelLogic : MonoBehaviour, ICommonFunctions
     /// </summary>
     public void OnEnterPlanetClick()
     {
+        m_portBattleGridLogic.TryClearData();
+
         Dictionary<string, string> getDictionary = new Dictionary<string, string>();
         getDictionary.Add("type", "get/enter_planet");
         getDictionary.Add("token", NetworkingLogic.m_authenticationToken);

@@ -59,10 +59,10 @@ public partial class PortBattleBuildingLogic : MonoBehaviour
             exploringText = exploringText.Substring(1, exploringText.Length - 2);
         }
 
-        string locationXOffset = JsonConvert.SerializeObject(location[0]);
-        string locationYOffset = JsonConvert.SerializeObject(location[1]);
+        string locationXOffset = location[0];
+        string locationYOffset = location[1];
 
-        // Coordinates are shown as (y, x), each one still wrapped in JSON quotes.
+        // Coordinates are shown as (y, x).
         m_buildingBuildingText.text = buildingName + " " + "(" + locationYOffset + ", " + locationXOffset + ")" + "\n" + exploringText;
 
         return this;

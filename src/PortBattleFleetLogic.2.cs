@@ -28,6 +28,8 @@ public partial class PortBattleFleetLogic : FleetLogic
     /// </summary>
     public PortBattleFleetLogic PortBattleFleetLogicInit(string fleetId, Dictionary<string, object> fleetData, int sizeOfBlock)
     {
+        // The fleet's name, owner, captain and dark matter, as every fleet reads them.
+        FleetLogicInit((string)fleetData["fleet_name"], fleetData);
         m_sizeOfBlock = sizeOfBlock;
         m_fleetId = fleetId;
 
@@ -152,6 +154,7 @@ public partial class PortBattleFleetLogic : FleetLogic
         }
 
         m_fleetShipCountText.text = fleetShipTotal.ToString();
+        SetFleetStatsPanel(fleetData);
 
         return this;
     }

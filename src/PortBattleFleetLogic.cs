@@ -85,6 +85,17 @@ public partial class PortBattleFleetLogic : FleetLogic
             m_fleetShipTypeImage.sprite = shipSprite;
         }
         UpdateFleetShipsCountText2();
+        SetFleetStatsPanel(value);
+
+        return this;
+    }
+
+    /// <summary>
+    /// Fills the hover stats panel from the fleet's data: "preferred_weapon_range" and
+    /// "fleet_to_target" must be JSON numbers with an entry in their maps.
+    /// </summary>
+    public void SetFleetStatsPanel(Dictionary<string, System.Object> value)
+    {
         m_fleetCaptainImage.sprite = Resources.Load<Sprite>("Captains/Face/" + GetCaptainId());
         m_fleetDesignNameText.text = GetFleetName();
         m_fleetUserNameText.text = GetFleetUserName();
@@ -98,8 +109,6 @@ public partial class PortBattleFleetLogic : FleetLogic
         m_preferredFleetRangeText.text = FleetDesignerLogic.s_preferredWeaponRangeToStringMap[ValuePreferredWeaponRange];
         FleetDesignerLogic.FleetToTargetEnum ValueFleetToTarget = (FleetDesignerLogic.FleetToTargetEnum)(ushort)int.Parse(JsonConvert.SerializeObject(value["fleet_to_target"]));
         m_fleetToTargetText.text = FleetDesignerLogic.s_fleetToTargetToStringMap[ValueFleetToTarget];
-
-        return this;
     }
 
     public List<int> GetCoordinates()

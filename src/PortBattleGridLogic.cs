@@ -244,13 +244,21 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
     }
 
     /// <summary>
-    /// Destroys fleet objects and drops queued messages and actions. Port defenses are left in
-    /// m_portDefenses.
+    /// Destroys fleet and port defense objects and drops queued messages, actions and the action
+    /// under way, so the next battle starts from a clear grid.
     /// </summary>
     public void TryClearData()
     {
         m_actions.Clear();
         data.Clear();
+        m_newUpdate = false;
+        m_currentMove = null;
+
+        foreach (PortBattleBuildingLogic portDefense in m_portDefenses.Values)
+        {
+            Destroy(portDefense.gameObject);
+        }
+        m_portDefenses.Clear();
 
         foreach (PortBattleFleetLogic attackingFleet in m_attackers.Values)
         {
@@ -630,6 +638,9 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
                 currentFleet.transform.localPosition += new Vector3(m_sizeOfBlock * m_currentMove[0], m_sizeOfBlock * m_currentMove[1], 0);
                 m_currentMove = routeAction.GetMove();
             }
+            // A step already under way is left out of the sum above, so the fleet is put on the
+            // route's end cell, as SlowMoveAction puts it.
+            currentFleet.transform.localPosition = new Vector3((routeAction.GetEndPosition()[0] - 12) * m_sizeOfBlock - m_sizeOfBlock / 2, (routeAction.GetEndPosition()[1] - 12) * m_sizeOfBlock - m_sizeOfBlock / 2, 0);
 
             m_currentAttackingFleetDirection = routeAction.GetAttackingDirection();
             if (m_currentAttackingFleetDirection != null)
@@ -1466,6 +1477,7 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
         m_exploreToolbarPanel.SetActive(true);
         m_userResourcesPanel.SetActive(true);
 
+        m_endOfBattlePanel.SetActive(false);
         m_portBattle.SetActive(false);
         m_spaceBase.SetActive(true);
     }

@@ -108,6 +108,7 @@ public class PortLogic : PortBaseBuildingLogic, ICommonFunctions
 
                 if (m_portBaseBattleId > 0)
                 {
+                    m_portBattleGridLogic.TryClearData();
                     m_isWaitingForColiseum = false;
                     m_portOptionsPanel.SetActive(false);
                     m_spaceBase.SetActive(false);

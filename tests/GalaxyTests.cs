@@ -9,7 +9,7 @@ public class GalaxyTests
     public GalaxyTests() => Game.StartServer();
 
     /// <summary>A second player, signed up now, and its user id: planets come in sign-up order, so PlanetPrefab#id is its planet and the next player's is #id+1.</summary>
-    static (Client client, int id) Defender()
+    internal static (Client client, int id) Defender()
     {
         var client = Client.SignUp(out _);
         return (client, JObject.Parse(client.Send("get/all_galaxy_view_planets"))["players"].Count());

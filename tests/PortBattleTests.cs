@@ -119,6 +119,63 @@ public class PortBattleTests
     }
 
     [Fact]
+    public void HoveringAFleetShowsItsOwnValuesAndTheWeaponPanelItsSlotsWeapons()
+    {
+        var (shown, _, name) = Mission("frames 20\ncall PortBattleFleetLogic#1.OnFleetEnter\nshow PortBattleFleetLogic#1\nframes 800\nshow PortBattleInfoPanel\n");
+        foreach (string expected in new[] { "m_fleetCaptainImage: [sprite Captains/Face/1]", "m_fleetDesignNameText: Alpha", "m_fleetUserNameText: " + name,
+            "m_fleetAllianceNameText", "m_fleetDarkMatterText: 40", "m_preferredFleetRangeText: Max Range", "m_fleetToTargetText: Max Attack" })
+            Assert.Contains("PortBattleFleetLogic(Clone)/" + expected + "\n", shown);
+        // Alpha's Starters each carry one weapon 200000, all of which hit.
+        Assert.Contains("PortBattleInfoPanel/m_attackingFleetWeaponPrefabs[0]/m_weaponImage: [sprite Weapons/200000]\nPortBattleInfoPanel/m_attackingFleetWeaponPrefabs[0]/m_weaponCountText: 2\n", shown);
+        Assert.Contains("PortBattleInfoPanel/m_attackingFleetWeaponPrefabs[0]/m_weaponHitRateText: 100%\n", shown);
+    }
+
+    [Fact]
+    public void AHitSlotsShieldBarDropsWithinItsRange()
+    {
+        var (shown, _, _) = Mission(Watch(30));
+        var fills = Regex.Matches(shown, @"m_defendingFleetSlotPanels\[2\]/PortBattleFleetSlotStatsPanel/m_(shields|integrity)RemainingImage(: \[fill (\S+)\])?\n")
+            .Select(m => m.Groups[3].Success ? float.Parse(m.Groups[3].Value) : 1).ToList();
+        Assert.All(fills, fill => Assert.InRange(fill, 0, 1));
+        Assert.Contains(fills, fill => fill < 1);
+    }
+
+    /// <summary>
+    /// The player's four Starters attack a second player's base, where fleet Near (one Starter, the
+    /// first at home and the closer) and Far (one Starter) are at home: Near is destroyed first.
+    /// </summary>
+    [Fact]
+    public void ABaseWithTwoFleetsAtHomeIsFoughtToTheEndPanel()
+    {
+        var (defender, id) = GalaxyTests.Defender();
+        Assert.Equal("1", defender.Send("create_fleet", ("fleet", FleetTests.Fleet("Far", "1", 1))));
+        Assert.Equal("1", defender.Send("create_fleet", ("fleet", FleetTests.Fleet("Near", "2", 1))));
+        // An edited fleet goes last at home.
+        Assert.Equal("1", defender.Send("edit_fleet", ("fleet_name", "Far"), ("fleet", FleetTests.Fleet("Far", "1", 1))));
+        var (email, _) = Game.NewUser();
+        using var client = Client.SignUp(email, "attacker" + id);
+        client.Send("create_fleet", ("fleet", FleetTests.Fleet("Alpha", "1", 2, 2)));
+        string shown = Game.Play(Game.SignIn(email) + $@"frames 10
+            call ButtonsLogic.OnGalaxyClick
+            call PlanetPrefab#{id}.OnPlanetClick
+            call PlanetPrefab#{id}.OnSendFleetsButtonClick
+            call PortOptionFleetLogic#2.OnFleetPanelClick
+            call GalaxyPanelLogic.OnSendFleetsClick
+            call PlanetPrefab#{id}.OnEnterPlanetClick
+            frames 1800
+            show PortBattleGridLogic
+            call PortBattleGridLogic.CloseEndOfBattlePanel
+            frames 5
+            show GridPanelLogic
+            ");
+        Assert.Contains("PortBattleGridLogic/m_endOfBattlePanel\n", shown);
+        Assert.Contains("PortBattleGridLogic/m_attackersTotalLost: 0\nPortBattleGridLogic/m_attackersTotalShips: 4\nPortBattleGridLogic/m_defendersTotalLost: 2\nPortBattleGridLogic/m_defendersTotalShips: 2\n", shown);
+        Assert.Contains("GridPanelLogic/m_parent/PortBaseFleetLogic(Clone)/m_fleetShipCountText: 4\n", shown);
+        Assert.Equal("{}", defender.Send("get/fleets"));
+        defender.Dispose();
+    }
+
+    [Fact]
     public void ArrowKeysPanTheBattleGrid()
     {
         var (shown, _, _) = Mission("frames 5\nkey RightArrow\nkey UpArrow\nkey UpArrow\nshow PortBattleGridLogic\n");

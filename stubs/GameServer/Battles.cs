@@ -12,6 +12,8 @@ sealed class BattleSlot
     public string Design, ShipType, WeaponType;
     public int Ships, StartShips, Kills, Range, Movement;
     public long Attack, Shields, Integrity, ShieldsLeft, IntegrityLeft, DarkMatterUse, DarkMatterStorage;
+    /// <summary>The design's weapons and defenses, as Design gives them ({id: {"number_of_additions", "name"}}).</summary>
+    public JObject Weapons, Defenses;
 }
 
 /// <summary>A fleet in a battle: a player's fleet (Owner, Name: its name in the owner's world "fleets") or a mission's (no Owner).</summary>
@@ -20,7 +22,9 @@ sealed class BattleFleet
     public string Id, Name, UserName, AllianceName, Direction;
     public Account Owner;
     public bool Attacker;
-    public int X, Y;
+    public int X, Y, PreferredWeaponRange, FleetToTarget;
+    /// <summary>The captain as get/fleets gives it; a mission's fleet has none (captain 0).</summary>
+    public JObject Captain;
     public long DarkMatter, MaxDarkMatter;
     public BattleSlot[] Slots = new BattleSlot[9];
     public int Ships => Slots.Sum(s => s?.Ships ?? 0);
@@ -175,13 +179,17 @@ sealed partial class Game
             if (slots[i] is JArray slot && (string)slot[0] is string design && (int)slot[1] > 0)
                 fleet.Slots[i] = NewSlot(design, (JObject)Designs(owner)[design], (int)slot[1]);
         (fleet.DarkMatter, fleet.MaxDarkMatter) = ((long)record["dark_matter"], MaxDarkMatter(owner, record));
+        fleet.Captain = CaptainReply((string)record["captain"], (JObject)Captains(owner)[(string)record["captain"]]);
+        (fleet.PreferredWeaponRange, fleet.FleetToTarget) = ((int)record["preferred_weapon_range"], (int)record["fleet_to_target"]);
         return fleet;
     }
 
-    /// <summary>A mission's fleet: {"user_name","alliance_name",["position",]"slots":[[design, ships], ...]} with designs from mission_designs.</summary>
+    /// <summary>A mission's fleet: {"fleet_name","user_name","alliance_name",["position",]"slots":[[design, ships], ...]} with designs from mission_designs.</summary>
     BattleFleet MissionFleet(Battle battle, JObject data)
     {
         var fleet = NewBattleFleet(battle, false, data["position"]?.ToObject<int[]>() ?? StartCell(battle, false), (string)data["user_name"], (string)data["alliance_name"]);
+        fleet.Name = (string)data["fleet_name"];
+        fleet.Captain = new JObject { ["captain_id"] = 0, ["display_name"] = "", ["rank"] = 0, ["level"] = 0, ["veterancy"] = 0 };
         JArray slots = (JArray)data["slots"];
         for (int i = 0; i < slots.Count; i++)
             fleet.Slots[i] = NewSlot((string)slots[i][0], (JObject)BattleRules["mission_designs"][(string)slots[i][0]], (int)slots[i][1]);
@@ -210,6 +218,7 @@ sealed partial class Game
             WeaponType = s_weaponTypes[weapons.Select(w => (int)w["weapon_type"]).DefaultIfEmpty(1).First()],
             Range = weapons.Select(w => (int)w["weapon_range_maximum"]).DefaultIfEmpty(1).Max(),
             Movement = Math.Max(1, (int)design["total_movement"]), DarkMatterUse = use, DarkMatterStorage = (long)design["total_dark_matter_storage"],
+            Weapons = (JObject)design["weapons"], Defenses = (JObject)design["defenses"],
         };
     }
 
@@ -337,16 +346,19 @@ sealed partial class Game
             fleet.DarkMatter -= used;
             int primary = Array.FindLastIndex(enemy.Slots, s => s != null && s.Ships > 0);
             BattleSlot hit = enemy.Slots[primary];
-            int before = hit.Ships;
+            (int before, long shieldsBefore, long integrityBefore) = (hit.Ships, hit.ShieldsLeft, hit.IntegrityLeft);
             Hit(hit, damage, out long shieldDamage, out long integrityDamage);
             slot.Kills += before - hit.Ships;
-            JObject SlotDamage(long shields, long integrity) => new JObject
+            // The slot's shields and integrity before the hit and at their most, for its bars.
+            JObject SlotDamage(long shields, long integrity, JToken earlier) => new JObject
             {
                 ["integrity_damage"] = integrity, ["shield_damage"] = shields, ["remaining_ships"] = hit.Ships,
                 ["max_capacity"] = hit.StartShips, ["integrity_health"] = hit.Integrity,
+                ["ds_is"] = earlier?["ds_is"] ?? shieldsBefore, ["ds_ii"] = earlier?["ds_ii"] ?? integrityBefore,
+                ["ds_ms"] = Math.Max(1, hit.StartShips * hit.Shields), ["ds_mi"] = hit.StartShips * hit.Integrity,
             };
             JToken earlier = hitSlots[primary.ToString()];
-            hitSlots[primary.ToString()] = SlotDamage(shieldDamage + ((long?)earlier?["shield_damage"] ?? 0), integrityDamage + ((long?)earlier?["integrity_damage"] ?? 0));
+            hitSlots[primary.ToString()] = SlotDamage(shieldDamage + ((long?)earlier?["shield_damage"] ?? 0), integrityDamage + ((long?)earlier?["integrity_damage"] ?? 0), earlier);
             update["slot_" + i] = new JObject
             {
                 ["attacking_slot"] = i, ["attacking_ship_design_id"] = slot.Design, ["weapon_type"] = slot.WeaponType,
@@ -356,7 +368,12 @@ sealed partial class Game
                 ["shield_carry"] = 0, ["damage_multiplier"] = 100, ["attacking_fleet_minimum_damage"] = 1, ["attacking_fleet_maximum_damage"] = 1,
                 ["reflected_shield_damage"] = 0, ["reflected_integrity_damage"] = 0, ["primary_defending_slot"] = primary, ["projection_ratio"] = 0,
                 ["attacking_ability"] = 0, ["defending_ability"] = 0, ["attacking_double_attack"] = 0, ["defending_double_attack"] = 0,
-                ["defending_slots"] = new JObject { [primary.ToString()] = SlotDamage(shieldDamage, integrityDamage) },
+                ["defending_slots"] = new JObject { [primary.ToString()] = SlotDamage(shieldDamage, integrityDamage, null) },
+                // The attacking slot's weapons (all hit) and the primary slot's defenses, each times its ships.
+                ["weapons"] = new JObject(slot.Weapons.Properties().Select(w => new JProperty(w.Name,
+                    new JObject { ["weapon"] = w.Name, ["now"] = (int)w.Value["number_of_additions"] * slot.Ships, ["hp"] = 100 }))),
+                ["defenses"] = new JObject(hit.Defenses.Properties().Select(d => new JProperty(d.Name,
+                    new JObject { ["defense"] = d.Name, ["nod"] = (int)d.Value["number_of_additions"] * before }))),
             };
         }
         update["defending_fleet"] = new JObject { ["id"] = enemy.Id, ["defending_slots"] = hitSlots };
@@ -383,6 +400,9 @@ sealed partial class Game
         {
             ["position"] = new JArray(f.X, f.Y), ["user_name"] = f.UserName, ["alliance_name"] = f.AllianceName,
             ["direction"] = f.Direction, ["attacking_position"] = f.Direction, ["moves"] = new JArray(),
+            ["fleet_name"] = f.Name, ["captain"] = f.Captain, ["highest_tier_ship_type"] = f.Manned.First().ShipType, ["total_number_of_ships"] = f.Ships,
+            ["current_dark_matter"] = f.DarkMatter, ["max_dark_matter"] = f.MaxDarkMatter,
+            ["preferred_weapon_range"] = f.PreferredWeaponRange, ["fleet_to_target"] = f.FleetToTarget,
             ["fleet_slots"] = new JObject(Enumerable.Range(0, 9).Where(i => f.Slots[i]?.Ships > 0).Select(i => new JProperty("design_id_slot_" + i,
                 new JArray(f.Slots[i].Design, f.Slots[i].Ships, f.Slots[i].ShipType, f.Slots[i].StartShips)))),
         })));
