@@ -133,7 +133,7 @@ public class FleetTests
     }
 
     /// <summary>Drags the first ship design to where the mouse is and puts this many into the slot there.</summary>
-    static string PutShips(int x, int y, int count) => $@"
+    internal static string PutShips(int x, int y, int count) => $@"
         call FleetDesignerPanel.OnShipsAvailableClick 0
         mouse {x} {y}
         call FleetDesignerPanel.OnPlaceholderSlotClick

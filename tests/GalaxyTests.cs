@@ -76,6 +76,36 @@ public class GalaxyTests
             c.Dispose();
     }
 
+    [Fact]
+    public void TheGalaxyLeftAndOpenedAgainOffersAFleetMadeSinceSignIn()
+    {
+        var (defender, id) = Defender();
+        Assert.Equal("1", defender.Send("create_fleet", ("fleet", FleetTests.Fleet("Home", "1", 1))));
+        var (shown, client) = FleetTests.Base(c => { }, $@"
+            call ButtonsLogic.OnGalaxyClick
+            call ButtonsLogic.OnGroundBaseClick
+            call ShipsButtonLogic.ToggleFleetDesignerCanvas
+            call FleetDesignerPanel.OnCaptainClick 0
+            " + FleetTests.PutShips(0, 0, 2) + $@"
+            set FleetDesignerPanel.m_fleetNameInputField Gamma
+            call FleetDesignerPanel.OnFleetNameChange
+            call FleetDesignerPanel.OnCreateFleetButtonClicked
+            call FleetDesignerPanel.OnCloseFleetDesignerClick
+            call ButtonsLogic.OnGalaxyClick
+            call PlanetPrefab#{id}.OnPlanetClick
+            call PlanetPrefab#{id}.OnSendFleetsButtonClick
+            show GalaxyPanelLogic
+            call PortOptionFleetLogic#2.OnFleetPanelClick
+            call GalaxyPanelLogic.OnSendFleetsClick
+            ");
+        // Every player's planet and the two suns, once each.
+        Assert.Equal(id + 1 + 2, Regex.Matches(shown, @"GalaxyPanelLogic/m_galaxyPanel/PlanetPrefab\(Clone\)[:\n]").Count);
+        Assert.Single(Regex.Matches(shown, @"GalaxyPanelLogic/m_fleetOptionsContentContainer/PortOptionFleetLogic\(Clone\)[:\n]"));
+        Assert.Equal(1, (int)JObject.Parse(client.Send("get/fleets"))["Gamma"]["in_use"]);
+        defender.Dispose();
+        client.Dispose();
+    }
+
     /// <summary>How show begins an object at this place (nothing at the origin).</summary>
     static string At(int x, int y) => x == 0 && y == 0 ? "\n" : $": [position ({x}.00, {y}.00, 0.00)]\n";
 }

@@ -175,6 +175,51 @@ public class PortBattleTests
         defender.Dispose();
     }
 
+    /// <summary>
+    /// In one session: mission 1, then fleets sent to a second player's base (fleet Home) and its
+    /// battle entered from the galaxy, then the coliseum against a third player (fleet Rival). Fleet
+    /// ids start at 1 in every battle.
+    /// </summary>
+    [Fact]
+    public void EachBattleOpensOnAClearGridWithTheLastEndPanelGone()
+    {
+        var (defender, id) = GalaxyTests.Defender();
+        Assert.Equal("1", defender.Send("create_fleet", ("fleet", FleetTests.Fleet("Home", "1", 1))));
+        using var rival = Client.SignUp(out _);
+        Assert.Equal("1", rival.Send("create_fleet", ("fleet", FleetTests.Fleet("Rival", "1", 4))));
+        rival.Send("enter_coliseum", ("fleets", "Rival;"));
+        // The client checks for its coliseum battle at second 0 of each minute: the run enters the
+        // queue at about second 50.
+        var now = DateTime.Now;
+        var start = now.Date.AddMinutes(Math.Floor(now.TimeOfDay.TotalMinutes)).AddSeconds(58);
+        Thread.Sleep(start > now ? start - now : start.AddMinutes(1) - now);
+        var (shown, client, _) = Mission($@"frames 1200
+            call PortBattleGridLogic.CloseEndOfBattlePanel
+            call ButtonsLogic.OnGalaxyClick
+            call PlanetPrefab#{id}.OnPlanetClick
+            call PlanetPrefab#{id}.OnSendFleetsButtonClick
+            call PortOptionFleetLogic#2.OnFleetPanelClick
+            call GalaxyPanelLogic.OnSendFleetsClick
+            call PlanetPrefab#{id}.OnEnterPlanetClick
+            frames 50
+            show PortBattlePanelLogic
+            frames 1000
+            call PortBattleGridLogic.CloseEndOfBattlePanel
+            call PortLogic.OnPortClick
+            call PortLogic.OnColiseumButtonClick
+            call PortOptionFleetLogic#1.OnFleetPanelClick
+            call PortLogic.OnFightClick
+            " + string.Concat(Enumerable.Repeat("frames 50\nshow PortBattlePanelLogic\n", 30)));
+        string[] views = shown.Split("PortBattlePanelLogic\n").Skip(1).Where(v => v.Contains("PortBattleFleetLogic(Clone)")).ToArray();
+        foreach (var (view, names) in new[] { (views[0], "Alpha Home"), (views[1], "Alpha Rival") })
+        {
+            Assert.Equal(names, string.Join(" ", Regex.Matches(view, @"PortBattleFleetLogic\(Clone\)/m_fleetDesignNameText: (\w+)\n").Select(m => m.Groups[1].Value).Order()));
+            Assert.DoesNotContain("m_endOfBattlePanel", view);
+        }
+        defender.Dispose();
+        client.Dispose();
+    }
+
     [Fact]
     public void ArrowKeysPanTheBattleGrid()
     {
