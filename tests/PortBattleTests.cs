@@ -119,6 +119,108 @@ public class PortBattleTests
     }
 
     [Fact]
+    public void HoveringAFleetShowsItsOwnValuesAndTheWeaponPanelItsSlotsWeapons()
+    {
+        var (shown, _, name) = Mission("frames 20\ncall PortBattleFleetLogic#1.OnFleetEnter\nshow PortBattleFleetLogic#1\nframes 800\nshow PortBattleInfoPanel\n");
+        foreach (string expected in new[] { "m_fleetCaptainImage: [sprite Captains/Face/1]", "m_fleetDesignNameText: Alpha", "m_fleetUserNameText: " + name,
+            "m_fleetAllianceNameText", "m_fleetDarkMatterText: 40", "m_preferredFleetRangeText: Max Range", "m_fleetToTargetText: Max Attack" })
+            Assert.Contains("PortBattleFleetLogic(Clone)/" + expected + "\n", shown);
+        // Alpha's Starters each carry one weapon 200000, all of which hit.
+        Assert.Contains("PortBattleInfoPanel/m_attackingFleetWeaponPrefabs[0]/m_weaponImage: [sprite Weapons/200000]\nPortBattleInfoPanel/m_attackingFleetWeaponPrefabs[0]/m_weaponCountText: 2\n", shown);
+        Assert.Contains("PortBattleInfoPanel/m_attackingFleetWeaponPrefabs[0]/m_weaponHitRateText: 100%\n", shown);
+    }
+
+    [Fact]
+    public void AHitSlotsShieldBarDropsWithinItsRange()
+    {
+        var (shown, _, _) = Mission(Watch(30));
+        var fills = Regex.Matches(shown, @"m_defendingFleetSlotPanels\[2\]/PortBattleFleetSlotStatsPanel/m_(shields|integrity)RemainingImage(: \[fill (\S+)\])?\n")
+            .Select(m => m.Groups[3].Success ? float.Parse(m.Groups[3].Value) : 1).ToList();
+        Assert.All(fills, fill => Assert.InRange(fill, 0, 1));
+        Assert.Contains(fills, fill => fill < 1);
+    }
+
+    /// <summary>
+    /// The player's four Starters attack a second player's base, where fleet Near (one Starter, the
+    /// first at home and the closer) and Far (one Starter) are at home: Near is destroyed first.
+    /// </summary>
+    [Fact]
+    public void ABaseWithTwoFleetsAtHomeIsFoughtToTheEndPanel()
+    {
+        var (defender, id) = GalaxyTests.Defender();
+        Assert.Equal("1", defender.Send("create_fleet", ("fleet", FleetTests.Fleet("Far", "1", 1))));
+        Assert.Equal("1", defender.Send("create_fleet", ("fleet", FleetTests.Fleet("Near", "2", 1))));
+        // An edited fleet goes last at home.
+        Assert.Equal("1", defender.Send("edit_fleet", ("fleet_name", "Far"), ("fleet", FleetTests.Fleet("Far", "1", 1))));
+        var (email, _) = Game.NewUser();
+        using var client = Client.SignUp(email, "attacker" + id);
+        client.Send("create_fleet", ("fleet", FleetTests.Fleet("Alpha", "1", 2, 2)));
+        string shown = Game.Play(Game.SignIn(email) + $@"frames 10
+            call ButtonsLogic.OnGalaxyClick
+            call PlanetPrefab#{id}.OnPlanetClick
+            call PlanetPrefab#{id}.OnSendFleetsButtonClick
+            call PortOptionFleetLogic#2.OnFleetPanelClick
+            call GalaxyPanelLogic.OnSendFleetsClick
+            call PlanetPrefab#{id}.OnEnterPlanetClick
+            frames 1800
+            show PortBattleGridLogic
+            call PortBattleGridLogic.CloseEndOfBattlePanel
+            frames 5
+            show GridPanelLogic
+            ");
+        Assert.Contains("PortBattleGridLogic/m_endOfBattlePanel\n", shown);
+        Assert.Contains("PortBattleGridLogic/m_attackersTotalLost: 0\nPortBattleGridLogic/m_attackersTotalShips: 4\nPortBattleGridLogic/m_defendersTotalLost: 2\nPortBattleGridLogic/m_defendersTotalShips: 2\n", shown);
+        Assert.Contains("GridPanelLogic/m_parent/PortBaseFleetLogic(Clone)/m_fleetShipCountText: 4\n", shown);
+        Assert.Equal("{}", defender.Send("get/fleets"));
+        defender.Dispose();
+    }
+
+    /// <summary>
+    /// In one session: mission 1, then fleets sent to a second player's base (fleet Home) and its
+    /// battle entered from the galaxy, then the coliseum against a third player (fleet Rival). Fleet
+    /// ids start at 1 in every battle.
+    /// </summary>
+    [Fact]
+    public void EachBattleOpensOnAClearGridWithTheLastEndPanelGone()
+    {
+        var (defender, id) = GalaxyTests.Defender();
+        Assert.Equal("1", defender.Send("create_fleet", ("fleet", FleetTests.Fleet("Home", "1", 1))));
+        using var rival = Client.SignUp(out _);
+        Assert.Equal("1", rival.Send("create_fleet", ("fleet", FleetTests.Fleet("Rival", "1", 4))));
+        rival.Send("enter_coliseum", ("fleets", "Rival;"));
+        // The client checks for its coliseum battle at second 0 of each minute: the run enters the
+        // queue at about second 50.
+        var now = DateTime.Now;
+        var start = now.Date.AddMinutes(Math.Floor(now.TimeOfDay.TotalMinutes)).AddSeconds(58);
+        Thread.Sleep(start > now ? start - now : start.AddMinutes(1) - now);
+        var (shown, client, _) = Mission($@"frames 1200
+            call PortBattleGridLogic.CloseEndOfBattlePanel
+            call ButtonsLogic.OnGalaxyClick
+            call PlanetPrefab#{id}.OnPlanetClick
+            call PlanetPrefab#{id}.OnSendFleetsButtonClick
+            call PortOptionFleetLogic#2.OnFleetPanelClick
+            call GalaxyPanelLogic.OnSendFleetsClick
+            call PlanetPrefab#{id}.OnEnterPlanetClick
+            frames 50
+            show PortBattlePanelLogic
+            frames 1000
+            call PortBattleGridLogic.CloseEndOfBattlePanel
+            call PortLogic.OnPortClick
+            call PortLogic.OnColiseumButtonClick
+            call PortOptionFleetLogic#1.OnFleetPanelClick
+            call PortLogic.OnFightClick
+            " + string.Concat(Enumerable.Repeat("frames 50\nshow PortBattlePanelLogic\n", 30)));
+        string[] views = shown.Split("PortBattlePanelLogic\n").Skip(1).Where(v => v.Contains("PortBattleFleetLogic(Clone)")).ToArray();
+        foreach (var (view, names) in new[] { (views[0], "Alpha Home"), (views[1], "Alpha Rival") })
+        {
+            Assert.Equal(names, string.Join(" ", Regex.Matches(view, @"PortBattleFleetLogic\(Clone\)/m_fleetDesignNameText: (\w+)\n").Select(m => m.Groups[1].Value).Order()));
+            Assert.DoesNotContain("m_endOfBattlePanel", view);
+        }
+        defender.Dispose();
+        client.Dispose();
+    }
+
+    [Fact]
     public void ArrowKeysPanTheBattleGrid()
     {
         var (shown, _, _) = Mission("frames 5\nkey RightArrow\nkey UpArrow\nkey UpArrow\nshow PortBattleGridLogic\n");
