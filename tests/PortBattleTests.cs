@@ -140,6 +140,16 @@ public class PortBattleTests
         Assert.Contains(fills, fill => fill < 1);
     }
 
+    /// <summary>From the galaxy, sends the player's first fleet to that player's planet and enters its battle.</summary>
+    static string SendFleetsAndEnter(int id) => $@"
+            call ButtonsLogic.OnGalaxyClick
+            call PlanetPrefab#{id}.OnPlanetClick
+            call PlanetPrefab#{id}.OnSendFleetsButtonClick
+            call PortOptionFleetLogic#2.OnFleetPanelClick
+            call GalaxyPanelLogic.OnSendFleetsClick
+            call PlanetPrefab#{id}.OnEnterPlanetClick
+        ";
+
     /// <summary>
     /// The player's four Starters attack a second player's base, where fleet Near (one Starter, the
     /// first at home and the closer) and Far (one Starter) are at home: Near is destroyed first.
@@ -152,16 +162,10 @@ public class PortBattleTests
         Assert.Equal("1", defender.Send("create_fleet", ("fleet", FleetTests.Fleet("Near", "2", 1))));
         // An edited fleet goes last at home.
         Assert.Equal("1", defender.Send("edit_fleet", ("fleet_name", "Far"), ("fleet", FleetTests.Fleet("Far", "1", 1))));
-        var (email, _) = Game.NewUser();
-        using var client = Client.SignUp(email, "attacker" + id);
+        var (email, name) = Game.NewUser();
+        using var client = Client.SignUp(email, name);
         client.Send("create_fleet", ("fleet", FleetTests.Fleet("Alpha", "1", 2, 2)));
-        string shown = Game.Play(Game.SignIn(email) + $@"frames 10
-            call ButtonsLogic.OnGalaxyClick
-            call PlanetPrefab#{id}.OnPlanetClick
-            call PlanetPrefab#{id}.OnSendFleetsButtonClick
-            call PortOptionFleetLogic#2.OnFleetPanelClick
-            call GalaxyPanelLogic.OnSendFleetsClick
-            call PlanetPrefab#{id}.OnEnterPlanetClick
+        string shown = Game.Play(Game.SignIn(email) + "frames 10\n" + SendFleetsAndEnter(id) + @"
             frames 1800
             show PortBattleGridLogic
             call PortBattleGridLogic.CloseEndOfBattlePanel
@@ -193,14 +197,9 @@ public class PortBattleTests
         var now = DateTime.Now;
         var start = now.Date.AddMinutes(Math.Floor(now.TimeOfDay.TotalMinutes)).AddSeconds(58);
         Thread.Sleep(start > now ? start - now : start.AddMinutes(1) - now);
-        var (shown, client, _) = Mission($@"frames 1200
+        var (shown, client, _) = Mission(@"frames 1200
             call PortBattleGridLogic.CloseEndOfBattlePanel
-            call ButtonsLogic.OnGalaxyClick
-            call PlanetPrefab#{id}.OnPlanetClick
-            call PlanetPrefab#{id}.OnSendFleetsButtonClick
-            call PortOptionFleetLogic#2.OnFleetPanelClick
-            call GalaxyPanelLogic.OnSendFleetsClick
-            call PlanetPrefab#{id}.OnEnterPlanetClick
+            " + SendFleetsAndEnter(id) + @"
             frames 50
             show PortBattlePanelLogic
             frames 1000
@@ -243,8 +242,9 @@ public class PortBattleTests
     {
         var (shown, _, _) = Mission(Watch(20));
         string aimed = Views(shown).First(v => v.Contains(Marker));
-        // Alpha at (8, 8) and the Raiders at (12, 12), four cells apart.
-        Assert.Contains("m_parent/m_tile(Clone): [position (-300.00, -300.00, -200.00)]\n", aimed);
+        // Alpha at (8, 8) and the Raiders at (12, 12), four cells apart, each on its cell (the
+        // view catches up with Alpha's route, which used to leave it off its cell at -300).
+        Assert.Contains("m_parent/m_tile(Clone): [position (-337.00, -337.00, -200.00)]\n", aimed);
         Assert.Contains("m_parent/PortBattleFleetLogic(Clone): [position (-37.00, -37.00, 0.00)]\n", aimed);
     }
 }

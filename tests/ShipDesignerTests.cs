@@ -52,7 +52,7 @@ public class ShipDesignerTests
     public void WeaponInformationShowsItsConsumption()
     {
         var (email, name) = Game.NewUser();
-        string shown = Game.Play(Game.SignUp(email, name) + "frames 10\nshow AdditionPanelLogic\n");
+        string shown = Game.Play(Game.SignUp(email, name) + "frames 10\ncall ShipsButtonLogic.ToggleShipDesignerCanvas\nshow AdditionPanelLogic\n");
         // The Light Bomb: 5 dark matter to make, 1 a shot.
         Assert.Contains("m_weaponsInformationPanels[0]/StatsPanel/DarkMatterText: 5\n", shown);
         Assert.Contains("m_weaponsInformationPanels[0]/StatsPanel/DarkMatterConsumptionText: 1\n", shown);
