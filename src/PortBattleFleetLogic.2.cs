@@ -28,7 +28,7 @@ public partial class PortBattleFleetLogic : FleetLogic
     /// </summary>
     public PortBattleFleetLogic PortBattleFleetLogicInit(string fleetId, Dictionary<string, object> fleetData, int sizeOfBlock)
     {
-        // The fleet's name, owner, captain and dark matter, as every fleet reads them.
+        // The fleet's name, owner, alliance, captain and dark matter, as every fleet reads them.
         FleetLogicInit((string)fleetData["fleet_name"], fleetData);
         m_sizeOfBlock = sizeOfBlock;
         m_fleetId = fleetId;
@@ -49,18 +49,6 @@ public partial class PortBattleFleetLogic : FleetLogic
         int horizontalPositionOffset = (Int32.Parse(fleetPositionList[0]) - 12) * m_sizeOfBlock;
         int verticalPositionOffset = (Int32.Parse(fleetPositionList[1]) - 12) * m_sizeOfBlock;
         transform.localPosition = new Vector3(horizontalPositionOffset, verticalPositionOffset);
-
-        if (fleetData.ContainsKey("user_name"))
-        {
-            string userNameString = (string)fleetData["user_name"];
-            m_userName = userNameString;
-        }
-
-        if (fleetData.ContainsKey("alliance_name"))
-        {
-            string allianceNameString = (string)fleetData["alliance_name"];
-            m_allianceName = allianceNameString;
-        }
 
         string attackingPositionString = JsonConvert.SerializeObject(fleetData["attacking_position"]);
         string movesString = JsonConvert.SerializeObject(fleetData["moves"]);

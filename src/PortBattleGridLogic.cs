@@ -614,7 +614,7 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
 
     /// <summary>
     /// Applies the head action instantly with no animation, so a backlog can catch up with the
-    /// server. Route moves are summed into the position. For attacks, only the end state is
+    /// server. A route puts the fleet on its end cell. For attacks, only the end state is
     /// applied: ship counts and destroyed objects.
     /// </summary>
     public void QuickActions()
@@ -631,16 +631,14 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
             PortBattleFleetLogic currentFleet = isAttacker ? m_attackers[currentFleetId] : m_defenders[currentFleetId];
             var moveFleet = isAttacker ? m_attackers[currentFleetId] : m_defenders[currentFleetId];
 
+            // The moves left are taken, and the fleet goes to the route's end cell, which also
+            // counts a step already under way.
             m_currentMove = routeAction.GetMove();
             while (m_currentMove != null)
             {
-                // Each move is one grid cell: [1, -1] shifts the fleet by (75, -75).
-                currentFleet.transform.localPosition += new Vector3(m_sizeOfBlock * m_currentMove[0], m_sizeOfBlock * m_currentMove[1], 0);
                 m_currentMove = routeAction.GetMove();
             }
-            // A step already under way is left out of the sum above, so the fleet is put on the
-            // route's end cell, as SlowMoveAction puts it.
-            currentFleet.transform.localPosition = new Vector3((routeAction.GetEndPosition()[0] - 12) * m_sizeOfBlock - m_sizeOfBlock / 2, (routeAction.GetEndPosition()[1] - 12) * m_sizeOfBlock - m_sizeOfBlock / 2, 0);
+            currentFleet.transform.localPosition = EndCellPosition(routeAction);
 
             m_currentAttackingFleetDirection = routeAction.GetAttackingDirection();
             if (m_currentAttackingFleetDirection != null)
@@ -740,11 +738,7 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
             // Finish action at end of while loop. Not doing so allows for combination moves in the same direction (e.g. Up 2 squares)
             if (routeAction.MovesRemaining() == 0)
             {
-                // Converts a grid cell to local units, with cell 12 at the origin and shifted half
-                // a block: cell 14 gives (14 - 12) * 75 - 37 = 113.
-                int deltaXPosOffset = (routeAction.GetEndPosition()[0] - 12) * m_sizeOfBlock - m_sizeOfBlock / 2;
-                int deltaYPosOffset = (routeAction.GetEndPosition()[1] - 12) * m_sizeOfBlock - m_sizeOfBlock / 2;
-                currentFleet.transform.localPosition = new Vector3(deltaXPosOffset, deltaYPosOffset, 0);
+                currentFleet.transform.localPosition = EndCellPosition(routeAction);
 
                 m_currentAttackingFleetDirection = routeAction.GetAttackingDirection();
                 if (m_currentAttackingFleetDirection != null)
@@ -763,6 +757,17 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
                 m_newUpdate = false;
             }
         }
+    }
+
+    /// <summary>
+    /// Converts the route's end cell to local units, with cell 12 at the origin and shifted half a
+    /// block: cell 14 gives (14 - 12) * 75 - 37 = 113.
+    /// </summary>
+    private Vector3 EndCellPosition(RouteActionLogic routeAction)
+    {
+        int deltaXPosOffset = (routeAction.GetEndPosition()[0] - 12) * m_sizeOfBlock - m_sizeOfBlock / 2;
+        int deltaYPosOffset = (routeAction.GetEndPosition()[1] - 12) * m_sizeOfBlock - m_sizeOfBlock / 2;
+        return new Vector3(deltaXPosOffset, deltaYPosOffset, 0);
     }
 
     /// <summary>
