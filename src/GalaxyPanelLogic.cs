@@ -80,10 +80,11 @@ public class GalaxyPanelLogic : MonoBehaviour, ICommonFunctions
     {
         m_backgroundImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("Landscapes/SpaceLandscape");
 
-        // OnDisable destroyed the planets and fleet options that Initialize made: they are made
-        // anew, as the galaxy and the player's fleets are now.
-        if (m_planets != null && m_planets.Count > 0 && !m_planets[0])
+        // Each opening after sign-in destroys the planets and fleet options made before and makes
+        // them anew, as the galaxy and the player's fleets are now.
+        if (m_planets != null)
         {
+            OnDisable();
             Initialize();
         }
     }

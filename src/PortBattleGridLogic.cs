@@ -244,8 +244,9 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
     }
 
     /// <summary>
-    /// Destroys fleet and port defense objects and drops queued messages, actions and the action
-    /// under way, so the next battle starts from a clear grid.
+    /// Destroys fleet and port defense objects, drops queued messages, actions and the action
+    /// under way, and hides the last battle's end panel and stop button, so the next battle starts
+    /// from a clear grid.
     /// </summary>
     public void TryClearData()
     {
@@ -253,6 +254,8 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
         data.Clear();
         m_newUpdate = false;
         m_currentMove = null;
+        m_endOfBattlePanel.SetActive(false);
+        m_stopMissionButton.SetActive(false);
 
         foreach (PortBattleBuildingLogic portDefense in m_portDefenses.Values)
         {

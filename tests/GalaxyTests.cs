@@ -76,14 +76,14 @@ public class GalaxyTests
             c.Dispose();
     }
 
-    [Fact]
-    public void TheGalaxyLeftAndOpenedAgainOffersAFleetMadeSinceSignIn()
+    [Theory]
+    [InlineData("")]
+    [InlineData("call ButtonsLogic.OnGalaxyClick\ncall ButtonsLogic.OnGroundBaseClick")]
+    public void TheGalaxyOpenedFirstOrAgainOffersAFleetMadeSinceSignIn(string before)
     {
         var (defender, id) = Defender();
         Assert.Equal("1", defender.Send("create_fleet", ("fleet", FleetTests.Fleet("Home", "1", 1))));
-        var (shown, client) = FleetTests.Base(c => { }, $@"
-            call ButtonsLogic.OnGalaxyClick
-            call ButtonsLogic.OnGroundBaseClick
+        var (shown, client) = FleetTests.Base(c => { }, before + $@"
             call ShipsButtonLogic.ToggleFleetDesignerCanvas
             call FleetDesignerPanel.OnCaptainClick 0
             " + FleetTests.PutShips(0, 0, 2) + $@"

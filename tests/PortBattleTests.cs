@@ -180,12 +180,12 @@ public class PortBattleTests
     }
 
     /// <summary>
-    /// In one session: mission 1, then fleets sent to a second player's base (fleet Home) and its
-    /// battle entered from the galaxy, then the coliseum against a third player (fleet Rival). Fleet
-    /// ids start at 1 in every battle.
+    /// In one session: mission 1 to its end panel, left open, then fleets sent to a second player's
+    /// base (fleet Home) and its battle entered from the galaxy, played to its own end panel, then
+    /// the coliseum against a third player (fleet Rival). Fleet ids start at 1 in every battle.
     /// </summary>
     [Fact]
-    public void EachBattleOpensOnAClearGridWithTheLastEndPanelGone()
+    public void EachBattleOpensOnAClearGridWithoutTheLastEndPanelOrStopButton()
     {
         var (defender, id) = GalaxyTests.Defender();
         Assert.Equal("1", defender.Send("create_fleet", ("fleet", FleetTests.Fleet("Home", "1", 1))));
@@ -198,23 +198,27 @@ public class PortBattleTests
         var start = now.Date.AddMinutes(Math.Floor(now.TimeOfDay.TotalMinutes)).AddSeconds(58);
         Thread.Sleep(start > now ? start - now : start.AddMinutes(1) - now);
         var (shown, client, _) = Mission(@"frames 1200
-            call PortBattleGridLogic.CloseEndOfBattlePanel
             " + SendFleetsAndEnter(id) + @"
             frames 50
             show PortBattlePanelLogic
             frames 1000
+            show PortBattleGridLogic
             call PortBattleGridLogic.CloseEndOfBattlePanel
             call PortLogic.OnPortClick
             call PortLogic.OnColiseumButtonClick
             call PortOptionFleetLogic#1.OnFleetPanelClick
             call PortLogic.OnFightClick
             " + string.Concat(Enumerable.Repeat("frames 50\nshow PortBattlePanelLogic\n", 30)));
-        string[] views = shown.Split("PortBattlePanelLogic\n").Skip(1).Where(v => v.Contains("PortBattleFleetLogic(Clone)")).ToArray();
+        string[] views = shown.Split("PortBattlePanelLogic\n").Skip(1).Select(v => v.Split("\nPortBattleGridLogic\n")[0]).Where(v => v.Contains("PortBattleFleetLogic(Clone)")).ToArray();
         foreach (var (view, names) in new[] { (views[0], "Alpha Home"), (views[1], "Alpha Rival") })
         {
             Assert.Equal(names, string.Join(" ", Regex.Matches(view, @"PortBattleFleetLogic\(Clone\)/m_fleetDesignNameText: (\w+)\n").Select(m => m.Groups[1].Value).Order()));
             Assert.DoesNotContain("m_endOfBattlePanel", view);
+            Assert.DoesNotContain("m_stopMissionButton", view);
         }
+        string end = Views(shown)[0].Split("\nPortBattlePanelLogic\n")[0];
+        Assert.Contains("PortBattleGridLogic/m_endOfBattlePanel\n", end);
+        Assert.Contains("PortBattleGridLogic/m_attackersTotalLost: 0\nPortBattleGridLogic/m_attackersTotalShips: 3\nPortBattleGridLogic/m_defendersTotalLost: 1\nPortBattleGridLogic/m_defendersTotalShips: 1\n", end);
         defender.Dispose();
         client.Dispose();
     }

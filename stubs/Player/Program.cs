@@ -105,8 +105,10 @@ static class Program
             (portPanel.m_portBattleGridLogic.m_portBattle, portPanel.m_portBattleGridLogic.m_spaceBase) = (portPanel.m_portBattle.gameObject, portPanel.m_spaceBase);
         }
         if (script is PlanetPrefab planet) planet.m_planetOptionsPanel.SetActive(false);
+        // The game opens on the ground base: the galaxy is hidden until its button opens it.
         if (script is GalaxyPanelLogic galaxy)
         {
+            galaxy.gameObject.SetActive(false);
             galaxy.m_fleetOptionsPanel.SetActive(false);
             galaxy.m_portBattle = Runtime.Singleton(typeof(PortBattlePanelLogic)).gameObject;
         }
