@@ -45,8 +45,7 @@ public class KnowledgeUpgradesLogic : MonoBehaviour
         foreach (KeyValuePair<KnowledgeTechTypeEnum, KnowledgeTechLogic> keyValuePair in m_knowledgeTechTypeToScrollViewMap)
         {
             keyValuePair.Value.SetStartResearchLogic(m_startResearchLogic);
-            keyValuePair.Value.gameObject.SetActive(true);
-            keyValuePair.Value.gameObject.SetActive(false);
+            keyValuePair.Value.InitKnowledgeTechLogic(keyValuePair.Key);
         }
         if(m_startResearchLogic)
         {

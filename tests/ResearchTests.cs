@@ -104,6 +104,31 @@ public class ResearchTests
     }
 
     [Fact]
+    public void UniversityOpensOnGroundBaseWithARailgunResearchRunning()
+    {
+        var (email, name) = Game.NewUser();
+        Game.Play(Game.SignUp(email, name) + "frames 10\n" + Knowledge + "call KnowledgeUpgradesLogic.OnUpgradeTypeClick 3\ncall RailgunBranchLogic.SetStartResearch 0\ncall StartResearchLogic.OnStartResearchClick\n");
+        string shown = Game.Play(Game.SignIn(email) + "frames 10\n" + Knowledge + @"
+            show KnowledgeUpgradesLogic
+            show StartResearchLogic
+            call StartResearchLogic.OnDecreaseResearchTimeClick
+            call KnowledgeUpgradesLogic.GetKnowledgeInUpgrade
+            show StartResearchLogic
+            call StartResearchLogic.OnCancelResearchClick
+            call KnowledgeUpgradesLogic.GetKnowledgeInUpgrade
+            show ResourcesLogic
+            show StartResearchLogic
+            ");
+        var times = Regex.Matches(shown, @"m_preniumRequiredText: 5\nStartResearchLogic/m_timeRequiredText: 00:00:00:(\d\d)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+        Assert.DoesNotContain("Exception", shown);
+        Assert.Contains("KnowledgeUpgradesLogic/GroundBaseBranchLogic\n", shown);
+        Assert.InRange(times[0], 20, 29);
+        Assert.InRange(times[1], 10, 15);
+        Assert.Contains("m_preniumText: 95", shown);
+        Assert.Contains("StartResearchLogic/m_startResearchButton", shown);
+    }
+
+    [Fact]
     public void RunningResearchIsSpedUpAndCancelled()
     {
         string[] shown = Game.Play(Start(Ships + @"
