@@ -62,6 +62,7 @@ public class AssemblyLinePanelLogic : MonoBehaviour
     void OnEnable()
     {
         m_page = 0;
+        m_designButtonFrames[m_currentButtonSelected].GetComponent<Image>().color = new Color(1, 1, 1, 1);
         m_currentButtonSelected = 0;
         SetDesignButtons();
         if(m_listOfDesigns.Count > 0)

@@ -41,6 +41,7 @@ public class InventoryLogic : MonoBehaviour, ICommonFunctions
 
         // create the new item from server information
         InventoryItemLogic newItem = Instantiate(m_itemPrefab, m_itemPanel.transform).InitInventoryItemLogic(itemId.ToString(), inventoryItemDictionary, m_itemsUsedPanel, this);
+        newItem.gameObject.SetActive(false);
         m_allItems.Add(newItem);
         m_itemTypeToListMap[newItem.GetItemType()].Add(newItem);
     }

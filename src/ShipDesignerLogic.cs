@@ -85,9 +85,9 @@ public class ShipDesignerLogic : MonoBehaviour
             return;
         }
 
-        // The flag is cleared before the queues are drained, while at most one item per queue is
-        // applied. Items left over wait until the next AddAsyncUpdate sets the flag again.
-        m_readyForAsyncUpdate = false;
+        // At most one item per queue is applied a frame; the flag stays set while items are left
+        // over, so Update drains them over the next frames.
+        m_readyForAsyncUpdate = m_shipAsyncUpdatesQueue.Count > 1 || m_equipmentAsyncUpdatesQueue.Count > 1;
 
         if (m_shipAsyncUpdatesQueue.Count > 0)
         {

@@ -138,4 +138,11 @@ public class AssemblyLineTests
         Assert.DoesNotContain("m_designButtons[2]", shown);
         Assert.Equal(1, shown.Split("Clone): Starter\n").Length - 1);
     }
+
+    [Fact]
+    public void ReenteringHighlightsOnlySlotZero()
+    {
+        string shown = Game.Play(Entered("D1", "D2", "D3") + "call AssemblyLinePanelLogic.OnDesignButtonClicked 3\ncall AssemblyLinePanelLogic.OnCloseAssemblyLineClick\ncall AssemblyLineLogic.OnEnterAssemblyLineClick\nshow AssemblyLinePanelLogic\n");
+        Assert.Equal(new[] { "0" }, Regex.Matches(shown, @"m_designButtonFrames\[(\d+)\]: \[color RGBA\(1.000, 1.000, 0.000").Select(m => m.Groups[1].Value));
+    }
 }

@@ -109,4 +109,13 @@ public class InventoryTests
         Assert.Contains("m_usedItemImage: [sprite Items/5/10000]", views[0]);
         Assert.Contains("m_usedItemQuantity: 10\nUsedItemPanelLogic/m_usedItemPanelScrollViewContentContainer/UsedItemPrefabLogic(Clone)/m_usedItemImage: [sprite Materials/Prenium/Prenium]", views[0]);
     }
+
+    [Fact]
+    public void ABoughtItemOfAnotherTypeWaitsForItsFilter()
+    {
+        var views = Views(OpenInventory + "call InventoryLogic.FilterOnItem 13\ncall SocialButtonLogic.ToggleShopPanel\nframes 2\ncall ShopItemLogic#2.OnBuyItemClick\nframes 3\nshow InventoryLogic\ncall InventoryLogic.FilterOnItem 255\nshow InventoryLogic\n");
+        // The blueprint 10001 is not a processor: no extra card under the filter, its own under "All".
+        Assert.Equal(35, Slots(views[0]));
+        Assert.Contains("m_itemImage: [sprite Items/5/10001]\nInventoryLogic/m_itemPanel/InventoryItemLogic(Clone)/m_numberOfItemsText: 1\n", views[1]);
+    }
 }

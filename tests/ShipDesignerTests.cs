@@ -121,4 +121,25 @@ public class ShipDesignerTests
         Assert.Contains("m_designInformationPanels[1]/m_designInformationPanelText(Clone): Gunboat\n", shown);
         Assert.Contains("m_designInformationPanels[1]/m_designInformationPanelText(Clone): Railgun x2\n", shown);
     }
+
+    [Fact]
+    public void ResearchesEndedWhileClosedAreBothOffered()
+    {
+        var (email, name) = Game.NewUser();
+        string research = "call AttackAdditionUpgradeLogic#1.OnAdditionUpgradeClick\ncall StartResearchLogic.OnStartResearchClick\nframes 200\n";
+        string shown = Game.Play(Game.SignUp(email, name) + "frames 10\ncall EquipmentEngineeringBuildingLogic.OnEnterEquipmentEngineering\ncall EquipmentUpgradesLogic.OnWeaponTypeClicked 2\n"
+            + research + "call EquipmentUpgradesLogic.OnWeaponTypeClicked 3\n" + research + @"
+            call ShipsButtonLogic.ToggleShipDesignerCanvas
+            frames 3
+            call AdditionPanelLogic.OnWeaponTypeClicked 2
+            call AdditionPanelLogic.OnAdditionClick 0
+            call AdditionPanelLogic.OnWeaponTypeClicked 3
+            call AdditionPanelLogic.OnAdditionClick 0
+            call DesignLogic.UpdateDesigner
+            show DesignLogic
+            ");
+        // The Beam Laser and the Missile Pod, researched with the designer closed, are both added.
+        Assert.Contains("DesignLogic/m_designAdditions[0]/m_additionImage: [sprite Weapons/300000]\n", shown);
+        Assert.Contains("DesignLogic/m_designAdditions[1]/m_additionImage: [sprite Weapons/400000]\n", shown);
+    }
 }
