@@ -113,9 +113,14 @@ public class InventoryTests
     [Fact]
     public void ABoughtItemOfAnotherTypeWaitsForItsFilter()
     {
-        var views = Views(OpenInventory + "call InventoryLogic.FilterOnItem 13\ncall SocialButtonLogic.ToggleShopPanel\nframes 2\ncall ShopItemLogic#2.OnBuyItemClick\nframes 3\nshow InventoryLogic\ncall InventoryLogic.FilterOnItem 255\nshow InventoryLogic\n");
-        // The blueprint 10001 is not a processor: no extra card under the filter, its own under "All".
+        var views = Views(OpenInventory + "call InventoryLogic.FilterOnItem 13\ncall SocialButtonLogic.ToggleShopPanel\nframes 2\ncall ShopItemLogic#2.OnBuyItemClick\nframes 3\nshow InventoryLogic\ncall InventoryLogic.FilterOnItem 255\nshow InventoryLogic\ncall InventoryItemLogic#5.OnItemClick\nshow InventoryItemLogic#5\n");
+        // The blueprint 10001 is not a processor: no extra card under the filter, its own under "All",
+        // with its hover panel closed, as every slot's, until a first click opens it.
         Assert.Equal(35, Slots(views[0]));
         Assert.Contains("m_itemImage: [sprite Items/5/10001]\nInventoryLogic/m_itemPanel/InventoryItemLogic(Clone)/m_numberOfItemsText: 1\n", views[1]);
+        int card = views[1].IndexOf("\nInventoryItemLogic(Clone)");
+        Assert.DoesNotContain("m_hoveredItemPanel", views[1][..card]);
+        Assert.Contains("InventoryItemLogic(Clone)/m_hoveredItemPanel\n", views[1][card..]);
+        Assert.Contains("m_itemImage: [sprite Items/5/10001]\n", views[1][card..]);
     }
 }
