@@ -75,7 +75,8 @@ public class MarketTests
     [Fact]
     public void SellingFromAnInventoryCardListsItAndCountsTheCardDown()
     {
-        var views = Views(OpenInventory + @"call InventoryItemLogic#1.SellItemClick
+        var views = Views(OpenInventory + @"call InventoryItemLogic#1.OnItemClick
+            call InventoryItemLogic#1.SellItemClick
             show InventoryItemLogic#1
             set InventoryItemLogic#1.m_priceInputField 7
             set InventoryItemLogic#1.m_numberOfItemsInputField 1
@@ -83,12 +84,20 @@ public class MarketTests
             call InventoryItemLogic#1.SellItem
             frames 3
             show InventoryLogic
+            call InventoryLogic.FilterOnItem 13
+            frames 1
+            call InventoryItemLogic#3.OnItemClick
+            call InventoryItemLogic#3.SellItemClick
+            show InventoryLogic
             ", out string name);
         using var other = Client.SignUp(out _);
         Assert.Contains(Listings(other).Properties(), p => (string)p.Value["user_name"] == name && (int)p.Value["item_id"] == 10000 && (int)p.Value["is_cash"] == 1);
-        Assert.Contains("InventoryItemLogic(Clone)/m_clickedItemSellingOptionsPanel\n", views[0]);
-        Assert.DoesNotContain("InventoryItemLogic(Clone)/m_clickedItemOptionsPanel\n", views[0]);
+        Assert.Contains("InventoryItemLogic(Clone)/m_hoveredItemPanel/m_clickedItemSellingOptionsPanel\n", views[0]);
+        Assert.DoesNotContain("/m_clickedItemOptionsPanel", views[0]);
         Assert.Contains("m_itemImage: [sprite Items/5/10000]\nInventoryLogic/m_itemPanel/InventoryItemLogic(Clone)/m_numberOfItemsText: 1\n", views[1]);
+        // A processor can't be sold: its Sell leaves the options, the sell button dimmed, and opens no sell form.
+        Assert.Contains("m_hoveredItemPanel/m_clickedItemOptionsPanel/m_sellButton: [color RGBA(1.000, 1.000, 1.000, 0.500)] [dimmed]\n", views[2]);
+        Assert.DoesNotContain("m_clickedItemSellingOptionsPanel", views[2]);
     }
 
     [Fact]

@@ -95,7 +95,8 @@ static class Program
         if (script is ButtonsLogic views && Runtime.singletons.GetValueOrDefault(typeof(GroundBaseLogic)) is GroundBaseLogic ground)
             (views.m_groundBase, views.m_spaceBase, views.m_galaxy) = (ground.gameObject, Runtime.Singleton(typeof(GridPanelLogic)).gameObject, Runtime.Singleton(typeof(GalaxyPanelLogic)).gameObject);
         // The port's panel and its tabs open from the port; a planet's options and the galaxy's fleet options from a
-        // planet, whose battle the galaxy opens on the port battle panel; an inventory card's hover panel from the card.
+        // planet, whose battle the galaxy opens on the port battle panel; an inventory card's hover panel from the card,
+        // holding its use and sell options and its sell form, closed until Sell opens it, each with its controls.
         if (script is PortLogic portPanel)
         {
             foreach (var panel in new[] { portPanel.m_portPanel, portPanel.m_missionsPanel, portPanel.m_coliseumPanel, portPanel.m_tournamentPanel, portPanel.m_portOptionsPanel }) panel.SetActive(false);
@@ -105,7 +106,14 @@ static class Program
             (portPanel.m_portBattleGridLogic.m_portBattle, portPanel.m_portBattleGridLogic.m_spaceBase) = (portPanel.m_portBattle.gameObject, portPanel.m_spaceBase);
         }
         if (script is PlanetPrefab planet) planet.m_planetOptionsPanel.SetActive(false);
-        if (script is InventoryItemLogic card) card.m_hoveredItemPanel.SetActive(false);
+        if (script is InventoryItemLogic card)
+        {
+            card.m_hoveredItemPanel.SetActive(false);
+            card.m_clickedItemSellingOptionsPanel.SetActive(false);
+            foreach (var panel in new[] { card.m_clickedItemOptionsPanel, card.m_clickedItemSellingOptionsPanel }) panel.transform.SetParent(card.m_hoveredItemPanel.transform);
+            foreach (var control in new Component[] { card.m_useAllButton, card.m_sellButton }) control.transform.SetParent(card.m_clickedItemOptionsPanel.transform);
+            foreach (var control in new Component[] { card.m_priceInputField, card.m_numberOfItemsInputField, card.m_cashToggle, card.m_preniumToggle }) control.transform.SetParent(card.m_clickedItemSellingOptionsPanel.transform);
+        }
         // The game opens on the ground base: the galaxy is hidden until its button opens it.
         if (script is GalaxyPanelLogic galaxy)
         {
