@@ -43,9 +43,9 @@ public static class Game
 
     /// <summary>
     /// Runs the player with these commands, one a line, and returns what it printed. Each run
-    /// has its own PlayerPrefs folder unless one is given.
+    /// has its own PlayerPrefs folder unless one is given, and runs under the given culture (LC_ALL) if any.
     /// </summary>
-    public static string Play(string commands, string prefs = null, string server = "127.0.0.1")
+    public static string Play(string commands, string prefs = null, string server = "127.0.0.1", string culture = null)
     {
         var start = new ProcessStartInfo("dotnet", $"\"{Dll("Player")}\"")
         {
@@ -55,6 +55,8 @@ public static class Game
         };
         start.Environment["GAME_SERVER_ADDRESS"] = server;
         start.Environment["XDG_CONFIG_HOME"] = prefs ?? NewPrefs();
+        if (culture != null)
+            start.Environment["LC_ALL"] = culture;
         using var player = Process.Start(start);
         var error = player.StandardError.ReadToEndAsync();
         player.StandardInput.Write(commands);
