@@ -245,8 +245,8 @@ public class FabricationPanelLogic : MonoBehaviour, ICommonFunctions
     public void OnMergeItemsClick()
     {
         int numberOfItemsToMerge = 0;
-        // Empty, non-numeric, zero or negative input sends no request.
-        if (!int.TryParse(m_numberOfItemsToMergeInputField.text, out numberOfItemsToMerge) || numberOfItemsToMerge < 1)
+        // No item chosen yet, or empty, non-numeric, zero or negative input, sends no request.
+        if (m_resultingItem == null || !int.TryParse(m_numberOfItemsToMergeInputField.text, out numberOfItemsToMerge) || numberOfItemsToMerge < 1)
         {
             return;
         }

@@ -71,11 +71,15 @@ public class InventoryTests
     {
         var views = Views(@"call BuildButtonLogic.ToggleFabricationCenterPanel
             call FabricationPanelLogic.FilterOnItem 13
-            call FabricationItemLogic#3.OnItemClick
             set FabricationPanelLogic.m_numberOfItemsToMergeInputField 2
+            call FabricationPanelLogic.OnMergeItemsClick
+            call FabricationItemLogic#4.OnItemClick
+            call FabricationPanelLogic.OnMergeItemsClick
+            call FabricationItemLogic#3.OnItemClick
             call FabricationPanelLogic.OnMergeItemsClick
             show UsedItemPanelLogic
             " + OpenInventory + "show InventoryLogic\n");
+        // Merge pressed before any item is chosen, or with too few (400001), sends nothing.
         Assert.Contains("m_usedItemQuantity: 2\nUsedItemPanelLogic/m_usedItemPanelScrollViewContentContainer/UsedItemPrefabLogic(Clone)/m_usedItemImage: [sprite Items/13/400001]", views[0]);
         Assert.Contains("m_levelText: 1\nInventoryLogic/m_itemPanel/InventoryItemLogic(Clone)/m_numberOfItemsText: 2\n", views[1]);
         Assert.Contains("m_levelText: 2\nInventoryLogic/m_itemPanel/InventoryItemLogic(Clone)/m_numberOfItemsText: 3\n", views[1]);
