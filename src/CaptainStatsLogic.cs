@@ -54,6 +54,10 @@ public class CaptainStatsLogic : MonoBehaviour, ICommonFunctions {
     public void SetDrawnCaptain(string totalData) {
         Debug.Log(totalData);
         Dictionary<string, object> drawnCaptain = JsonConvert.DeserializeObject<Dictionary<string, object>>(totalData);
+        // A failed request returns "", which deserializes to null: then no captain is shown.
+        if (drawnCaptain == null) {
+            return;
+        }
         m_drawnCaptainImage.sprite = Resources.Load<Sprite>("Captains/Drawn/" + drawnCaptain["captain_id"]);
         m_drawnCaptainBorderImage.sprite = Resources.Load<Sprite>("CaptainBorders/" + drawnCaptain["captain_ability_type"]);
         m_drawnCaptainTierImage.sprite = Resources.Load<Sprite>("CaptainBorders/" + drawnCaptain["captain_ability_type"] + drawnCaptain["captain_tier"]);

@@ -64,7 +64,8 @@ public class NavalAcademyLogic : MonoBehaviour, ICommonFunctions
 
         Debug.Log(response);
 
-        Dictionary<string, object> jsonResponse = JsonConvert.DeserializeObject<Dictionary<string, object>>(response);
+        // A failed request returns "", which deserializes to null: then no captain is listed.
+        Dictionary<string, object> jsonResponse = JsonConvert.DeserializeObject<Dictionary<string, object>>(response) ?? new Dictionary<string, object>();
         foreach (KeyValuePair<string, object> dataItem in jsonResponse)
         {
             Debug.Log(dataItem.Key);

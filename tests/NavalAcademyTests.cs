@@ -61,6 +61,14 @@ public class NavalAcademyTests
         Assert.Contains("m_captainDisplayNameText: Gamma Engineer", views[2]);
     }
 
+    [Fact]
+    public void AcademyOpenedOfflineListsAndDrawsNoCaptains()
+    {
+        string shown = Game.Play(Open + "call CaptainStatsLogic.OnDrawEnsignClick\nshow NavalAcademyLogic\n", server: "127.0.0.2");
+        Assert.DoesNotContain("Exception", shown);
+        Assert.Contains("NavalAcademyLogic/m_captainsScrollViewContentContainer\n", shown);
+    }
+
     // Dismissing a captain who is in a fleet (refused): FleetTests.DismissingACaptainInAFleetIsRefused.
 
     [Fact]
