@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Data for one addition, parsed from the server's string dictionary, with its costs and build
@@ -23,8 +24,8 @@ public class AdditionLogic
 
     /// <summary>
     /// Every listed key must be present and numeric, or the constructor throws before the object
-    /// exists. float.Parse uses the current culture, so the decimal separator depends on the
-    /// device's locale.
+    /// exists. Decimals are read as the server writes them, with a point, whatever the device's
+    /// locale.
     /// </summary>
     public AdditionLogic(string key, string resourcePrefix, bool isEnabled, Dictionary<string, string> dataDictionary)
     {
@@ -35,12 +36,12 @@ public class AdditionLogic
         this.m_id = int.Parse(dataDictionary["addition_id"]);
         this.m_name = dataDictionary["name"];
         this.m_slotSpace = int.Parse(dataDictionary["slot_space"]);
-        this.m_time = float.Parse(dataDictionary["time_to_produce"]);
+        this.m_time = float.Parse(dataDictionary["time_to_produce"], CultureInfo.InvariantCulture);
 
         this.m_oreCost = int.Parse(dataDictionary["ore_cost"]);
         this.m_darkMatterCost = int.Parse(dataDictionary["dark_matter_cost"]);
         this.m_preniumCost = int.Parse(dataDictionary["prenium_cost"]);
-        this.m_darkMatterConsumption = float.Parse(dataDictionary["dark_matter_consumption"]);
+        this.m_darkMatterConsumption = float.Parse(dataDictionary["dark_matter_consumption"], CultureInfo.InvariantCulture);
     }
 
     public string GetKey()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -46,9 +47,7 @@ public class AdditionUpgradeLogic : MonoBehaviour
         m_oreCostText.text = additionDictionary["ore_cost"];
         m_darkMatterCostText.text = additionDictionary["dark_matter_cost"];
         m_preniumCostText.text = additionDictionary["prenium_cost"];
-        // Parses with the current culture, so a decimal point may fail to parse under a comma
-        // culture.
-        m_darkMatterConsumption =  float.Parse(additionDictionary["dark_matter_consumption"]);
+        m_darkMatterConsumption =  float.Parse(additionDictionary["dark_matter_consumption"], CultureInfo.InvariantCulture);
         return this;
     }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Unity;
 using UnityEngine;
 using UnityEngine.UI;
@@ -34,7 +35,7 @@ public partial class AttackAdditionLogic : AdditionLogic
         string weaponRange = "[" + weaponDataDictionary["weapon_range_minimum"] + "," + weaponDataDictionary["weapon_range_maximum"] + "]";
         m_weaponRange = weaponRange;
         m_weaponDamage = int.Parse(weaponDataDictionary["weapon_damage"]);
-        m_precision = float.Parse(weaponDataDictionary["precision"]);
+        m_precision = float.Parse(weaponDataDictionary["precision"], CultureInfo.InvariantCulture);
         m_numberOfReloadRounds = int.Parse(weaponDataDictionary["number_of_reload_rounds"]);
     }
 

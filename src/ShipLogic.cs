@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Unity;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,7 +54,7 @@ public class ShipLogic
         m_armorType = s_shipArmorTypeToStringMap[(ShipArmorTypeEnum)int.Parse(shipDictionary["armor_type"])];
         m_slotSpace = int.Parse(shipDictionary["slot_space"]);
 
-        m_time = float.Parse(shipDictionary["time_to_produce"]);
+        m_time = float.Parse(shipDictionary["time_to_produce"], CultureInfo.InvariantCulture);
         m_oreCost = int.Parse(shipDictionary["ore_cost"]);
         m_darkMatterCost = int.Parse(shipDictionary["dark_matter_cost"]);
         m_preniumCost = int.Parse(shipDictionary["prenium_cost"]);
@@ -63,11 +64,11 @@ public class ShipLogic
         m_integrity = int.Parse(shipDictionary["integrity"]);
         m_movement = int.Parse(shipDictionary["movement"]);
 
-        m_storage = float.Parse(shipDictionary["dark_matter_storage"]);
+        m_storage = float.Parse(shipDictionary["dark_matter_storage"], CultureInfo.InvariantCulture);
 
-        m_maneuverablity = float.Parse(shipDictionary["maneuverability"]);
-        m_precision = float.Parse(shipDictionary["precision"]);
-        m_durability = float.Parse(shipDictionary["durability"]);
+        m_maneuverablity = float.Parse(shipDictionary["maneuverability"], CultureInfo.InvariantCulture);
+        m_precision = float.Parse(shipDictionary["precision"], CultureInfo.InvariantCulture);
+        m_durability = float.Parse(shipDictionary["durability"], CultureInfo.InvariantCulture);
     }
 
     public void SetEnabled (bool isEnabled){

@@ -59,6 +59,28 @@ public class ShipDesignerTests
     }
 
     [Fact]
+    public void DecimalsAreReadUnderACommaLocale()
+    {
+        var (email, name) = Game.NewUser();
+        string shown = Game.Play(Game.SignUp(email, name) + @"
+            frames 10
+            call ShipsButtonLogic.ToggleShipDesignerCanvas
+            call ShipPanelLogic.OnShipClassClick 1
+            call ShipPanelLogic.ToggleShipInformationPanel 0
+            show ShipPanelLogic
+            call AdditionPanelLogic.OnWeaponTypeClicked 4
+            show AdditionPanelLogic
+            call EquipmentEngineeringBuildingLogic.OnEnterEquipmentEngineering
+            call EquipmentUpgradesLogic.OnWeaponTypeClicked 4
+            show EquipmentUpgradesLogic
+            ", culture: "de_DE.UTF-8");
+        // The Line Cruiser stores 20.5 dark matter and the Drone Bay uses 2.5 a shot, shown in the locale's form.
+        Assert.Contains("m_shipInformationPanels[0]/DarkMatterStorageText: 20,5\n", shown);
+        Assert.Contains("m_weaponsInformationPanels[0]/StatsPanel/DarkMatterConsumptionText: 2,5\n", shown);
+        Assert.Contains("EquipmentUpgradesLogic/m_selectedEquipmentDMCText: 2,5\n", shown);
+    }
+
+    [Fact]
     public void EquipmentIsAddedWithinTheSlotSpace()
     {
         string shown = Game.Play(Fitted() + @"
