@@ -76,7 +76,7 @@ public class AdditionPanelLogic : MonoBehaviour
     public List<PassiveAdditionLogic> m_movement;
     /// <summary>
     /// Maps an addition key from the server to whether the player has unlocked it. It is filled by
-    /// the Parse*Tech calls and read by the Parse* constructors.
+    /// the Parse*Tech calls and read by the Parse* constructors; a missing key reads as locked.
     /// </summary>
     public Dictionary<string, bool> m_enabledAdditions = new Dictionary<string, bool>();
     // Start is called before the first frame update
@@ -113,8 +113,8 @@ public class AdditionPanelLogic : MonoBehaviour
             {AttackAdditionLogic.WeaponType.Drones, m_drones },
             { AttackAdditionLogic.WeaponType.Special, m_special}
         };
-        // The tech request must come first. ParseWeapon reads m_enabledAdditions[key], and a key
-        // with no entry throws KeyNotFoundException.
+        // The tech request must come first. ParseWeapon reads m_enabledAdditions[key]; a key with
+        // no entry is locked.
         ParseWeaponTech();
         ParseWeaponsInformation();
         #endregion
@@ -152,20 +152,20 @@ public class AdditionPanelLogic : MonoBehaviour
         ParsePassiveAdditionInformation();
         #endregion
 
-        //Compute page
-        m_bombMaxPages = (m_bombs.Count / 5) + 1;
-        m_railgunMaxPages = (m_railguns.Count / 5) + 1;
-        m_beamMaxPages = (m_beams.Count / 5) + 1;
-        m_missileMaxPages = (m_missiles.Count / 5) + 1;
-        m_dronesMaxPages = (m_drones.Count / 5) + 1;
-        m_specialMaxPages = (m_special.Count / 5) + 1;
-        m_shieldMaxPages = (m_shields.Count / 5) + 1;
-        m_integrityMaxPages = (m_integrity.Count / 5) + 1;
-        m_interceptionMaxPages = (m_interception.Count / 5) + 1;
+        //Compute page: the last page's index, 0 for an empty list
+        m_bombMaxPages = (m_bombs.Count - 1) / 5;
+        m_railgunMaxPages = (m_railguns.Count - 1) / 5;
+        m_beamMaxPages = (m_beams.Count - 1) / 5;
+        m_missileMaxPages = (m_missiles.Count - 1) / 5;
+        m_dronesMaxPages = (m_drones.Count - 1) / 5;
+        m_specialMaxPages = (m_special.Count - 1) / 5;
+        m_shieldMaxPages = (m_shields.Count - 1) / 5;
+        m_integrityMaxPages = (m_integrity.Count - 1) / 5;
+        m_interceptionMaxPages = (m_interception.Count - 1) / 5;
 
-        m_hitRateMaxPages = (m_hitRate.Count / 5) + 1;
-        m_storageMaxPages = (m_storage.Count / 5) + 1;
-        m_movementMaxPages = (m_movement.Count / 5) + 1;
+        m_hitRateMaxPages = (m_hitRate.Count - 1) / 5;
+        m_storageMaxPages = (m_storage.Count - 1) / 5;
+        m_movementMaxPages = (m_movement.Count - 1) / 5;
 
         //Set Panel to default values
         AttackAdditionPanel.SetActive(true);
@@ -215,7 +215,7 @@ public class AdditionPanelLogic : MonoBehaviour
     {
         // The constructor receives the unlock flag looked up by the same key the server used for
         // the definition.
-        AttackAdditionLogic currentAttack = new AttackAdditionLogic(key, m_enabledAdditions[key], weaponDictionary);
+        AttackAdditionLogic currentAttack = new AttackAdditionLogic(key, m_enabledAdditions.GetValueOrDefault(key), weaponDictionary);
 
         AttackAdditionLogic.WeaponType weaponType = currentAttack.GetWeaponType();
         // The list each addition lands in is chosen by the type the addition reports, not by the
@@ -254,7 +254,7 @@ public class AdditionPanelLogic : MonoBehaviour
         string weaponTech = NetworkingLogic.SendAndReceiveData(data);
 
         // The server answers "-1" instead of JSON when there is nothing to report. In that case no
-        // keys are added, and a later lookup by key in ParseWeapon throws.
+        // keys are added, and ParseWeapon leaves every weapon locked.
         if (weaponTech != "-1")
         {
             Dictionary<string, string> weaponDictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(weaponTech);
@@ -268,7 +268,7 @@ public class AdditionPanelLogic : MonoBehaviour
 
     private void ParseDefense(string key, Dictionary<string, string> defenseDictionary)
     {
-        DefenseAdditionLogic currentDefense = new DefenseAdditionLogic(key, m_enabledAdditions[key], defenseDictionary);
+        DefenseAdditionLogic currentDefense = new DefenseAdditionLogic(key, m_enabledAdditions.GetValueOrDefault(key), defenseDictionary);
         DefenseAdditionLogic.DefenseType defenseType = currentDefense.GetDefenseType();
         m_defenseAdditionToListMap[defenseType].Add(currentDefense);
     }
@@ -311,7 +311,7 @@ public class AdditionPanelLogic : MonoBehaviour
 
     private void ParsePassiveAddition(string key, Dictionary<string, string> passiveAdditionDictionary)
     {
-        PassiveAdditionLogic currentPassiveAddition = new PassiveAdditionLogic(key, m_enabledAdditions[key], passiveAdditionDictionary);
+        PassiveAdditionLogic currentPassiveAddition = new PassiveAdditionLogic(key, m_enabledAdditions.GetValueOrDefault(key), passiveAdditionDictionary);
         PassiveAdditionLogic.PassiveType passiveAdditionType = currentPassiveAddition.GetPassiveAdditionType();
         m_passiveAdditionToListMap[passiveAdditionType].Add(currentPassiveAddition);
     }
@@ -423,8 +423,8 @@ public class AdditionPanelLogic : MonoBehaviour
     }
 
     /// <summary>
-    /// The page only advances while m_page is below that sub-type's max page count. With 7 bombs,
-    /// max is 2, so m_page can reach 2 (items 10 to 14), which is past the end of the list.
+    /// The page only advances while m_page is below that sub-type's last page index. With 7 bombs,
+    /// that is 1, so m_page stops at 1 (items 5 and 6).
     /// </summary>
     public void IncreasePage()
     {
@@ -543,9 +543,9 @@ public class AdditionPanelLogic : MonoBehaviour
     /// </summary>
     public void ChangeAttackAdditionPanels(List<AttackAdditionLogic> attackAdditions)
     {
-        // When the page starts past the end of the list, the method returns without touching the
-        // slots. They keep whatever was drawn before, including stale m_panelAdditions entries.
-        if ((m_page * 5) >= attackAdditions.Count)
+        // When the page starts past the end of a non-empty list, the method returns without
+        // touching the slots; an empty list turns all five off below.
+        if (attackAdditions.Count > 0 && (m_page * 5) >= attackAdditions.Count)
         {
             return;
         }
@@ -594,7 +594,7 @@ public class AdditionPanelLogic : MonoBehaviour
     /// </summary>
     public void ChangeDefenseAdditionPanels(List<DefenseAdditionLogic> defenseAdditions)
     {
-        if ((m_page * 5) >= defenseAdditions.Count)
+        if (defenseAdditions.Count > 0 && (m_page * 5) >= defenseAdditions.Count)
         {
             return;
         }
@@ -665,7 +665,7 @@ public class AdditionPanelLogic : MonoBehaviour
     /// </summary>
     public void ChangePassiveAdditionPanels(List<PassiveAdditionLogic> passiveAdditions)
     {
-        if ((m_page * 5) >= passiveAdditions.Count)
+        if (passiveAdditions.Count > 0 && (m_page * 5) >= passiveAdditions.Count)
         {
             return;
         }

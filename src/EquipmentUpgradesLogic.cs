@@ -228,16 +228,19 @@ public class EquipmentUpgradesLogic : MonoBehaviour, ICommonFunctions {
             return;
         }
 
-        // Computed before Dequeue. With 3 queued entries the flag stays true and 2 remain; with 1
-        // entry it becomes false and the queue is empty.
-        m_readyForAsyncUpdate = m_asyncUpdatesQueue.Count > 1;
+        try {
+            // Computed before Dequeue. With 3 queued entries the flag stays true and 2 remain; with 1
+            // entry it becomes false and the queue is empty.
+            m_readyForAsyncUpdate = m_asyncUpdatesQueue.Count > 1;
 
-        var updatesDictionary = m_asyncUpdatesQueue.Dequeue();
-        // The whole update runs while the mutex is held, so new AddAsyncUpdate calls wait until it
-        // finishes.
-        EquipmentUpgradesAsyncUpdate(updatesDictionary);
-
-        m_equipmentUpgradesMutex.ReleaseMutex();
+            var updatesDictionary = m_asyncUpdatesQueue.Dequeue();
+            // The whole update runs while the mutex is held, so new AddAsyncUpdate calls wait until it
+            // finishes.
+            EquipmentUpgradesAsyncUpdate(updatesDictionary);
+        }
+        finally {
+            m_equipmentUpgradesMutex.ReleaseMutex();
+        }
     }
 
     private void EquipmentUpgradesAsyncUpdate(Dictionary<string, object> updatesDictionary) {

@@ -21,7 +21,7 @@ public class KnowledgeTechLogic : MonoBehaviour
 
     public virtual void OnUpgradeClick(int knowledgeTechUpgradeType, int upgradeId)
     {
-        Dictionary<int, Dictionary<int, Dictionary<string, string>>> m_techUpgradeResources = new Dictionary<int, Dictionary<int, Dictionary<string, string>>>();
+        m_techUpgradeResources = new Dictionary<int, Dictionary<int, Dictionary<string, string>>>();
         Dictionary<string, string> request = new Dictionary<string, string>();
         request.Add("type", "get/tech_upgrade_resources");
         request.Add("token", NetworkingLogic.m_authenticationToken);

@@ -85,29 +85,34 @@ public class ShipDesignerLogic : MonoBehaviour
             return;
         }
 
-        // At most one item per queue is applied a frame; the flag stays set while items are left
-        // over, so Update drains them over the next frames.
-        m_readyForAsyncUpdate = m_shipAsyncUpdatesQueue.Count > 1 || m_equipmentAsyncUpdatesQueue.Count > 1;
-
-        if (m_shipAsyncUpdatesQueue.Count > 0)
+        try
         {
-            Dictionary<string, object> shipUpdatesDictionary = m_shipAsyncUpdatesQueue.Dequeue();
-            ShipUpgradesAsyncUpdate(shipUpdatesDictionary);
-        }
+            // At most one item per queue is applied a frame; the flag stays set while items are left
+            // over, so Update drains them over the next frames.
+            m_readyForAsyncUpdate = m_shipAsyncUpdatesQueue.Count > 1 || m_equipmentAsyncUpdatesQueue.Count > 1;
 
-        if (m_equipmentAsyncUpdatesQueue.Count > 0)
+            if (m_shipAsyncUpdatesQueue.Count > 0)
+            {
+                Dictionary<string, object> shipUpdatesDictionary = m_shipAsyncUpdatesQueue.Dequeue();
+                ShipUpgradesAsyncUpdate(shipUpdatesDictionary);
+            }
+
+            if (m_equipmentAsyncUpdatesQueue.Count > 0)
+            {
+                Dictionary<string, object> equipmentUpdatesDictionary = m_equipmentAsyncUpdatesQueue.Dequeue();
+                EquipmentUpgradesAsyncUpdate(equipmentUpdatesDictionary);
+            }
+        }
+        finally
         {
-            Dictionary<string, object> equipmentUpdatesDictionary = m_equipmentAsyncUpdatesQueue.Dequeue();
-            EquipmentUpgradesAsyncUpdate(equipmentUpdatesDictionary);
+            m_shipDesignerMutex.ReleaseMutex();
         }
-
-        m_shipDesignerMutex.ReleaseMutex();
     }
 
     private void ShipUpgradesAsyncUpdate(Dictionary<string, object> updatesDictionary)
     {
         // Round-trips through JSON to turn the nested object into string fields. Missing keys or
-        // non-numeric values throw while the mutex is still held.
+        // non-numeric values throw; PerformAsyncUpdate releases the mutex all the same.
         Dictionary<string, string> shipToRemoveData = JsonConvert.DeserializeObject<Dictionary<string, string>>( 
             JsonConvert.SerializeObject(updatesDictionary["ship_to_remove_dict"])
         );

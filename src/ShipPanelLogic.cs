@@ -12,8 +12,7 @@ using TMPro;
 public class ShipPanelLogic : MonoBehaviour
 {
     /// <summary>
-    /// Filled from the server by ship key; every key in the catalogue must appear here or ParseShip
-    /// throws KeyNotFoundException.
+    /// Filled from the server by ship key; a catalogue key missing here is a locked ship.
     /// </summary>
     public Dictionary<string, bool> m_enabledShips = new Dictionary<string, bool>();
 
@@ -117,7 +116,7 @@ public class ShipPanelLogic : MonoBehaviour
     {
         // Catalogue entries are added in server order, which fixes the list index that
         // EnableShipTech relies on.
-        ShipLogic tempShip = new ShipLogic(m_enabledShips[shipKey], shipKey, shipDictionary);
+        ShipLogic tempShip = new ShipLogic(m_enabledShips.GetValueOrDefault(shipKey), shipKey, shipDictionary);
         
         ShipLogic.ShipClass tempClass = tempShip.GetShipClass();
         m_shipClassToListMap[tempClass].Add(tempShip);
@@ -152,8 +151,7 @@ public class ShipPanelLogic : MonoBehaviour
 
         var retrieve = NetworkingLogic.SendAndReceiveData(sendDictionary);
 
-        // "-1" from the server leaves every ship locked-unknown, and ParseShip then fails on the
-        // missing keys.
+        // "-1" from the server adds no keys, and ParseShip then leaves every ship locked.
         if (retrieve != "-1")
         {
             var deserializedJson = JsonConvert.DeserializeObject<Dictionary<string, string>>(retrieve);
