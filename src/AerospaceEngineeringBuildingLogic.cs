@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using TMPro;
 
@@ -22,7 +23,7 @@ public class AerospaceEngineeringBuildingLogic : GroundBuildingLogic
     {
         m_levelText.text = "Lvl: " + m_level;
         // The server sends the boost as a fraction, so 0.15 is shown as "15%".
-        float percentageBoost = (float.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(derivedInformation["research_boost"])) * 100.0f);
+        float percentageBoost = (float.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(derivedInformation["research_boost"]), CultureInfo.InvariantCulture) * 100.0f);
         m_researchBoostText.text = percentageBoost.ToString() + "%";
     }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using TMPro;
 
@@ -23,7 +24,7 @@ public class AssemblyLineLogic : GroundBuildingLogic
         m_levelText.text = "Lvl: " + m_level;
         // The boost arrives as a fraction and is turned into a percentage, so 0.2 is shown as
         // "20%".
-        float percentageBoost = (float.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(derivedInformation["production_boost"])) * 100.0f);
+        float percentageBoost = (float.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(derivedInformation["production_boost"]), CultureInfo.InvariantCulture) * 100.0f);
         m_productionBoostText.text = percentageBoost.ToString() + "%";
     }
 

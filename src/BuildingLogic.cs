@@ -136,9 +136,9 @@ public abstract class BuildingLogic : MonoBehaviour
     public void SetBaseBuildingInformation(MoveBuildingPanelLogic movePanel, Dictionary<String, System.Object> buildingData, ResourcesLogic resources, UpgradesLogic upgrades)
     {
         m_movePanel = movePanel;
-        // Values arrive as loose JSON objects, so each is re-serialized and parsed; a non-integer
-        // value throws.
-        m_buildingId = Int32.Parse(JsonConvert.SerializeObject(buildingData["building_id"]));
+        // Values arrive as loose JSON objects, so each is converted or re-serialized and parsed; a
+        // non-integer value throws.
+        m_buildingId = Convert.ToInt32(buildingData["building_id"]);
         Dictionary<String, String> coordinates = JsonConvert.DeserializeObject<Dictionary<String, String>>(JsonConvert.SerializeObject(buildingData["coordinates"]));
         int cordinateX = Int32.Parse(coordinates["x"]);
         int cordinateY = Int32.Parse(coordinates["y"]);
@@ -245,17 +245,11 @@ public abstract class BuildingLogic : MonoBehaviour
 
             List<float> bounds = pair.Value;
 
-            // Corner-of-this-inside-other test runs only when the other area is at least as wide
-            // as this building.
-            if(bounds[2] - bounds[0] >= width * 2)
+            // The areas overlap when they overlap along both axes, whatever their sizes, also where
+            // no corner of either lies inside the other.
+            if(position.x - width <= bounds[2] && position.x + width >= bounds[0] && position.y - height <= bounds[3] && position.y + height >= bounds[1])
             {
-                if(position.x - width >= bounds[0] && position.x - width <= bounds[2] && position.y - height >= bounds[1] && position.y - height <= bounds[3] ||
-                position.x + width >= bounds[0] && position.x + width <= bounds[2] && position.y - height >= bounds[1] && position.y - height <= bounds[3] ||
-                position.x - width >= bounds[0] && position.x - width <= bounds[2] && position.y + height >= bounds[1] && position.y + height <= bounds[3] ||
-                position.x + width >= bounds[0] && position.x + width <= bounds[2] && position.y + height >= bounds[1] && position.y + height <= bounds[3])
-                {
-                    return false;
-                }
+                return false;
             }
 
             // The reverse test, a corner of the other area inside this building, catches smaller
@@ -280,8 +274,8 @@ public abstract class BuildingLogic : MonoBehaviour
     public void SetUpgradeResources()
     {
         Transform timeInfo = m_upgradePanel.transform.Find("TimeRequiredPanel/TimeCostText");
-        // mm:ss format wraps at an hour, so 3700 seconds shows as 01:40.
-        String timeString = TimeSpan.FromSeconds(m_secondsForNextUpgrade).ToString(@"mm\:ss");
+        // Days and hours are shown too, as in the upgrade list, so 3700 seconds shows as 00:01:01:40.
+        String timeString = TimeSpan.FromSeconds(m_secondsForNextUpgrade).ToString(@"dd\:hh\:mm\:ss");
 
         timeInfo.GetComponent<TMP_Text>().text = timeString;
         m_upgradePanel.transform.Find("OreRequiredPanel/OreCostText").GetComponent<TMP_Text>().text = m_oreForNextUpgrade.ToString();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using TMPro;
 
@@ -22,7 +23,7 @@ public class EquipmentEngineeringBuildingLogic : GroundBuildingLogic
     {
         m_levelText.text = "Lvl: " + m_level;
         // A fraction times 100 gives the percentage, so 0.05 is shown as "5%".
-        float researchBoost = float.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(derivedInformation["research_boost"])) * 100.0f;
+        float researchBoost = float.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(derivedInformation["research_boost"]), CultureInfo.InvariantCulture) * 100.0f;
         m_researchBoost.text = researchBoost.ToString()+"%";
     }
 

@@ -174,17 +174,21 @@ public class GroundBaseLogic : MonoBehaviour, ICommonFunctions
             return;
         }
 
-        // Cleared before dequeuing; if more than one item was queued, the rest wait until the next
-        // AddAsyncUpdate sets the flag again.
-        m_readyForAsyncUpdate = false;
-        // de-queue async updates
-        Dictionary<string, object> updatesDictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(
-            JsonConvert.SerializeObject(m_asyncUpdatesQueue.Dequeue()["building_data"])
-            );
+        try
+        {
+            // Stays set while more than this item is queued, so the rest follow on later frames.
+            m_readyForAsyncUpdate = m_asyncUpdatesQueue.Count > 1;
+            // de-queue async updates
+            Dictionary<string, object> updatesDictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(
+                JsonConvert.SerializeObject(m_asyncUpdatesQueue.Dequeue()["building_data"])
+                );
 
-        SetBuilding(updatesDictionary);
-
-        m_groundBaseMutex.ReleaseMutex();
+            SetBuilding(updatesDictionary);
+        }
+        finally
+        {
+            m_groundBaseMutex.ReleaseMutex();
+        }
     }
 
     /// <summary>
@@ -241,9 +245,8 @@ public class GroundBaseLogic : MonoBehaviour, ICommonFunctions
         {
             return;
         }
-        // The id is re-serialized first because the parsed value may be a long or a string, not an
-        // int.
-        int buildingId = Int32.Parse(JsonConvert.SerializeObject(buildingData["building_id"]));
+        // The parsed value may be a long or a string, not an int.
+        int buildingId = Convert.ToInt32(buildingData["building_id"]);
         m_buildingIdToLogicDictionary[buildingId].SetBaseBuildingInformation(m_movePanel, buildingData, m_resourcesLogic, m_upgradesLogic);
         (m_buildingIdToLogicDictionary[buildingId] as GroundBuildingLogic).SetGroundBaseBuildingInformation(this);
         m_buildingIdToLogicDictionary[buildingId].SetDerivedBuildingInformation(buildingData);

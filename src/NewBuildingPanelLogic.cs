@@ -76,9 +76,8 @@ public class NewBuildingPanelLogic : MonoBehaviour
 
         m_totalQuarriesBuilt = int.Parse(jsonObject["total_quarries_built"]);
         int maxQuarries = int.Parse(jsonObject["max_quarries"]);
-        // Dictionary.Add throws if the type is already present. Because the map is static, this
-        // method can succeed only once per type for the life of the map.
-        s_buildingTypeToMaxNumberOfBuildings.Add(BuildingLogic.BuildingType.Quarry, maxQuarries);
+        // The map is static, so each start sets the maximum over the one an earlier start left.
+        s_buildingTypeToMaxNumberOfBuildings[BuildingLogic.BuildingType.Quarry] = maxQuarries;
         m_quarrySelectionPanel.SetTotalBuiltInfo(this, 
                                                     m_totalQuarriesBuilt,
                                                     maxQuarries,
@@ -86,7 +85,7 @@ public class NewBuildingPanelLogic : MonoBehaviour
 
         m_totalProcessingPlantsBuilt = int.Parse(jsonObject["total_processing_plants_built"]);
         int maxProcessingPlants = int.Parse(jsonObject["max_processing_plants"]);
-        s_buildingTypeToMaxNumberOfBuildings.Add(BuildingLogic.BuildingType.ProcessingPlant, maxProcessingPlants);
+        s_buildingTypeToMaxNumberOfBuildings[BuildingLogic.BuildingType.ProcessingPlant] = maxProcessingPlants;
         m_processingPlantSelectionPanel.SetTotalBuiltInfo(this,
                                                             m_totalProcessingPlantsBuilt,
                                                             maxProcessingPlants,
@@ -94,17 +93,17 @@ public class NewBuildingPanelLogic : MonoBehaviour
 
         m_totalMinesBuilt = int.Parse(jsonObject["total_mines_built"]);
         int maxMines = int.Parse(jsonObject["max_mines"]);
-        s_buildingTypeToMaxNumberOfBuildings.Add(BuildingLogic.BuildingType.Mine, maxMines);
+        s_buildingTypeToMaxNumberOfBuildings[BuildingLogic.BuildingType.Mine] = maxMines;
         m_mineSelectionPanel.SetTotalBuiltInfo(this, m_totalMinesBuilt, maxMines, BuildingLogic.BuildingType.Mine);
 
         m_totalHedgehogsBuilt = int.Parse(jsonObject["total_hedgehogs_built"]);
         int maxHedgehogs = int.Parse(jsonObject["max_hedgehogs"]);
-        s_buildingTypeToMaxNumberOfBuildings.Add(BuildingLogic.BuildingType.Hedgehog, maxHedgehogs);
+        s_buildingTypeToMaxNumberOfBuildings[BuildingLogic.BuildingType.Hedgehog] = maxHedgehogs;
         m_hedgehogSelectionPanel.SetTotalBuiltInfo(this, m_totalHedgehogsBuilt, maxHedgehogs, BuildingLogic.BuildingType.Hedgehog);
 
         m_totalSentryTowersBuilt = int.Parse(jsonObject["total_sentry_towers_built"]);
         int maxSentryTowers = int.Parse(jsonObject["max_sentry_towers"]);
-        s_buildingTypeToMaxNumberOfBuildings.Add(BuildingLogic.BuildingType.SentryTower, maxSentryTowers);
+        s_buildingTypeToMaxNumberOfBuildings[BuildingLogic.BuildingType.SentryTower] = maxSentryTowers;
         m_sentryTowerSelectionPanel.SetTotalBuiltInfo(this, m_totalSentryTowersBuilt, maxSentryTowers, BuildingLogic.BuildingType.SentryTower);
     }
 

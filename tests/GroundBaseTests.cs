@@ -7,10 +7,10 @@ public class GroundBaseTests
     public GroundBaseTests() => Game.StartServer();
 
     /// <summary>A new player's ground base, then these commands.</summary>
-    static string Base(string commands)
+    static string Base(string commands, string culture = null)
     {
         var (email, name) = Game.NewUser();
-        return Game.Play(Game.SignUp(email, name) + "frames 10\n" + commands);
+        return Game.Play(Game.SignUp(email, name) + "frames 10\n" + commands, culture: culture);
     }
 
     static string Move(string building, int x, int y) => $@"
@@ -37,6 +37,15 @@ public class GroundBaseTests
     }
 
     [Fact]
+    public void BoostsAreReadAlikeUnderACommaDecimalCulture()
+    {
+        string shown = Base("show AssemblyLineLogic\nshow AerospaceEngineeringBuildingLogic\nshow EquipmentEngineeringBuildingLogic\n", "de_DE.UTF-8");
+        Assert.Contains("AssemblyLineLogic/m_productionBoostText: 10%", shown);
+        Assert.Contains("AerospaceEngineeringBuildingLogic/m_researchBoostText: 10%", shown);
+        Assert.Contains("EquipmentEngineeringBuildingLogic/m_researchBoost: 10%", shown);
+    }
+
+    [Fact]
     public void ABuildingsPanelOpensAloneAndLeadsToItsScreen()
     {
         string shown = Base(@"call GovernmentPlazaLogic.OnBuildingClick
@@ -54,8 +63,9 @@ public class GroundBaseTests
     [Fact]
     public void UpgradePanelShowsTheServersCost()
     {
-        string shown = Base("call GovernmentPlazaLogic.OnUpgradeButtonEnter\nshow GovernmentPlazaLogic\n");
-        Assert.Contains("TimeCostText: 00:03", shown);
+        string shown = Base("call GovernmentPlazaLogic.OnUpgradeButtonEnter\nshow GovernmentPlazaLogic\ncall SafeHouseBuildingLogic.OnUpgradeButtonEnter\nshow SafeHouseBuildingLogic\n");
+        Assert.Contains("TimeCostText: 00:00:00:03", shown);
+        Assert.Contains("SafeHouseBuildingLogic/m_upgradePanel/TimeRequiredPanel/TimeCostText: 00:01:01:40", shown);
         Assert.Contains("OreCostText: 200", shown);
         Assert.Contains("DarkMatterCostText: 100", shown);
         Assert.Contains("PreniumCostText: 5", shown);
@@ -78,6 +88,15 @@ public class GroundBaseTests
         Assert.Matches(@"m_upgrades\[0\]/m_timeRemainingText: 00:00:00:0[0-3]", shown);
         Assert.Contains("GovernmentPlazaLogic/m_levelText: Lvl: 2", shown);
         Assert.DoesNotContain("Naval Academy", shown);
+    }
+
+    [Fact]
+    public void UpgradesEndedOnThePortViewAreAllAppliedBack()
+    {
+        string shown = Base("call GovernmentPlazaLogic.UpgradeBuilding\ncall ResourceBankLogic.UpgradeBuilding\ncall ButtonsLogic.OnSpaceBaseClick\nframes 200\n"
+            + "call ButtonsLogic.OnGroundBaseClick\nframes 3\nshow GovernmentPlazaLogic\nshow ResourceBankLogic\n");
+        Assert.Contains("GovernmentPlazaLogic/m_levelText: Lvl: 2", shown);
+        Assert.Contains("ResourceBankLogic/m_levelText: Lvl: 2", shown);
     }
 
     [Fact]
@@ -132,6 +151,15 @@ public class GroundBaseTests
         Assert.Contains("m_oreText: 900\nResourcesLogic/m_darkMatterText: 480\n", shown);
         Assert.Contains("m_quarriesLogic[1]: [position (300.00, -300.00, 0.00)]", shown);
         Assert.Contains("m_buildingInUpgrade: Quarry", shown);
+    }
+
+    [Fact]
+    public void SigningInAgainShowsTheNewBuildingCountsAgain()
+    {
+        var (email, name) = Game.NewUser();
+        string show = "frames 10\nshow NewBuildingPanelLogic.m_quarrySelectionPanel\n";
+        string shown = Game.Play(Game.SignUp(email, name) + show + Game.SignIn(email) + show);
+        Assert.Equal(2, Regex.Matches(shown, "m_currentBuildingsText: 1 / 4").Count);
     }
 
     [Fact]
