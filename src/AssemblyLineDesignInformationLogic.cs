@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -48,9 +49,8 @@ public class AssemblyLineDesignInformationLogic
         // "42".
         m_shipId = JsonConvert.SerializeObject(designData["ship_id"]);
 
-        // float.Parse uses the current culture, while JSON text always uses '.' as the decimal
-        // mark.
-        m_timePerShip = float.Parse(JsonConvert.SerializeObject(designData["time_per_ship"]));
+        // JSON text always uses '.' as the decimal mark, so it is parsed in the invariant culture.
+        m_timePerShip = float.Parse(JsonConvert.SerializeObject(designData["time_per_ship"]), CultureInfo.InvariantCulture);
 
         // Costs arrive as floats and are truncated toward zero by the int casts below, so 12.9 ore
         // becomes 12.

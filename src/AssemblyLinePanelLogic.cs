@@ -489,16 +489,16 @@ public class AssemblyLinePanelLogic : MonoBehaviour
             AssemblyLineDesignInformationLogic assemblyLineDesignInfo = m_listOfDesigns[designIndex];
 
             // The amounts the player holds are parsed from the resource panel's display text. A
-            // per-ship cost of zero throws DivideByZeroException, and text that is not an integer
+            // resource the design costs none of sets no limit, and text that is not an integer
             // throws FormatException.
-            int totalNumberOfShipsBasedOnOre = int.Parse(m_resourcesLogic.m_oreText.text)/assemblyLineDesignInfo.GetOrePerShip();
-            int totalNumberOfShipsBasedOnDarkMatter = int.Parse(m_resourcesLogic.m_darkMatterText.text)/assemblyLineDesignInfo.GetDarkMatterPerShip();
+            int totalNumberOfShipsBasedOnOre = assemblyLineDesignInfo.GetOrePerShip() == 0 ? int.MaxValue : int.Parse(m_resourcesLogic.m_oreText.text)/assemblyLineDesignInfo.GetOrePerShip();
+            int totalNumberOfShipsBasedOnDarkMatter = assemblyLineDesignInfo.GetDarkMatterPerShip() == 0 ? int.MaxValue : int.Parse(m_resourcesLogic.m_darkMatterText.text)/assemblyLineDesignInfo.GetDarkMatterPerShip();
             // This keeps the smaller of the ore-based and dark-matter-based limits. With 1000 ore
             // at 100 per ship the limit is 10. With 300 dark matter at 50 per ship it is 6, so 6
             // is kept.
             totalNumberOfShipsBasedOnDarkMatter = totalNumberOfShipsBasedOnDarkMatter > totalNumberOfShipsBasedOnOre ? totalNumberOfShipsBasedOnOre : totalNumberOfShipsBasedOnDarkMatter;
 
-            int totalNumberOfShipsBasedOnPrenium = int.Parse(m_resourcesLogic.m_preniumText.text)/assemblyLineDesignInfo.GetPreniumPerShip();
+            int totalNumberOfShipsBasedOnPrenium = assemblyLineDesignInfo.GetPreniumPerShip() == 0 ? int.MaxValue : int.Parse(m_resourcesLogic.m_preniumText.text)/assemblyLineDesignInfo.GetPreniumPerShip();
             // After this line the variable holds the lowest of all three limits. It is the cap on
             // how many ships can be ordered, not just the premium-based limit.
             totalNumberOfShipsBasedOnPrenium = totalNumberOfShipsBasedOnDarkMatter > totalNumberOfShipsBasedOnPrenium ? totalNumberOfShipsBasedOnPrenium : totalNumberOfShipsBasedOnDarkMatter;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Sockets;
 using TMPro;
 using UnityEngine;
@@ -39,7 +40,7 @@ public class ShipsInBuildPanelLogic : MonoBehaviour
         // The starting count and duration form the base for the ship count shown in Update, which
         // scales down as time runs out.
         m_secondsAtStart = m_secondsRemaining;
-        m_endTime = double.Parse(shipBuildingDictionary["end_of_upgrade_time"]);
+        m_endTime = double.Parse(shipBuildingDictionary["end_of_upgrade_time"], CultureInfo.InvariantCulture);
         m_designNameText.text = shipBuildingDictionary["name_of_design"];
         m_shipsAtStart = int.Parse(shipBuildingDictionary["total_ships_remaining"]);
         m_shipsRemainingText.text = m_shipsAtStart.ToString();
@@ -172,7 +173,7 @@ public class ShipsInBuildPanelLogic : MonoBehaviour
         // A speed-up restarts the proportional count from the new duration, so the ship estimate
         // rescales from the current total.
         m_secondsAtStart = m_secondsRemaining;
-        m_endTime = double.Parse(shipBuildingDictionary["end_of_upgrade_time"]);
+        m_endTime = double.Parse(shipBuildingDictionary["end_of_upgrade_time"], CultureInfo.InvariantCulture);
         m_designNameText.text = shipBuildingDictionary["name_of_design"];
         m_shipsAtStart = int.Parse(shipBuildingDictionary["total_ships_remaining"]);
     }

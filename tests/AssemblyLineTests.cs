@@ -67,6 +67,43 @@ public class AssemblyLineTests
     }
 
     [Fact]
+    public void UnderACommaDecimalCultureTheTimesAreReadAsSent()
+    {
+        string shown = Game.Play(Entered() + Create(2) + "frames 2\nshow AssemblyLinePanelLogic\ncall AssemblyLinePanelLogic.m_shipsBeingBuiltPanel[0].DecreaseShipBuildTime\nframes 2\nshow AssemblyLinePanelLogic.m_shipsBeingBuiltPanel[0]\n", culture: "de_DE.UTF-8");
+        // Two Starters, 156 seconds (the server sends times as floats); a speed-up takes 60 of them.
+        Assert.Contains("AssemblyLinePanelLogic/m_totalTimeText: 0:00:02:36\n", shown);
+        Assert.Equal(new[] { "2", "1" }, Regex.Matches(shown, @"m_shipsBeingBuiltPanel\[0\]/m_timeRemainingText: 00:00:0(\d):").Select(m => m.Groups[1].Value));
+    }
+
+    [Fact]
+    public void ADesignCostingNoPreniumIsCosted()
+    {
+        var (email, name) = Game.NewUser();
+        string shown = Game.Play(Game.SignUp(email, name) + @"
+            frames 10
+            call AerospaceEngineeringBuildingLogic.OnEnterAerospaceEngineeringClick
+            call ShipUpgradeLogic#1.OnShipUpgradeClick
+            call StartResearchLogic.OnStartResearchClick
+            frames 250
+            call ShipsButtonLogic.ToggleShipDesignerCanvas
+            call ShipPanelLogic.OnShipClick 1
+            call DesignLogic.UpdateDesigner
+            set DesignLogic.m_designNameInputField Raider
+            call DesignLogic.ChangeDesignName
+            call DesignLogic.OnAddDesignButtonClick
+            call AssemblyLineLogic.OnEnterAssemblyLineClick
+            frames 10
+            call AssemblyLinePanelLogic.OnDesignButtonClicked 1
+            set AssemblyLinePanelLogic.m_numberOfShipsInputField 2
+            call AssemblyLinePanelLogic.OnNumberOfShipsChange
+            show AssemblyLinePanelLogic
+            ");
+        // The researched Raider: 80 ore, 25 dark matter and no prenium a ship.
+        Assert.Contains("AssemblyLinePanelLogic/m_shipDesignNameText: Raider\n", shown);
+        Assert.Contains("AssemblyLinePanelLogic/m_oreText: 160\nAssemblyLinePanelLogic/m_darkMatterText: 50\nAssemblyLinePanelLogic/m_preniumText: 0\n", shown);
+    }
+
+    [Fact]
     public void CreatedShipsQueueAndJoinTheFleetDesigner()
     {
         string shown = Game.Play(Entered() + @"

@@ -28,7 +28,8 @@ sealed partial class Game
     /// <summary>
     /// A design as get/designs and the type 4 push give it: sums over the hull and its additions
     /// (each times its count), as the ship designer adds them up; precision, maneuverability and
-    /// durability (total_defense) are the hull's, shield reductions its armour's.
+    /// durability (total_defense) are the hull's, shield reductions its armour's; the time per ship is
+    /// a float (seconds), as are a build's end times.
     /// </summary>
     JObject Design(string name, JObject parts)
     {
@@ -37,7 +38,7 @@ sealed partial class Game
         var design = new JObject
         {
             ["ship_design_name"] = name, ["ship_name"] = hull["name"], ["ship_id"] = hull["addition_id"],
-            ["time_per_ship"] = Sum("time_to_produce"),
+            ["time_per_ship"] = (double)Sum("time_to_produce"),
             ["resources_per_ship"] = new JObject { ["ore"] = Sum("ore_cost"), ["dark_matter"] = Sum("dark_matter_cost"), ["prenium"] = Sum("prenium_cost") },
             ["weapons"] = new JObject(), ["defenses"] = new JObject(), ["passive_additions"] = new JObject(),
             ["total_attack"] = Sum("weapon_damage"), ["total_precision"] = hull["precision"], ["total_shields"] = Sum("shields"),
@@ -102,7 +103,7 @@ sealed partial class Game
         {
             ["ship_build_index"] = Builds(me).Select(b => (int)b["ship_build_index"] + 1).DefaultIfEmpty(0).Max(),
             ["name_of_design"] = design["ship_design_name"], ["ship_id"] = design["ship_id"], ["total_ships_remaining"] = count,
-            ["time_per_ship"] = design["time_per_ship"], ["end_of_upgrade_time"] = Now + count * (long)design["time_per_ship"],
+            ["time_per_ship"] = design["time_per_ship"], ["end_of_upgrade_time"] = Now + count * (double)design["time_per_ship"],
         };
         Builds(me).Add(build);
         FinishNextShip(me, build);
@@ -176,7 +177,7 @@ sealed partial class Game
         JToken speedUp = m_catalogues["ship_build_speed_up"];
         if (build == null || (long)build["end_of_upgrade_time"] <= Now || !Pay(me, 0, 0, (long)speedUp["prenium"]))
             return "-1";
-        build["end_of_upgrade_time"] = Math.Max(Now, (long)build["end_of_upgrade_time"] - (long)speedUp["seconds"]);
+        build["end_of_upgrade_time"] = Math.Max(Now, (double)build["end_of_upgrade_time"] - (long)speedUp["seconds"]);
         FinishNextShip(me, build);
         return new JObject { ["resources"] = Resources(me), ["ship_building_time"] = BuildingTime(build) }.ToString(Newtonsoft.Json.Formatting.None);
     }
