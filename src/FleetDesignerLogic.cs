@@ -60,7 +60,7 @@ public class FleetDesignerLogic
         List<int> slotShields = new List<int>();
         List<int> slotIntegrity = new List<int>();
 
-        // The slot lists take the server's slot count and order, which may not be nine.
+        // The slot lists take the server's slot order; slots its data leaves out of the nine stay empty.
         Dictionary<string, object> slotItems = JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(fleetData["slots"]));
         foreach (KeyValuePair<string, object> slotItem in slotItems)
         {
@@ -81,6 +81,16 @@ public class FleetDesignerLogic
             slotAttack.Add(attack);
             slotShields.Add(shields);
             slotIntegrity.Add(integrity);
+        }
+
+        while (shipDesignList.Count < 9)
+        {
+            shipDesignList.Add("None");
+            shipIdList.Add("None");
+            shipCountList.Add(0);
+            slotAttack.Add(0);
+            slotShields.Add(0);
+            slotIntegrity.Add(0);
         }
 
         m_slotDesignNames = shipDesignList;
@@ -185,7 +195,7 @@ public class FleetDesignerLogic
     public void UpdateFleetStats()
     {
         int totalAttack = 0, totalShields = 0, totalIntegrity = 0;
-        // For example attack 50 with 3 ships adds 150; fewer than nine slots throws here.
+        // For example attack 50 with 3 ships adds 150.
         for (int i = 0; i < 9; i += 1)
         {
             totalAttack += m_slotAttack[i] * m_slotShipCounts[i];

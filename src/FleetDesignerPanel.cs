@@ -305,10 +305,14 @@ public class FleetDesignerPanel : MonoBehaviour {
 
     /// <summary>
     /// Builds one text line for each of: the design name, the ship name, and each weapon, defense
-    /// and passive addition. The lines are stacked downward from totalHeight in steps of 30. An
-    /// index of -1 (no matching design) does nothing.
+    /// and passive addition. The lines are stacked downward from totalHeight in steps of 30. The
+    /// panel's earlier lines go first, so an index of -1 (no matching design) leaves it empty.
     /// </summary>
     public void SetDesignPanelInformation(int designPanelIndex, GameObject designInformationPanel) {
+        foreach (Transform line in designInformationPanel.transform) {
+            Destroy(line.gameObject);
+        }
+
         if (designPanelIndex < 0 || designPanelIndex >= m_availableShipsList.Count) {
             return;
         }

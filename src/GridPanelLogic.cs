@@ -173,12 +173,18 @@ public class GridPanelLogic : MonoBehaviour, ICommonFunctions
         {
             return;
         }
-        if (m_portLogicQueue.Count > 0)
+        try
         {
-            Debug.Log("SHOULD PERFORM SOME STUFF!!!");
-            PerformAsyncUpdate();
+            if (m_portLogicQueue.Count > 0)
+            {
+                Debug.Log("SHOULD PERFORM SOME STUFF!!!");
+                PerformAsyncUpdate();
+            }
         }
-        m_portBaseMutex.ReleaseMutex();
+        finally
+        {
+            m_portBaseMutex.ReleaseMutex();
+        }
 
         // Input is read after the mutex is released so panning does not hold the lock.
         GetUserInput();
@@ -204,28 +210,34 @@ public class GridPanelLogic : MonoBehaviour, ICommonFunctions
             return; ;
         }
 
-        Debug.Log("removing an update");
-        Dictionary<string, object> updatesDictionary = m_portLogicQueue.Dequeue();
-        // The type is round-tripped through JSON because the deserialized value is a JSON token,
-        // not an int.
-        BackgroundLogic.PortBaseAsyncUpdatesEnum updateType = (BackgroundLogic.PortBaseAsyncUpdatesEnum)(ushort)int.Parse(JsonConvert.SerializeObject(updatesDictionary["port_base_async_update_type"]));
-
-        // Update types not listed here are dequeued and dropped.
-        switch (updateType)
+        try
         {
-            // A port building that was built or upgraded.
-            case BackgroundLogic.PortBaseAsyncUpdatesEnum.NewBuilding:
-                SetBuilding(JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(updatesDictionary["building_data"])));
-                break;
-            case BackgroundLogic.PortBaseAsyncUpdatesEnum.NewMission:
-                m_portLogic.MaxMissionAsyncUpdate(updatesDictionary);
-                break;
-            case BackgroundLogic.PortBaseAsyncUpdatesEnum.PreviousFleet:
-                AsyncPreviousFleetUpdate(updatesDictionary);
-                break;
+            Debug.Log("removing an update");
+            Dictionary<string, object> updatesDictionary = m_portLogicQueue.Dequeue();
+            // The type is round-tripped through JSON because the deserialized value is a JSON token,
+            // not an int.
+            BackgroundLogic.PortBaseAsyncUpdatesEnum updateType = (BackgroundLogic.PortBaseAsyncUpdatesEnum)(ushort)int.Parse(JsonConvert.SerializeObject(updatesDictionary["port_base_async_update_type"]));
+
+            // Update types not listed here are dequeued and dropped.
+            switch (updateType)
+            {
+                // A port building that was built or upgraded.
+                case BackgroundLogic.PortBaseAsyncUpdatesEnum.NewBuilding:
+                    SetBuilding(JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(updatesDictionary["building_data"])));
+                    break;
+                case BackgroundLogic.PortBaseAsyncUpdatesEnum.NewMission:
+                    m_portLogic.MaxMissionAsyncUpdate(updatesDictionary);
+                    break;
+                case BackgroundLogic.PortBaseAsyncUpdatesEnum.PreviousFleet:
+                    AsyncPreviousFleetUpdate(updatesDictionary);
+                    break;
+            }
+            Debug.Log("removed an update");
         }
-        Debug.Log("removed an update");
-        m_portBaseMutex.ReleaseMutex();
+        finally
+        {
+            m_portBaseMutex.ReleaseMutex();
+        }
     }
 
     private void AsyncPreviousFleetUpdate(Dictionary<string, object> updatesDictionary)

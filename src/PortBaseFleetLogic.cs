@@ -468,6 +468,7 @@ public class PortBaseFleetLogic : FleetLogic
         List<int> changedCoordinates = new List<int>();
         changedCoordinates.Add(panelCoordinates[0]);
         changedCoordinates.Add(panelCoordinates[1]);
+        List<int> previousCoordinates = GetCoordinates();
         SetCoordinates(changedCoordinates);
 
         List<int> serializedCoordinates = GetCoordinates();
@@ -478,9 +479,14 @@ public class PortBaseFleetLogic : FleetLogic
             { "fleet_name", this.m_fleetName},
             { "coordinates", JsonConvert.SerializeObject(serializedCoordinates)}
         };
-        // The reply is ignored, so local coordinates and panel state change even if the server
-        // rejects the move.
-        NetworkingLogic.SendAndReceiveData(args);
+        // A move the server refuses is undone: the fleet keeps its coordinates and place, and the
+        // panel stays open.
+        if (NetworkingLogic.SendAndReceiveData(args) == "-1")
+        {
+            SetCoordinates(previousCoordinates);
+            this.transform.localPosition = m_initialCoordinates;
+            return;
+        }
 
         this.m_movePanel.gameObject.SetActive(false);
     }

@@ -137,16 +137,21 @@ public class PortLogic : PortBaseBuildingLogic, ICommonFunctions
             DateTime today = DateTime.Today;
             // Days until the next Saturday; both enum values are 0..6, so the difference is never
             // negative and % 7 keeps it in 0..6. On Saturday itself the offset is 0, giving
-            // today's midday even after it has passed.
+            // today's midday even after it has passed; the countdown then runs a week on, below.
             int offset = ((int) DayOfWeek.Saturday - (int) today.DayOfWeek) % 7;
             DateTime nextSaturday = today.AddDays(offset);
 
             DateTime nextSaturdayMidday = new DateTime(nextSaturday.Year, nextSaturday.Month, nextSaturday.Day, 12, 0, 0);
  
             // Local time, not UTC, so the countdown follows the player's clock. After Saturday
-            // midday the difference goes negative until the day rolls over.
+            // midday the difference goes negative until the day rolls over, so it counts to the
+            // next Saturday's midday instead.
             TimeSpan difference = nextSaturdayMidday - System.DateTime.Now;
             int seconds = (int) difference.TotalSeconds;
+            if (seconds < 0)
+            {
+                seconds += 7 * 24 * 60 * 60;
+            }
 
             // The server is asked about a battle only in the single frame where whole seconds
             // equal exactly 0; a frame that skips that second misses the check.

@@ -241,6 +241,8 @@ public class FleetTests
         Assert.Contains("FleetDesignerPanel/m_fleetNameInputField\n", views[2]);
         Assert.Contains("FleetDesignerPanel/m_captainNameText: No Captain\n", views[2]);
         Assert.Contains("FleetDesignerPanel/m_shipsAvailablePanels[0]/ShipsAvailableText: 1\n", views[2]);
+        // Each opening draws a design's info lines anew, not on top of the last ones.
+        Assert.Single(Regex.Matches(views[2], @"m_designInformationPanels\[0\]/m_designInformationPanelText\(Clone\): Starter Frigate\n"));
         client.Dispose();
     }
 
