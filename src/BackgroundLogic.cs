@@ -73,12 +73,13 @@ public class BackgroundLogic : MonoBehaviour
 
         NetworkingLogic.m_portBattleClient = new TcpClient(NetworkingLogic.m_serverAddress, 5002);
         NetworkingLogic.m_portBattleStream = NetworkingLogic.m_portBattleClient.GetStream();
-        // The listener loops never return, so each one gets a dedicated thread rather than running
-        // on Unity's main thread.
+        // The listener loops run until their connection closes, so each one gets a dedicated
+        // background thread rather than running on Unity's main thread.
         Thread t = new Thread(() =>
         {
             PortBattleTCPListener();
         });
+        t.IsBackground = true;
         t.Start();
 
         NetworkingLogic.m_asyncUpdatesClient = new TcpClient(NetworkingLogic.m_serverAddress, 5003);
@@ -87,7 +88,15 @@ public class BackgroundLogic : MonoBehaviour
         {
             AsyncUpdatesTCPListener();
         });
+        t2.IsBackground = true;
         t2.Start();
+    }
+
+    // Closing the connections ends the listener threads.
+    void OnDestroy()
+    {
+        NetworkingLogic.m_portBattleClient?.Close();
+        NetworkingLogic.m_asyncUpdatesClient?.Close();
     }
 
     // Update is called once per frame
@@ -136,6 +145,10 @@ public class BackgroundLogic : MonoBehaviour
                 }
                 PortBattleGridLogic.m_portBattleMutex.ReleaseMutex();
             }
+            // Nothing read means the connection has closed; the listener ends once it has passed
+            // on what it holds.
+            if (port_battle_data.Count == 0 && receivedData.Count == 0)
+                break;
         }
     }
 
@@ -146,6 +159,9 @@ public class BackgroundLogic : MonoBehaviour
             Debug.Log("listening for data...");
             var port_battle_data = NetworkingLogic.TryReadAsyncUpdatesData();
             Debug.Log("got some data...");
+            // Nothing read means the connection has closed, and the listener ends.
+            if (port_battle_data.Count == 0)
+                break;
             foreach (var single_port_battle_data in port_battle_data)
             {
                 Dictionary<string, object> async_update_data = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(single_port_battle_data);

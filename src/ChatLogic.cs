@@ -92,18 +92,23 @@ public class ChatLogic : MonoBehaviour
             return;
         }
 
-        m_readyForAsyncUpdate = false;
+        try
+        {
+            m_readyForAsyncUpdate = false;
 
-        // The queued payload's "chat" entry is round-tripped through JSON to turn the loosely
-        // typed object into string pairs; a missing "chat" key throws here while the mutex is
-        // held.
-        Dictionary<String, String> chat = JsonConvert.DeserializeObject<Dictionary<String, String>>(JsonConvert.SerializeObject(m_asyncUpdatesQueue.Dequeue()["chat"]));
-        AddNewChat(chat);
-        // Keeps the flag set while items remain, so one queued chat is drained per frame rather
-        // than all at once.
-        m_readyForAsyncUpdate = m_asyncUpdatesQueue.Count > 0;
-
-        m_socialsMutex.ReleaseMutex();
+            // The queued payload's "chat" entry is round-tripped through JSON to turn the loosely
+            // typed object into string pairs; a missing "chat" key throws here, and the mutex is
+            // still released.
+            Dictionary<String, String> chat = JsonConvert.DeserializeObject<Dictionary<String, String>>(JsonConvert.SerializeObject(m_asyncUpdatesQueue.Dequeue()["chat"]));
+            AddNewChat(chat);
+            // Keeps the flag set while items remain, so one queued chat is drained per frame rather
+            // than all at once.
+            m_readyForAsyncUpdate = m_asyncUpdatesQueue.Count > 0;
+        }
+        finally
+        {
+            m_socialsMutex.ReleaseMutex();
+        }
     }
 
     private void AddNewChat(Dictionary<string, string> chatData)

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System;
+using System.IO;
 using System.Net.Sockets;
 using System.Net.Security;
 using System.Security.Authentication;
@@ -77,6 +78,8 @@ public class NetworkingLogic : MonoBehaviour
         catch (NullReferenceException) { return -1; }
         catch (ArgumentNullException) { return -2; }
         catch (SocketException) { return -3; }
+        catch (IOException) { return -4; }
+        catch (ObjectDisposedException) { return -5; }
 
         return 1;
     }
@@ -95,10 +98,12 @@ public class NetworkingLogic : MonoBehaviour
         catch (NullReferenceException) { Debug.Log("in null reference exception");  }
         catch (ArgumentNullException e) { Debug.Log("ArgumentNullException: " + e); }
         catch (SocketException sockE) { Debug.Log("SocketException: " + sockE); }
+        catch (IOException ioE) { Debug.Log("IOException: " + ioE); }
 
         int messageSize = 0;
         string fullMessage = "";
-        if (receivedData != "-1")
+        // Nothing read: the connection has closed.
+        if (bytes > 0)
         {
             fullMessage = fullMessage + receivedData.Substring(receivedData.IndexOf(";") + 1);
             receivedData = receivedData.Substring(0, receivedData.IndexOf(";"));
@@ -109,7 +114,14 @@ public class NetworkingLogic : MonoBehaviour
         while (fullMessage.Length < messageSize)
         {
             buffer = new byte[NetworkingLogic.MAX_BUFFER_SIZE];
-            bytes = m_stream.Read(buffer, 0, NetworkingLogic.MAX_BUFFER_SIZE);
+            try
+            {
+                bytes = m_stream.Read(buffer, 0, NetworkingLogic.MAX_BUFFER_SIZE);
+            }
+            catch (IOException) { bytes = 0; }
+            // The connection closed before the whole reply arrived.
+            if (bytes == 0)
+                return "";
             fullMessage = fullMessage + Encoding.UTF8.GetString(buffer, 0, bytes);
         }
 
@@ -154,7 +166,10 @@ public class NetworkingLogic : MonoBehaviour
         catch (NullReferenceException) { Debug.Log("in null reference exception"); }
         catch (ArgumentNullException e) { Debug.Log("ArgumentNullException: " + e); }
         catch (SocketException sockE) { Debug.Log("SocketException: " + sockE); }
+        catch (IOException ioE) { Debug.Log("IOException: " + ioE); }
+        catch (ObjectDisposedException) { Debug.Log("the connection was closed"); }
 
+        // Nothing read: the connection has closed, and no message is returned.
         if (bytes == 0)
         {
             return out_data;
@@ -194,7 +209,15 @@ public class NetworkingLogic : MonoBehaviour
             else
             {
                 buffer = new byte[NetworkingLogic.MAX_BUFFER_SIZE];
-                bytes = stream.Read(buffer, 0, NetworkingLogic.MAX_BUFFER_SIZE);
+                try
+                {
+                    bytes = stream.Read(buffer, 0, NetworkingLogic.MAX_BUFFER_SIZE);
+                }
+                catch (IOException) { bytes = 0; }
+                catch (ObjectDisposedException) { bytes = 0; }
+                // The connection closed mid-message: the messages read whole are returned.
+                if (bytes == 0)
+                    break;
 
                 newData = newData + Encoding.UTF8.GetString(buffer, 0, bytes);
 

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Reflection;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -158,5 +159,56 @@ public class GameSceneTests
         Thread.Sleep(100);
         Assert.Equal(new[] { "hello", "world" }, NetworkingLogic.ReadOnlyTCPData(client.GetStream()));
         listener.Stop();
+    }
+
+    [Fact]
+    public void APushedMessageCutByTheClosedConnectionEndsTheRead()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        using var client = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+        using (var server = listener.AcceptTcpClient())
+            server.GetStream().Write(Encoding.UTF8.GetBytes(":start:5;hello:start:10;wor"));
+        var read = Task.Run(() => NetworkingLogic.ReadOnlyTCPData(client.GetStream()));
+        Assert.True(read.Wait(5000), "the read did not end");
+        Assert.Equal(new[] { "hello" }, read.Result);
+        listener.Stop();
+    }
+
+    [Fact]
+    public void TheListenersEndWhenTheirConnectionsClose()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        NetworkingLogic.m_asyncUpdatesClient = new TcpClient("127.0.0.1", port);
+        NetworkingLogic.m_asyncUpdatesStream = NetworkingLogic.m_asyncUpdatesClient.GetStream();
+        listener.AcceptTcpClient().Close();
+        NetworkingLogic.m_portBattleClient = new TcpClient("127.0.0.1", port);
+        NetworkingLogic.m_portBattleStream = NetworkingLogic.m_portBattleClient.GetStream();
+        using var battleServer = listener.AcceptTcpClient();
+        var background = new BackgroundLogic();
+        var updates = new Thread(background.AsyncUpdatesTCPListener) { IsBackground = true };
+        var battle = new Thread(background.PortBattleTCPListener) { IsBackground = true };
+        updates.Start();
+        battle.Start();
+        Assert.True(updates.Join(5000), "the updates listener did not end when the server closed");
+        // The scene unloads: Unity destroys the script while the battle connection is open.
+        typeof(BackgroundLogic).GetMethod("OnDestroy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(background, null);
+        Assert.True(battle.Join(5000), "the battle listener did not end at destroy");
+        listener.Stop();
+    }
+
+    [Fact]
+    public void ARequestConnectionTheServerClosedReadsEmptyAndIsMadeAgain()
+    {
+        NetworkingLogic.m_serverAddress = "127.0.0.1";
+        NetworkingLogic.ConnectToServer();
+        // The connection ends: the server closes its side, and writing fails.
+        NetworkingLogic.m_client.Client.Shutdown(SocketShutdown.Send);
+        Assert.Equal("", NetworkingLogic.TryGetData());
+        var ping = new Dictionary<string, string> { ["type"] = "send_ping", ["token"] = "" };
+        Assert.Equal("pong", NetworkingLogic.SendAndReceiveData(ping));
+        NetworkingLogic.OnApplicationQuit();
     }
 }
