@@ -232,9 +232,9 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
             m_defendingSlotMaxDarkMatter = Single.Parse(JsonConvert.SerializeObject(slotAttackDictionary["defending_ship_max_dark_matter"]));
 
             m_attackingSlotDarkMatterConsumed = (Int32.Parse(rawAttackSlotIndexString) != -1) ? Single.Parse(JsonConvert.SerializeObject(slotAttackDictionary["ship_dark_matter_consumed"])) : 0;
-            // m_doubleAttackKey is assigned further down, so it is still null here and the full
-            // consumed value is always used.
-            m_defendingSlotDarkMatterConsumed = (m_doubleAttackKey == "1") ? Single.Parse(JsonConvert.SerializeObject(slotAttackDictionary["defending_ship_dark_matter_consumed"])) / 2 : Single.Parse(JsonConvert.SerializeObject(slotAttackDictionary["defending_ship_dark_matter_consumed"]));
+            // A double attack ("1", as m_doubleAttackKey below holds it) halves the defender's
+            // consumed value.
+            m_defendingSlotDarkMatterConsumed = (JsonConvert.SerializeObject(slotAttackDictionary["attacking_double_attack"]) == "1") ? Single.Parse(JsonConvert.SerializeObject(slotAttackDictionary["defending_ship_dark_matter_consumed"])) / 2 : Single.Parse(JsonConvert.SerializeObject(slotAttackDictionary["defending_ship_dark_matter_consumed"]));
 
             m_attackSlotIndex = Int32.Parse(rawAttackSlotIndexString);
 

@@ -72,7 +72,7 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
             m_attackingSlotMaxDarkMatter = float.Parse(JsonConvert.SerializeObject(dict["as_mdm"]));
             m_defendingSlotMaxDarkMatter = float.Parse(JsonConvert.SerializeObject(dict["ds_mdm"]));
             m_attackingSlotDarkMatterConsumed = float.Parse(JsonConvert.SerializeObject(dict["as_dmc"]));
-            m_defendingSlotDarkMatterConsumed = float.Parse(JsonConvert.SerializeObject(dict["ds_mdc"]));
+            m_defendingSlotDarkMatterConsumed = float.Parse(JsonConvert.SerializeObject(dict["ds_dmc"]));
 
             // These are kept as JSON text and used as lookup keys, so a JSON string keeps its
             // surrounding quotes.

@@ -95,7 +95,7 @@ public partial class PortBattleFleetLogic : FleetLogic
                 if (currentShipType == "interceptor")
                 {
                     fleetDps += currentSlotSize;
-                    if (m_highestTierShipType == "courier" || m_highestTierShipType == "cruiser" || m_highestTierShipType == "dreadnought")
+                    if (m_highestTierShipType != "courier" && m_highestTierShipType != "cruiser" && m_highestTierShipType != "dreadnought")
                     {
                         m_highestTierShipType = "interceptor";
                     }
@@ -103,7 +103,7 @@ public partial class PortBattleFleetLogic : FleetLogic
                 else if (currentShipType == "courier")
                 {
                     fleetDc += currentSlotSize;
-                    if (m_highestTierShipType != "dreadnought")
+                    if (m_highestTierShipType != "dreadnought" && m_highestTierShipType != "cruiser")
                     {
                         m_highestTierShipType = "courier";
                     }

@@ -322,27 +322,31 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
             return;
         }
 
-        if (data.Count > 0)
+        try
         {
-            string currentData = data[0];
-            int parseResult = GetPortBattleData(currentData);
-            data.RemoveAt(0);
-
-            // GetPortBattleData currently always returns 1, so this early release only runs if
-            // that changes.
-            if (parseResult == -1)
+            if (data.Count > 0)
             {
-                m_portBattleMutex.ReleaseMutex();
-                return;
+                string currentData = data[0];
+                data.RemoveAt(0);
+                int parseResult = GetPortBattleData(currentData);
+
+                // GetPortBattleData currently always returns 1, so this early return only runs if
+                // that changes.
+                if (parseResult == -1)
+                {
+                    return;
+                }
+            }
+
+            if (m_actions.Count > 0 && !m_newUpdate)
+            {
+                SetNewUpdateInformation();
             }
         }
-
-        if (m_actions.Count > 0 && !m_newUpdate)
+        finally
         {
-            SetNewUpdateInformation();
+            m_portBattleMutex.ReleaseMutex();
         }
-
-        m_portBattleMutex.ReleaseMutex();
     }
 
     /// <summary>
@@ -1274,6 +1278,8 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
 
             // Have to do this to keep the pace with the server results
             QuickActions();
+            // Once the skipping ends, the new head waits for Update to prepare it.
+            m_newUpdate = totalNumberOfActionsInFlightgroup > 1;
         }
 
         if (m_actions.Count > 0 && m_newUpdate)
