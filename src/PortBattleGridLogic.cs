@@ -1266,63 +1266,68 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
             return;
         }
 
-        int totalNumberOfActionsInFlightgroup = CompleteActionsRemaining();
-
-        while (totalNumberOfActionsInFlightgroup > 1 && m_newUpdate)
-        {
-
-            if (m_actions[0] is RouteActionLogic)
-            {
-                totalNumberOfActionsInFlightgroup -= 1;
-            }
-
-            // Have to do this to keep the pace with the server results
-            QuickActions();
-            // Once the skipping ends, the new head waits for Update to prepare it.
-            m_newUpdate = totalNumberOfActionsInFlightgroup > 1;
-        }
-
-        if (m_actions.Count > 0 && m_newUpdate)
-        {
-            if (m_actions[0] is RouteActionLogic)
-            {
-                SlowMoveAction();
-            }
-            else if (m_actions[0] is FleetToFleetTargetActionLogic)
-            {
-                SlowFleetToFleetTargetAction();
-            }
-            else if (m_actions[0] is FleetToPortDefenseTargetActionLogic)
-            {
-                SlowFleetToPortDefenseTargetAction();
-            }
-            else if (m_actions[0] is PortDefenseToFleetTargetActionLogic)
-            {
-                SlowPortDefenseToFleetTargetAction();
-            }
-            else if (m_actions[0] is FleetToFleetAttackActionLogic)
-            {
-                SlowFleetToFleetAttackAction();
-            }
-            else if (m_actions[0] is FleetToPortDefenseAttackActionLogic)
-            {
-                SlowFleetToPortDefenseAttackAction();
-            }
-            else if (m_actions[0] is PortDefenseToFleetAttackActionLogic)
-            {
-                SlowPortDefenseToFleetAttackAction();
-            }
-        }
-
         try
         {
-            // The mutex can already have been released by SlowMoveAction. Releasing twice throws
-            // ApplicationException, which is only logged.
-            m_portBattleMutex.ReleaseMutex();
+            int totalNumberOfActionsInFlightgroup = CompleteActionsRemaining();
+
+            while (totalNumberOfActionsInFlightgroup > 1 && m_newUpdate)
+            {
+
+                if (m_actions[0] is RouteActionLogic)
+                {
+                    totalNumberOfActionsInFlightgroup -= 1;
+                }
+
+                // Have to do this to keep the pace with the server results
+                QuickActions();
+                // Once the skipping ends, the new head waits for Update to prepare it.
+                m_newUpdate = totalNumberOfActionsInFlightgroup > 1;
+            }
+
+            if (m_actions.Count > 0 && m_newUpdate)
+            {
+                if (m_actions[0] is RouteActionLogic)
+                {
+                    SlowMoveAction();
+                }
+                else if (m_actions[0] is FleetToFleetTargetActionLogic)
+                {
+                    SlowFleetToFleetTargetAction();
+                }
+                else if (m_actions[0] is FleetToPortDefenseTargetActionLogic)
+                {
+                    SlowFleetToPortDefenseTargetAction();
+                }
+                else if (m_actions[0] is PortDefenseToFleetTargetActionLogic)
+                {
+                    SlowPortDefenseToFleetTargetAction();
+                }
+                else if (m_actions[0] is FleetToFleetAttackActionLogic)
+                {
+                    SlowFleetToFleetAttackAction();
+                }
+                else if (m_actions[0] is FleetToPortDefenseAttackActionLogic)
+                {
+                    SlowFleetToPortDefenseAttackAction();
+                }
+                else if (m_actions[0] is PortDefenseToFleetAttackActionLogic)
+                {
+                    SlowPortDefenseToFleetAttackAction();
+                }
+            }
         }
-        catch (ApplicationException err)
+        finally
         {
-            Debug.Log(err);
+            try
+            {
+                // The mutex can already have been released by SlowMoveAction. Releasing twice throws
+                // ApplicationException, which is only logged.
+                m_portBattleMutex.ReleaseMutex();
+            }
+            catch (ApplicationException err)
+            {
+                Debug.Log(err);
+            }
         }
 
     }
