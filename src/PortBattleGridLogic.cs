@@ -322,27 +322,31 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
             return;
         }
 
-        if (data.Count > 0)
+        try
         {
-            string currentData = data[0];
-            int parseResult = GetPortBattleData(currentData);
-            data.RemoveAt(0);
-
-            // GetPortBattleData currently always returns 1, so this early release only runs if
-            // that changes.
-            if (parseResult == -1)
+            if (data.Count > 0)
             {
-                m_portBattleMutex.ReleaseMutex();
-                return;
+                string currentData = data[0];
+                data.RemoveAt(0);
+                int parseResult = GetPortBattleData(currentData);
+
+                // GetPortBattleData currently always returns 1, so this early return only runs if
+                // that changes.
+                if (parseResult == -1)
+                {
+                    return;
+                }
+            }
+
+            if (m_actions.Count > 0 && !m_newUpdate)
+            {
+                SetNewUpdateInformation();
             }
         }
-
-        if (m_actions.Count > 0 && !m_newUpdate)
+        finally
         {
-            SetNewUpdateInformation();
+            m_portBattleMutex.ReleaseMutex();
         }
-
-        m_portBattleMutex.ReleaseMutex();
     }
 
     /// <summary>
@@ -1262,61 +1266,68 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
             return;
         }
 
-        int totalNumberOfActionsInFlightgroup = CompleteActionsRemaining();
-
-        while (totalNumberOfActionsInFlightgroup > 1 && m_newUpdate)
-        {
-
-            if (m_actions[0] is RouteActionLogic)
-            {
-                totalNumberOfActionsInFlightgroup -= 1;
-            }
-
-            // Have to do this to keep the pace with the server results
-            QuickActions();
-        }
-
-        if (m_actions.Count > 0 && m_newUpdate)
-        {
-            if (m_actions[0] is RouteActionLogic)
-            {
-                SlowMoveAction();
-            }
-            else if (m_actions[0] is FleetToFleetTargetActionLogic)
-            {
-                SlowFleetToFleetTargetAction();
-            }
-            else if (m_actions[0] is FleetToPortDefenseTargetActionLogic)
-            {
-                SlowFleetToPortDefenseTargetAction();
-            }
-            else if (m_actions[0] is PortDefenseToFleetTargetActionLogic)
-            {
-                SlowPortDefenseToFleetTargetAction();
-            }
-            else if (m_actions[0] is FleetToFleetAttackActionLogic)
-            {
-                SlowFleetToFleetAttackAction();
-            }
-            else if (m_actions[0] is FleetToPortDefenseAttackActionLogic)
-            {
-                SlowFleetToPortDefenseAttackAction();
-            }
-            else if (m_actions[0] is PortDefenseToFleetAttackActionLogic)
-            {
-                SlowPortDefenseToFleetAttackAction();
-            }
-        }
-
         try
         {
-            // The mutex can already have been released by SlowMoveAction. Releasing twice throws
-            // ApplicationException, which is only logged.
-            m_portBattleMutex.ReleaseMutex();
+            int totalNumberOfActionsInFlightgroup = CompleteActionsRemaining();
+
+            while (totalNumberOfActionsInFlightgroup > 1 && m_newUpdate)
+            {
+
+                if (m_actions[0] is RouteActionLogic)
+                {
+                    totalNumberOfActionsInFlightgroup -= 1;
+                }
+
+                // Have to do this to keep the pace with the server results
+                QuickActions();
+                // Once the skipping ends, the new head waits for Update to prepare it.
+                m_newUpdate = totalNumberOfActionsInFlightgroup > 1;
+            }
+
+            if (m_actions.Count > 0 && m_newUpdate)
+            {
+                if (m_actions[0] is RouteActionLogic)
+                {
+                    SlowMoveAction();
+                }
+                else if (m_actions[0] is FleetToFleetTargetActionLogic)
+                {
+                    SlowFleetToFleetTargetAction();
+                }
+                else if (m_actions[0] is FleetToPortDefenseTargetActionLogic)
+                {
+                    SlowFleetToPortDefenseTargetAction();
+                }
+                else if (m_actions[0] is PortDefenseToFleetTargetActionLogic)
+                {
+                    SlowPortDefenseToFleetTargetAction();
+                }
+                else if (m_actions[0] is FleetToFleetAttackActionLogic)
+                {
+                    SlowFleetToFleetAttackAction();
+                }
+                else if (m_actions[0] is FleetToPortDefenseAttackActionLogic)
+                {
+                    SlowFleetToPortDefenseAttackAction();
+                }
+                else if (m_actions[0] is PortDefenseToFleetAttackActionLogic)
+                {
+                    SlowPortDefenseToFleetAttackAction();
+                }
+            }
         }
-        catch (ApplicationException err)
+        finally
         {
-            Debug.Log(err);
+            try
+            {
+                // The mutex can already have been released by SlowMoveAction. Releasing twice throws
+                // ApplicationException, which is only logged.
+                m_portBattleMutex.ReleaseMutex();
+            }
+            catch (ApplicationException err)
+            {
+                Debug.Log(err);
+            }
         }
 
     }
