@@ -265,8 +265,7 @@ public class AssemblyLinePanelLogic : MonoBehaviour
     public void SetDesignPanelInformation(int designPanelIndex)
     {
         // The slot's labels are made anew on each call, so those of the design shown before go.
-        foreach (Transform label in m_designInformationPanels[designPanelIndex].transform)
-            Destroy(label.gameObject);
+        ICommonFunctions.ClearChildren(m_designInformationPanels[designPanelIndex].transform);
 
         // Invalid information
         if(designPanelIndex < 0 || m_page*5+designPanelIndex >= m_listOfDesigns.Count)

@@ -309,9 +309,7 @@ public class FleetDesignerPanel : MonoBehaviour {
     /// panel's earlier lines go first, so an index of -1 (no matching design) leaves it empty.
     /// </summary>
     public void SetDesignPanelInformation(int designPanelIndex, GameObject designInformationPanel) {
-        foreach (Transform line in designInformationPanel.transform) {
-            Destroy(line.gameObject);
-        }
+        ICommonFunctions.ClearChildren(designInformationPanel.transform);
 
         if (designPanelIndex < 0 || designPanelIndex >= m_availableShipsList.Count) {
             return;
