@@ -32,8 +32,7 @@ public partial class AttackAdditionLogic : AdditionLogic
         m_weaponType = (WeaponType)int.Parse(weaponDataDictionary["weapon_type"]);
         m_damageType = (DamageType)int.Parse(weaponDataDictionary["damage_type"]);
         // Kept as display text only, e.g. minimum 2 and maximum 5 give "[2,5]".
-        string weaponRange = "[" + weaponDataDictionary["weapon_range_minimum"] + "," + weaponDataDictionary["weapon_range_maximum"] + "]";
-        m_weaponRange = weaponRange;
+        m_weaponRange = "[" + weaponDataDictionary["weapon_range_minimum"] + "," + weaponDataDictionary["weapon_range_maximum"] + "]";
         m_weaponDamage = int.Parse(weaponDataDictionary["weapon_damage"]);
         m_precision = float.Parse(weaponDataDictionary["precision"], CultureInfo.InvariantCulture);
         m_numberOfReloadRounds = int.Parse(weaponDataDictionary["number_of_reload_rounds"]);
