@@ -107,8 +107,8 @@ public class ShipPanelLogic : MonoBehaviour
     /// </summary>
     public void EnableShipTech(ShipLogic.ShipClass shipClass, string key)
     {
-        int shipKey = int.Parse(key) % 10000;
-        m_shipClassToListMap[shipClass][shipKey].SetEnabled(true);
+        int shipIndex = int.Parse(key) % 10000;
+        m_shipClassToListMap[shipClass][shipIndex].SetEnabled(true);
         SetImages();
     }
 
@@ -116,10 +116,10 @@ public class ShipPanelLogic : MonoBehaviour
     {
         // Catalogue entries are added in server order, which fixes the list index that
         // EnableShipTech relies on.
-        ShipLogic tempShip = new ShipLogic(m_enabledShips.GetValueOrDefault(shipKey), shipKey, shipDictionary);
+        ShipLogic ship = new ShipLogic(m_enabledShips.GetValueOrDefault(shipKey), shipKey, shipDictionary);
         
-        ShipLogic.ShipClass tempClass = tempShip.GetShipClass();
-        m_shipClassToListMap[tempClass].Add(tempShip);
+        ShipLogic.ShipClass shipClass = ship.GetShipClass();
+        m_shipClassToListMap[shipClass].Add(ship);
     }
 
     public DesignLogic m_designLogic;
@@ -159,7 +159,7 @@ public class ShipPanelLogic : MonoBehaviour
             foreach (KeyValuePair<string, string> entry in deserializedJson)
             {
                 // Only the string "1" unlocks; any other value locks the ship.
-                m_enabledShips[entry.Key] = (entry.Value == "1") ? true : false;
+                m_enabledShips[entry.Key] = entry.Value == "1";
             }
         }
     }
@@ -237,17 +237,17 @@ public class ShipPanelLogic : MonoBehaviour
     /// </summary>
     public void SetShipInformationPanel(int index)
     {
-        GameObject temp = m_shipInformationPanels[index];
-        temp.transform.Find("ShipNameText").GetComponent<TMP_Text>().text = m_ships[index].GetName();
-        temp.transform.Find("ArmorTypeText").GetComponent<TMP_Text>().text = m_ships[index].GetArmorType();
-        temp.transform.Find("TimeText").GetComponent<TMP_Text>().text = m_ships[index].GetTime().ToString();
-        temp.transform.Find("OreText").GetComponent<TMP_Text>().text = m_ships[index].GetOreCost().ToString();
-        temp.transform.Find("DarkMatterText").GetComponent<TMP_Text>().text = m_ships[index].GetDarkMatterCost().ToString();
-        temp.transform.Find("PreniumText").GetComponent<TMP_Text>().text = m_ships[index].GetPreniumCost().ToString();
-        temp.transform.Find("ShieldsText").GetComponent<TMP_Text>().text = m_ships[index].GetShields().ToString();
-        temp.transform.Find("IntegrityText").GetComponent<TMP_Text>().text = m_ships[index].GetIntegrity().ToString();
-        temp.transform.Find("DarkMatterStorageText").GetComponent<TMP_Text>().text = m_ships[index].GetStorage().ToString();
-        temp.transform.Find("MovementText").GetComponent<TMP_Text>().text = m_ships[index].GetMovement().ToString();
+        GameObject panel = m_shipInformationPanels[index];
+        panel.transform.Find("ShipNameText").GetComponent<TMP_Text>().text = m_ships[index].GetName();
+        panel.transform.Find("ArmorTypeText").GetComponent<TMP_Text>().text = m_ships[index].GetArmorType();
+        panel.transform.Find("TimeText").GetComponent<TMP_Text>().text = m_ships[index].GetTime().ToString();
+        panel.transform.Find("OreText").GetComponent<TMP_Text>().text = m_ships[index].GetOreCost().ToString();
+        panel.transform.Find("DarkMatterText").GetComponent<TMP_Text>().text = m_ships[index].GetDarkMatterCost().ToString();
+        panel.transform.Find("PreniumText").GetComponent<TMP_Text>().text = m_ships[index].GetPreniumCost().ToString();
+        panel.transform.Find("ShieldsText").GetComponent<TMP_Text>().text = m_ships[index].GetShields().ToString();
+        panel.transform.Find("IntegrityText").GetComponent<TMP_Text>().text = m_ships[index].GetIntegrity().ToString();
+        panel.transform.Find("DarkMatterStorageText").GetComponent<TMP_Text>().text = m_ships[index].GetStorage().ToString();
+        panel.transform.Find("MovementText").GetComponent<TMP_Text>().text = m_ships[index].GetMovement().ToString();
     }
 
     public void ChangeShipPanel(List<ShipLogic> ships)
@@ -265,14 +265,14 @@ public class ShipPanelLogic : MonoBehaviour
                 m_images[i].gameObject.SetActive(true);
                 
                 Debug.Log("Ships/" + ships[m_page * 5 + i].GetShipKey() + "/SE");
-                var temp = Resources.Load<Sprite>("Ships/" + ships[m_page * 5 + i].GetShipKey() + "/SE");
+                var sprite = Resources.Load<Sprite>("Ships/" + ships[m_page * 5 + i].GetShipKey() + "/SE");
                 
-                if (temp)
+                if (sprite)
                 {
                     // Scales to fit a 100-unit box keeping aspect: a 200x100 sprite becomes
                     // 100x50.
-                    m_images[i].GetComponent<RectTransform>().sizeDelta = (temp.rect.width > temp.rect.height) ? new Vector2(100, temp.rect.height * 100 / temp.rect.width) : new Vector2(temp.rect.width * 100 / temp.rect.height, 100);
-                    m_images[i].sprite = temp;
+                    m_images[i].GetComponent<RectTransform>().sizeDelta = (sprite.rect.width > sprite.rect.height) ? new Vector2(100, sprite.rect.height * 100 / sprite.rect.width) : new Vector2(sprite.rect.width * 100 / sprite.rect.height, 100);
+                    m_images[i].sprite = sprite;
                     Color tempColor = m_images[i].color;
 
                     // Locked ships are drawn at half alpha; the tint's RGB is kept.
