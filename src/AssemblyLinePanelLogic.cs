@@ -277,12 +277,12 @@ public class AssemblyLinePanelLogic : MonoBehaviour
 
         // The 2 is for the design name and ship type lines, which always come before the
         // additions.
-        int itemStorage = 2 + m_listOfDesigns[index].GetWeaponAdditionsDictionary().Count + m_listOfDesigns[index].GetDefenseAdditionsDictionary().Count + m_listOfDesigns[index].GetPassiveAdditionsDictionary().Count;
+        int itemCount = 2 + m_listOfDesigns[index].GetWeaponAdditionsDictionary().Count + m_listOfDesigns[index].GetDefenseAdditionsDictionary().Count + m_listOfDesigns[index].GetPassiveAdditionsDictionary().Count;
         // Items above the names are spaced 30 apart and the block is centred on the panel's
-        // origin. With 2 name lines and 3 additions, itemStorage is 5, so startY is 75 and rows go
+        // origin. With 2 name lines and 3 additions, itemCount is 5, so startY is 75 and rows go
         // 75, 45, 15, -15, -45. With an even count such as 4, startY is 45, which gives 45, 15,
         // -15, -45.
-        int startY = itemStorage % 2 == 0 ? itemStorage*15 - 15: itemStorage*15;
+        int startY = itemCount % 2 == 0 ? itemCount*15 - 15: itemCount*15;
         int spaceSizeY = 30;
         int counter = 0; 
 
@@ -522,8 +522,7 @@ public class AssemblyLinePanelLogic : MonoBehaviour
             // The total seconds are cut to an int before formatting. The format gives
             // days:hours:minutes:seconds, so 90061 seconds shows as 1:01:01:01.
             System.TimeSpan t = System.TimeSpan.FromSeconds((int)(numberOfShips * assemblyLineDesignInfo.GetTimePerShip()));
-            string answer = t.ToString(@"d\:hh\:mm\:ss");
-            m_totalTimeText.GetComponent<TMP_Text>().text = answer;
+            m_totalTimeText.GetComponent<TMP_Text>().text = t.ToString(@"d\:hh\:mm\:ss");
 
             m_oreText.GetComponent<TMP_Text>().text = (numberOfShips * assemblyLineDesignInfo.GetOrePerShip()).ToString(); 
             m_darkMatterText.GetComponent<TMP_Text>().text = (numberOfShips * assemblyLineDesignInfo.GetDarkMatterPerShip()).ToString(); 
