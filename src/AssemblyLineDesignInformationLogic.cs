@@ -66,7 +66,7 @@ public class AssemblyLineDesignInformationLogic
             {
                 Dictionary<string, string> weaponDictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(JsonConvert.SerializeObject(weapon.Value));
                 // Each entry is [key, number_of_additions, name]; readers depend on this order.
-                m_weaponAdditions.Add(new List<string> { weapon.Key, weaponDictionary["number_of_additions"], weaponDictionary["name"] }); ;
+                m_weaponAdditions.Add(new List<string> { weapon.Key, weaponDictionary["number_of_additions"], weaponDictionary["name"] });
             }
         }
 
@@ -77,7 +77,7 @@ public class AssemblyLineDesignInformationLogic
             {
                 Debug.Log(JsonConvert.SerializeObject(defense));
                 Dictionary<string, string> defenseDictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(JsonConvert.SerializeObject(defense.Value));
-                m_defenseAdditions.Add(new List<string> { defense.Key, defenseDictionary["number_of_additions"], defenseDictionary["name"] }); ;
+                m_defenseAdditions.Add(new List<string> { defense.Key, defenseDictionary["number_of_additions"], defenseDictionary["name"] });
             }
         }
 
@@ -88,7 +88,7 @@ public class AssemblyLineDesignInformationLogic
             {
                 Debug.Log(JsonConvert.SerializeObject(passive));
                 Dictionary<string, string> passiveDictionarySub = JsonConvert.DeserializeObject<Dictionary<string, string>>(JsonConvert.SerializeObject(passive.Value));
-                m_passiveAdditions.Add(new List<string> { passive.Key, passiveDictionarySub["number_of_additions"], passiveDictionarySub["name"] }); ;
+                m_passiveAdditions.Add(new List<string> { passive.Key, passiveDictionarySub["number_of_additions"], passiveDictionarySub["name"] });
             }
         }
 
