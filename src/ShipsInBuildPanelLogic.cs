@@ -62,18 +62,18 @@ public class ShipsInBuildPanelLogic : MonoBehaviour
     /// Copies build state and shown text from another row, which lets rows be moved up in the list.
     /// The image's active state is not copied.
     /// </summary>
-    public void ReceiveShipBuildInfo(ShipsInBuildPanelLogic a)
+    public void ReceiveShipBuildInfo(ShipsInBuildPanelLogic other)
     {
-        m_shipBuildIndex = a.m_shipBuildIndex;
-        m_secondsRemaining = a.m_secondsRemaining;
-        m_secondsAtStart = a.m_secondsAtStart;
-        m_shipsAtStart = a.m_shipsAtStart;
-        m_endTime = a.m_endTime;
+        m_shipBuildIndex = other.m_shipBuildIndex;
+        m_secondsRemaining = other.m_secondsRemaining;
+        m_secondsAtStart = other.m_secondsAtStart;
+        m_shipsAtStart = other.m_shipsAtStart;
+        m_endTime = other.m_endTime;
 
-        m_shipImage.sprite = a.m_shipImage.sprite;
-        m_designNameText.text = a.m_designNameText.text;
-        m_timeRemainingText.text = a.m_timeRemainingText.text;
-        m_shipsRemainingText.text = a.m_shipsRemainingText.text;
+        m_shipImage.sprite = other.m_shipImage.sprite;
+        m_designNameText.text = other.m_designNameText.text;
+        m_timeRemainingText.text = other.m_timeRemainingText.text;
+        m_shipsRemainingText.text = other.m_shipsRemainingText.text;
     }
 
     /// <summary>
@@ -106,8 +106,7 @@ public class ShipsInBuildPanelLogic : MonoBehaviour
             TimeSpan t = TimeSpan.FromSeconds(secondsRemaining);
             // The format shows days, then hours, minutes and seconds. Days above 99 widen the
             // text.
-            String formattedTime = t.ToString(@"dd\:hh\:mm\:ss");
-            m_timeRemainingText.text = formattedTime;
+            m_timeRemainingText.text = t.ToString(@"dd\:hh\:mm\:ss");
             // Estimates the ships not yet finished in proportion to time left, rounded up, e.g. 30
             // of 120 seconds with 8 ships gives 2 and 31 gives 3. If the starting seconds were zero
             // this would divide by zero, but the branch only runs while time remains.
