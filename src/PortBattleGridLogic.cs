@@ -372,9 +372,7 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
             Dictionary<string, object> updatesData = JsonConvert.DeserializeObject<Dictionary<string, object>>(updatesString);
             foreach (KeyValuePair<string, object> currentUpdatesPair in updatesData)
             {
-                object currentUpdateObject = currentUpdatesPair.Value;
-
-                ParseUpdatesData(currentUpdateObject);
+                ParseUpdatesData(currentUpdatesPair.Value);
             }
         }
 
@@ -596,17 +594,16 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
                     if (updateTotalResultDictionary.ContainsKey(slotString))
                     {
                         object slotAttackObject = updateTotalResultDictionary[slotString];
-                        var fleetToFleetAttackAction = new FleetToFleetAttackActionLogic(attackingFleetString, attackerStatus, slotAttackObject, defendingFleetString, defendingDirection, defendingFleetAlive);
-                        m_actions.Add(fleetToFleetAttackAction);
+                        m_actions.Add(new FleetToFleetAttackActionLogic(attackingFleetString, attackerStatus, slotAttackObject, defendingFleetString, defendingDirection, defendingFleetAlive));
                     }
                 }
             }
 
             if (updateTotalResultDictionary.ContainsKey("defending_port_defense"))
             {
-                string defendingFleetString = JsonConvert.SerializeObject(updateTotalResultDictionary["defending_port_defense"]);
+                string defendingPortDefenseString = JsonConvert.SerializeObject(updateTotalResultDictionary["defending_port_defense"]);
 
-                m_actions.Add(new FleetToPortDefenseTargetActionLogic(attackingFleetString, defendingFleetString));
+                m_actions.Add(new FleetToPortDefenseTargetActionLogic(attackingFleetString, defendingPortDefenseString));
                 m_actions.Add(new FleetToPortDefenseAttackActionLogic(updateTotalResultDictionary));
             }
         }
@@ -636,7 +633,6 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
             // Both lookups throw KeyNotFoundException if the fleet id was never created by an
             // "attackers"/"defenders" block.
             PortBattleFleetLogic currentFleet = isAttacker ? m_attackers[currentFleetId] : m_defenders[currentFleetId];
-            var moveFleet = isAttacker ? m_attackers[currentFleetId] : m_defenders[currentFleetId];
 
             // The moves left are taken, and the fleet goes to the route's end cell, which also
             // counts a step already under way.
@@ -651,7 +647,7 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
             if (m_currentAttackingFleetDirection != null)
             {
                 Transform highestTierShipTypeComponent = currentFleet.transform.Find("FleetHighestTierImage");
-                Sprite sprite = Resources.Load<Sprite>("Ships/" + moveFleet.GetHighestTierShipType() + "/" + m_currentAttackingFleetDirection);
+                Sprite sprite = Resources.Load<Sprite>("Ships/" + currentFleet.GetHighestTierShipType() + "/" + m_currentAttackingFleetDirection);
                 if (sprite)
                 {
                     highestTierShipTypeComponent.GetComponent<Image>().GetComponent<RectTransform>().sizeDelta = sprite.rect.width > sprite.rect.height ? new Vector2(m_sizeOfBlock, (sprite.rect.height * m_sizeOfBlock) / (sprite.rect.width)) : new Vector2((sprite.rect.width * m_sizeOfBlock) / sprite.rect.height, m_sizeOfBlock);
@@ -962,7 +958,7 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
             Transform attackFromShipTransform = m_attackingFleetSlotPanels[attackingSlotIndex].transform.Find("FirePoint");
             Vector3 attackingFromPosition = new Vector3(attackFromShipTransform.position.x, attackFromShipTransform.position.y, 0);
             Quaternion attackingFromRotation = Quaternion.Euler(-206.658f, -90, 0);
-            var attackingParticlesObject = Instantiate(m_attackParticleSystemLookupDictionary[m_currentAttack.GetWeaponParticleSystemType()], attackingFromPosition, attackingFromRotation, m_backgroundImage.transform);
+            Instantiate(m_attackParticleSystemLookupDictionary[m_currentAttack.GetWeaponParticleSystemType()], attackingFromPosition, attackingFromRotation, m_backgroundImage.transform);
 
             m_attackAudioSourceLookupDictionary[m_currentAttack.GetWeaponParticleSystemType()].Play();
 
@@ -990,12 +986,11 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
                     Transform attackFromShipTransform = m_attackingFleetSlotPanels[attackingSlotIndex].transform.Find("FirePoint");
                     Vector3 attackingFromPosition = new Vector3(attackFromShipTransform.position.x + offsetDelta.x, attackFromShipTransform.position.y + offsetDelta.y, 0);
                     Quaternion attackingFromRotation = Quaternion.Euler(-206.658f, -90, 0);
-                    GameObject attackingParticlesObject = Instantiate(m_attackParticleSystemLookupDictionary[m_currentAttack.m_weaponParticleSystemType], attackingFromPosition, attackingFromRotation, m_backgroundImage.transform);
+                    Instantiate(m_attackParticleSystemLookupDictionary[m_currentAttack.m_weaponParticleSystemType], attackingFromPosition, attackingFromRotation, m_backgroundImage.transform);
                 }
             }
 
-            var fleetToFleetAttack = (FleetToFleetAttackActionLogic)m_actions[0];
-            if (fleetToFleetAttack.GetAttack().GetAttackingAbility())
+            if (fleetToFleetAttackAction.GetAttack().GetAttackingAbility())
             {
                 m_battleSceneInformation.IncrementAttackingFleetCaptainImageAlpha();
             }
@@ -1114,9 +1109,6 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
             {
                 FleetToFleetAttackActionLogic.DefendingSlot currentDefendingSlot = m_currentAttack.GetDefendingSlots()[currentDefendingSlotStatsPanel.Key];
 
-                int currentDefendingSlotIndex = currentDefendingSlotStatsPanel.Key;
-                int uiSlotIndex = m_directionSlotDictionary[fleetToFleetAttackAction.GetDefendingFleetDirection()][currentDefendingSlotIndex];
-
                 currentDefendingSlotStatsPanel.Value.DecrementShieldsImageFillAmount(currentDefendingSlot, m_healthWaitTime);
                 currentDefendingSlotStatsPanel.Value.DecrementIntegrityImageFillAmount(currentDefendingSlot, m_healthWaitTime);
             }
@@ -1212,7 +1204,7 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
         {
             GameObject stackDestroyedExplosion = Instantiate(m_stackDestroyedExplosion, m_backgroundImage.transform);
             var position = m_attackers[portDefenseToFleetAttackAction.GetAttackingFleetId()].transform.position;
-            stackDestroyedExplosion.transform.position = new Vector3(position.x, position.y, 0); ;
+            stackDestroyedExplosion.transform.position = new Vector3(position.x, position.y, 0);
 
             m_attackers[portDefenseToFleetAttackAction.GetAttackingFleetId()].m_fleetDamageText.text = portDefenseToFleetAttackAction.GetTotalDamage().ToString();
             m_attackers[portDefenseToFleetAttackAction.GetAttackingFleetId()].m_fleetDamageText.gameObject.SetActive(true);
@@ -1349,13 +1341,13 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
         }
         else if (m_actions[0] is FleetToFleetAttackActionLogic)
         {
-            FleetToFleetAttackActionLogic targetAction = (FleetToFleetAttackActionLogic)m_actions[0];
+            FleetToFleetAttackActionLogic attackAction = (FleetToFleetAttackActionLogic)m_actions[0];
 
-            bool attackingFleetIsAttacker = targetAction.GetIsAttacker();
+            bool attackingFleetIsAttacker = attackAction.GetIsAttacker();
 
-            SetAttackingFleetSlots(targetAction.GetFleetId(), attackingFleetIsAttacker);
+            SetAttackingFleetSlots(attackAction.GetFleetId(), attackingFleetIsAttacker);
             // The defending side is the opposite of the attacking fleet's side.
-            SetDefendingFleetSlots(targetAction.GetDefendingFleetId(), !attackingFleetIsAttacker, targetAction.GetDefendingFleetDirection());
+            SetDefendingFleetSlots(attackAction.GetDefendingFleetId(), !attackingFleetIsAttacker, attackAction.GetDefendingFleetDirection());
 
             m_userInformationPanel.SetActive(false);
             m_exploreToolbarPanel.SetActive(false);
@@ -1469,11 +1461,11 @@ public class PortBattleGridLogic: MonoBehaviour, ICommonFunctions
     public void OnStopBattleClick()
     {
         // Stop Battle
-        Dictionary<string, string> explorationData = new Dictionary<string, string>();
-        explorationData.Add("type", "cancel/stop_battle");
-        explorationData.Add("token", NetworkingLogic.m_authenticationToken);
+        Dictionary<string, string> stopBattleData = new Dictionary<string, string>();
+        stopBattleData.Add("type", "cancel/stop_battle");
+        stopBattleData.Add("token", NetworkingLogic.m_authenticationToken);
 
-        NetworkingLogic.SendAndReceiveData(explorationData);
+        NetworkingLogic.SendAndReceiveData(stopBattleData);
 
         // Move onto end of battle
         CloseEndOfBattlePanel();
