@@ -16,7 +16,7 @@ public partial class PortBattleAttackingFleetSlotLogic : MonoBehaviour
 
     public TMP_Text GetShipCountText()
     {
-        Transform portBattleSlotStatsPanel = transform.Find("FleetSlotCountText");
-        return portBattleSlotStatsPanel.GetComponent<TMP_Text>();
+        Transform shipCountText = transform.Find("FleetSlotCountText");
+        return shipCountText.GetComponent<TMP_Text>();
     }
 }

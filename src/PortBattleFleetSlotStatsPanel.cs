@@ -35,18 +35,18 @@ public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
         m_integrityRemainingImage.fillAmount = ds.GetDefendingSlotCurrentIntegrity() / ds.GetDefendingSlotMaxIntegrity();
     }
 
-    public void SetAttackingFleetShieldsDamageText(FleetToFleetAttackActionLogic atks)
+    public void SetAttackingFleetShieldsDamageText(FleetToFleetAttackActionLogic attackAction)
     {
-        SetAttackingFleetShieldsDamageText2(atks);
+        SetAttackingFleetShieldsDamageText2(attackAction);
         m_shieldsDamageText.gameObject.SetActive(true);
-        m_shieldsDamageText.text = atks.GetAttack().GetReflectedShieldsDamage();
+        m_shieldsDamageText.text = attackAction.GetAttack().GetReflectedShieldsDamage();
     }
 
-    public void SetAttackingFleetIntegrityDamageText(FleetToFleetAttackActionLogic atks)
+    public void SetAttackingFleetIntegrityDamageText(FleetToFleetAttackActionLogic attackAction)
     {
-        SetAttackingFleetIntegrityDamageText2(atks);
+        SetAttackingFleetIntegrityDamageText2(attackAction);
         m_integrityDamageText.gameObject.SetActive(true);
-        m_integrityDamageText.text = atks.GetAttack().GetReflectedIntegrityDamage();
+        m_integrityDamageText.text = attackAction.GetAttack().GetReflectedIntegrityDamage();
     }
 
     public void SetDefendingFleetShieldsDamageText(FleetToFleetAttackActionLogic.DefendingSlot ds)

@@ -51,22 +51,22 @@ public partial class PortBattleInfoPanel : MonoBehaviour
     /// <summary>
     /// Any focus other than "defending", including null, uses the attack portrait.
     /// </summary>
-    public void InitAttackerImage(GameObject attacker, string focus)
+    public void InitAttackerImage(GameObject captainImage, string focus)
     {
         // Straight attack
         if (focus == "attacking")
         {
-            attacker.GetComponent<Image>().sprite = Resources.Load<Sprite>("UI/Captains/StraightAttack");
+            captainImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("UI/Captains/StraightAttack");
             return;
         }
         else if (focus == "defending")
         {
-            attacker.GetComponent<Image>().sprite = Resources.Load<Sprite>("UI/Captains/StraightDefense");
+            captainImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("UI/Captains/StraightDefense");
             return;
         }
         else
         {
-            attacker.GetComponent<Image>().sprite = Resources.Load<Sprite>("UI/Captains/StraightAttack");
+            captainImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("UI/Captains/StraightAttack");
         }
     }
 
@@ -102,8 +102,8 @@ public partial class PortBattleInfoPanel : MonoBehaviour
     public void IncrementDefendingFleetCaptainImageAlpha()
     {
         IncrementDefendingFleetCaptainImageAlpha2();
-        var attackingFleetCaptainImageAlpha = m_defendingFleetCaptainImage.GetComponent<Image>().color.a;
-        m_defendingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, attackingFleetCaptainImageAlpha + 0.02f);
+        var defendingFleetCaptainImageAlpha = m_defendingFleetCaptainImage.GetComponent<Image>().color.a;
+        m_defendingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, defendingFleetCaptainImageAlpha + 0.02f);
     }
 
     public void MaximizeDefendingFleetCaptainImageAlpha()
