@@ -51,19 +51,19 @@ public partial class PortBattleBuildingLogic : MonoBehaviour
             buildingName = "Planetary Citadel";
         }
 
-        string exploringText = " ";
+        string structureActionText = " ";
         if (portBattleBuildingInitData.ContainsKey("structure_action"))
         {
-            exploringText = JsonConvert.SerializeObject(portBattleBuildingInitData["structure_action"]);
+            structureActionText = JsonConvert.SerializeObject(portBattleBuildingInitData["structure_action"]);
             // Removes the quotes the JSON serializer puts around a string value.
-            exploringText = exploringText.Substring(1, exploringText.Length - 2);
+            structureActionText = structureActionText.Substring(1, structureActionText.Length - 2);
         }
 
         string locationXOffset = location[0];
         string locationYOffset = location[1];
 
         // Coordinates are shown as (y, x).
-        m_buildingBuildingText.text = buildingName + " " + "(" + locationYOffset + ", " + locationXOffset + ")" + "\n" + exploringText;
+        m_buildingBuildingText.text = buildingName + " " + "(" + locationYOffset + ", " + locationXOffset + ")" + "\n" + structureActionText;
 
         return this;
     }

@@ -58,9 +58,7 @@ public partial class PortBattleFleetLogic : FleetLogic
         string fleetPositionSingleCompassCoordinate = JsonConvert.DeserializeObject<string>(attackingPositionString);
         m_direction = JsonConvert.DeserializeObject<string>(directionString);
 
-        var movesList = JsonConvert.DeserializeObject<List<List<int>>>(movesString);
-
-        m_moves = movesList;
+        m_moves = JsonConvert.DeserializeObject<List<List<int>>>(movesString);
 
         var fleetSlotsDictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(fleetSlotsString);
         
