@@ -273,11 +273,8 @@ public abstract class BuildingLogic : MonoBehaviour
 
     public void SetUpgradeResources()
     {
-        Transform timeInfo = m_upgradePanel.transform.Find("TimeRequiredPanel/TimeCostText");
         // Days and hours are shown too, as in the upgrade list, so 3700 seconds shows as 00:01:01:40.
-        String timeString = TimeSpan.FromSeconds(m_secondsForNextUpgrade).ToString(@"dd\:hh\:mm\:ss");
-
-        timeInfo.GetComponent<TMP_Text>().text = timeString;
+        m_upgradePanel.transform.Find("TimeRequiredPanel/TimeCostText").GetComponent<TMP_Text>().text = TimeSpan.FromSeconds(m_secondsForNextUpgrade).ToString(@"dd\:hh\:mm\:ss");
         m_upgradePanel.transform.Find("OreRequiredPanel/OreCostText").GetComponent<TMP_Text>().text = m_oreForNextUpgrade.ToString();
         m_upgradePanel.transform.Find("DarkMatterRequiredPanel/DarkMatterCostText").GetComponent<TMP_Text>().text = m_darkMatterForNextUpgrade.ToString();
         m_upgradePanel.transform.Find("PreniumRequiredPanel/PreniumCostText").GetComponent<TMP_Text>().text = m_preniumForNextUpgrade.ToString();

@@ -47,9 +47,7 @@ public class BuildingUpgradeItemLogic : MonoBehaviour
             gameObject.SetActive(false);
         }
         // This runs even in the finishing frame, so the last text shown may be a negative span.
-        TimeSpan t = TimeSpan.FromSeconds(secondsRemaining);
-        String formattedTime = t.ToString(@"dd\:hh\:mm\:ss");
-        m_timeRemainingText.text = formattedTime;
+        m_timeRemainingText.text = TimeSpan.FromSeconds(secondsRemaining).ToString(@"dd\:hh\:mm\:ss");
     }
 
     /// <summary>

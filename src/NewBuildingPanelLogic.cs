@@ -49,11 +49,9 @@ public class NewBuildingPanelLogic : MonoBehaviour
         m_newGroundBaseBuildingLogic.SetNewBuildingMovePanel(m_movePanel);
         m_newPortBaseBuildingLogic.SetNewBuildingMovePanel(m_movePanel);
 
-        string buildingsAvailableData = GetBuildingsAvailable();
-        SetBuildingsAvailable(buildingsAvailableData);
+        SetBuildingsAvailable(GetBuildingsAvailable());
 
-        string resourcesRequiredData = GetResourcesRequired();
-        SetResourcesRequired(resourcesRequiredData);
+        SetResourcesRequired(GetResourcesRequired());
     }
 
     private void Update()
@@ -150,9 +148,7 @@ public class NewBuildingPanelLogic : MonoBehaviour
         jsonData.Add("type", "get/buildings_available");
         jsonData.Add("token", NetworkingLogic.m_authenticationToken);
 
-        string response = NetworkingLogic.SendAndReceiveData(jsonData);
-
-        return response;
+        return NetworkingLogic.SendAndReceiveData(jsonData);
     }
 
     public string GetResourcesRequired()
@@ -161,9 +157,7 @@ public class NewBuildingPanelLogic : MonoBehaviour
         jsonObject.Add("type", "get/new_building_required_resources");
         jsonObject.Add("token", NetworkingLogic.m_authenticationToken);
 
-        string response = NetworkingLogic.SendAndReceiveData(jsonObject);
-
-        return response;
+        return NetworkingLogic.SendAndReceiveData(jsonObject);
     }
 
     /// <summary>

@@ -28,11 +28,9 @@ public class NewBuildingResourcesRequiredLogic : MonoBehaviour
     public void SetResourcesRequiredPanel(Dictionary<int, int> buildingResourcesRequired)
     {
         // Time
-        System.TimeSpan t = System.TimeSpan.FromSeconds(buildingResourcesRequired[5]);
         // Only minutes and seconds are shown, so whole hours drop out. For example, 3725 s shows
         // as "02:05".
-        string formattedTime = t.ToString(@"mm\:ss");
-        m_timeCostText.text = formattedTime;
+        m_timeCostText.text = System.TimeSpan.FromSeconds(buildingResourcesRequired[5]).ToString(@"mm\:ss");
 
         // Ore
         m_oreCostText.text = buildingResourcesRequired[0].ToString();

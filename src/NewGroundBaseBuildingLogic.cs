@@ -82,9 +82,7 @@ public class NewGroundBaseBuildingLogic : GroundBuildingLogic
 
             m_movePanel.SetCurrentMoveBuildingId(m_buildingId);
 
-            string x = transform.localPosition.x.ToString();
-            string y = transform.localPosition.y.ToString();
-            m_movePanel.SetCoordinates(x, y);
+            m_movePanel.SetCoordinates(transform.localPosition.x.ToString(), transform.localPosition.y.ToString());
 
             m_movePanel.gameObject.SetActive(true);
             m_buildingImage.gameObject.SetActive(true);
