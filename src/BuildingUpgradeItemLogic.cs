@@ -42,8 +42,8 @@ public class BuildingUpgradeItemLogic : MonoBehaviour
         if (secondsRemaining < 0)
         {
             BuildingLogic buildingLogic = GetBuildingInUpgrade();
-            Color temp = buildingLogic.m_buildingImage.color;
-            buildingLogic.m_buildingImage.color = new Color(temp.r, temp.g, temp.b, 1);
+            Color imageColor = buildingLogic.m_buildingImage.color;
+            buildingLogic.m_buildingImage.color = new Color(imageColor.r, imageColor.g, imageColor.b, 1);
             gameObject.SetActive(false);
         }
         // This runs even in the finishing frame, so the last text shown may be a negative span.
@@ -116,8 +116,8 @@ public class BuildingUpgradeItemLogic : MonoBehaviour
             }
             else
             {
-                Color temp = buildingLogic.m_buildingImage.color;
-                buildingLogic.m_buildingImage.color = new Color(temp.r, temp.g, temp.b, 1);
+                Color imageColor = buildingLogic.m_buildingImage.color;
+                buildingLogic.m_buildingImage.color = new Color(imageColor.r, imageColor.g, imageColor.b, 1);
             }
             m_groundBaseLogic.m_resourcesLogic.UpdateResourcesNoTCPCall(Newtonsoft.Json.JsonConvert.SerializeObject(received_upgrade_dictionary["resources"]));
 

@@ -57,14 +57,14 @@ public class NewGroundBaseBuildingLogic : GroundBuildingLogic
                 OnNewBuildingConfirmClick();
 
                 // Unsafe area logic
-                Vector2 rTSize = this.GetComponent<Image>().GetComponent<RectTransform>().sizeDelta;
+                Vector2 imageSize = this.GetComponent<Image>().GetComponent<RectTransform>().sizeDelta;
 
                 // Bounds are centre plus or minus half the size. For example, centre (100, 50) and
                 // size (40, 20) give x 80 to 120 and y 40 to 60.
-                float x1 = transform.localPosition.x - (rTSize.x / 2);
-                float x2 = transform.localPosition.x + (rTSize.x / 2);
-                float y1 = transform.localPosition.y - (rTSize.y / 2);
-                float y2 = transform.localPosition.y + (rTSize.y / 2);
+                float x1 = transform.localPosition.x - (imageSize.x / 2);
+                float x2 = transform.localPosition.x + (imageSize.x / 2);
+                float y1 = transform.localPosition.y - (imageSize.y / 2);
+                float y2 = transform.localPosition.y + (imageSize.y / 2);
 
                 // add new unsafe area
                 GroundBaseLogic.m_unsafeAreas[m_movePanel.GetMoveBuildingId()] = new() { x1, y1, x2, y2 };
