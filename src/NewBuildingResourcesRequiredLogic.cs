@@ -30,15 +30,15 @@ public class NewBuildingResourcesRequiredLogic : MonoBehaviour
         // Time
         // Only minutes and seconds are shown, so whole hours drop out. For example, 3725 s shows
         // as "02:05".
-        m_timeCostText.text = System.TimeSpan.FromSeconds(buildingResourcesRequired[5]).ToString(@"mm\:ss");
+        m_timeCostText.text = System.TimeSpan.FromSeconds(buildingResourcesRequired[(int)BuildingLogic.UpgradeResourcesEnum.TimeToUpgrade]).ToString(@"mm\:ss");
 
         // Ore
-        m_oreCostText.text = buildingResourcesRequired[0].ToString();
+        m_oreCostText.text = buildingResourcesRequired[(int)BuildingLogic.UpgradeResourcesEnum.Ore].ToString();
 
         // Dark Matter
-        m_darkMatterCostText.text = buildingResourcesRequired[1].ToString();
+        m_darkMatterCostText.text = buildingResourcesRequired[(int)BuildingLogic.UpgradeResourcesEnum.DarkMatter].ToString();
 
         // Premium
-        m_preniumCostText.text = buildingResourcesRequired[2].ToString();
+        m_preniumCostText.text = buildingResourcesRequired[(int)BuildingLogic.UpgradeResourcesEnum.Prenium].ToString();
     }
 }
