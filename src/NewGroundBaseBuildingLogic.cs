@@ -134,7 +134,7 @@ public class NewGroundBaseBuildingLogic : GroundBuildingLogic
         // Update resources and timers
         m_resourcesLogic.UpdateResourcesNoTCPCall(response);
 
-        // Update upgrades obj so that it has access to BuildingUpgradesLogic
+        // Refresh the upgrade rows, so the new building's build is listed there
         m_upgradesLogic.GetBuildingUpgradeInformation();
 
         // Get building
