@@ -19,59 +19,38 @@ public class MoveBuildingPanelLogic : MovePanelLogic
     // port base dependency
     public GridPanelLogic m_portBaseLogic;
 
-    private 
-    void
-    Start
-    ()
+    private void Start()
     {
         
     }
 
     // Update is called once per frame
-    private 
-    void
-    Update
-    ()
+    private void Update()
     {
 
     }
 
-    public
-    void
-    SetCurrentMoveBuildingId
-    (int currentMoveBuildingId)
+    public void SetCurrentMoveBuildingId(int currentMoveBuildingId)
     {
         m_currentMoveBuildingId = currentMoveBuildingId;
     }
 
-    public
-    int
-    GetMoveBuildingId
-    ()
+    public int GetMoveBuildingId()
     {
         return m_currentMoveBuildingId;
     }
 
-    public
-    void
-    AddGroundBaseBuildingIdToLogicMap
-    (Dictionary<int, BuildingLogic> buildingIdToLogicDictionary)
+    public void AddGroundBaseBuildingIdToLogicMap(Dictionary<int, BuildingLogic> buildingIdToLogicDictionary)
     {
         m_groundBaseBuildingIdToLogicMap = buildingIdToLogicDictionary;
     }
 
-    public
-    void
-    AddSpaceBaseBuildingIdToLogicMap
-    (Dictionary<int, BuildingLogic> buildingIdToLogicDictionary)
+    public void AddSpaceBaseBuildingIdToLogicMap(Dictionary<int, BuildingLogic> buildingIdToLogicDictionary)
     {
         m_spaceBaseBuildingIdToLogicMap = buildingIdToLogicDictionary;
     }
 
-    public
-    BuildingLogic
-    GetLogic
-    ()
+    public BuildingLogic GetLogic()
     {
         // Picks the map by which base is active, so the ground base must be hidden whenever a
         // space building is moved.
@@ -86,10 +65,7 @@ public class MoveBuildingPanelLogic : MovePanelLogic
         }
     }
 
-    public
-    void
-    SortBuildingLayers
-    ()
+    public void SortBuildingLayers()
     {
         // The space base map is sorted in both cases; the ground map only while the ground base is
         // active.
@@ -100,27 +76,18 @@ public class MoveBuildingPanelLogic : MovePanelLogic
         ICommonFunctions.SortBuildingLayers(m_spaceBaseBuildingIdToLogicMap);
     }
 
-    public
-    void
-    MovePanelCoordinatesChange
-    ()
+    public void MovePanelCoordinatesChange()
     {
         // These handlers all act on the building chosen by the last SetCurrentMoveBuildingId call.
         GetLogic().UpdateMove();
     }
 
-    public
-    void
-    MovePanelCoordinatesCancel
-    ()
+    public void MovePanelCoordinatesCancel()
     {
         GetLogic().CancelMove();
     }
 
-    public
-    void
-    MovePanelConfirmClick
-    ()
+    public void MovePanelConfirmClick()
     {
         GetLogic().OnMove();
     }

@@ -12,27 +12,18 @@ public class MovePanelLogic : MonoBehaviour , ICommonFunctions
 
     public TMP_InputField m_yCoordinatesInputField;
 
-    private 
-    void
-    Start
-    ()
+    private void Start()
     {
         
     }
 
     // Update is called once per frame
-    private 
-    void
-    Update
-    ()
+    private void Update()
     {
         
     }
 
-    public
-    void
-    SetCoordinates
-    (string xCoordinates, string yCoordinates)
+    public void SetCoordinates(string xCoordinates, string yCoordinates)
     {
         // Writing the text raises the fields' value-changed events, which may call the
         // coordinate-change handlers.
