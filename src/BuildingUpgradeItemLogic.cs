@@ -42,14 +42,12 @@ public class BuildingUpgradeItemLogic : MonoBehaviour
         if (secondsRemaining < 0)
         {
             BuildingLogic buildingLogic = GetBuildingInUpgrade();
-            Color temp = buildingLogic.m_buildingImage.color;
-            buildingLogic.m_buildingImage.color = new Color(temp.r, temp.g, temp.b, 1);
+            Color imageColor = buildingLogic.m_buildingImage.color;
+            buildingLogic.m_buildingImage.color = new Color(imageColor.r, imageColor.g, imageColor.b, 1);
             gameObject.SetActive(false);
         }
         // This runs even in the finishing frame, so the last text shown may be a negative span.
-        TimeSpan t = TimeSpan.FromSeconds(secondsRemaining);
-        String formattedTime = t.ToString(@"dd\:hh\:mm\:ss");
-        m_timeRemainingText.text = formattedTime;
+        m_timeRemainingText.text = TimeSpan.FromSeconds(secondsRemaining).ToString(@"dd\:hh\:mm\:ss");
     }
 
     /// <summary>
@@ -118,8 +116,8 @@ public class BuildingUpgradeItemLogic : MonoBehaviour
             }
             else
             {
-                Color temp = buildingLogic.m_buildingImage.color;
-                buildingLogic.m_buildingImage.color = new Color(temp.r, temp.g, temp.b, 1);
+                Color imageColor = buildingLogic.m_buildingImage.color;
+                buildingLogic.m_buildingImage.color = new Color(imageColor.r, imageColor.g, imageColor.b, 1);
             }
             m_groundBaseLogic.m_resourcesLogic.UpdateResourcesNoTCPCall(Newtonsoft.Json.JsonConvert.SerializeObject(received_upgrade_dictionary["resources"]));
 
