@@ -26,7 +26,7 @@ public partial class PortBattleAttackingFleetSlotLogic : MonoBehaviour
         
     }
 
-    public PortBattleFleetSlotStatsPanel GetSlotsStatsPanel2()
+    public PortBattleFleetSlotStatsPanel GetAssignedSlotStatsPanel()
     {
         return m_slotStatsPanel;
     }
@@ -34,7 +34,7 @@ public partial class PortBattleAttackingFleetSlotLogic : MonoBehaviour
     {
         return m_shipImage;
     }
-    public TMP_Text GetShipCountText2()
+    public TMP_Text GetAssignedShipCountText()
     {
         return m_shipCountText;
     }

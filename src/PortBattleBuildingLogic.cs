@@ -33,7 +33,7 @@ public partial class PortBattleBuildingLogic : MonoBehaviour
     /// "building_type" must be a JSON number with an entry in s_buildingTypeToPath. "coordinates"
     /// must have integer "x" and "y" fields.
     /// </summary>
-    public PortBattleBuildingLogic InitPortBattleBuilding2(Dictionary<string, object> buildingData, int sizeOfBlock)
+    public PortBattleBuildingLogic InitPortBattleBuildingByType(Dictionary<string, object> buildingData, int sizeOfBlock)
     {
         // Fetch/assing defense building sprites
         BuildingLogic.BuildingType buildingType = (BuildingLogic.BuildingType) (ushort) int.Parse(JsonConvert.SerializeObject(buildingData["building_type"]));

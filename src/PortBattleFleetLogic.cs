@@ -32,7 +32,7 @@ public partial class PortBattleFleetLogic : FleetLogic
     /// Expects keys "coordinates" (x, y as strings), "slots", "direction", "preferred_weapon_range"
     /// and "fleet_to_target"; a missing key or non-numeric value throws.
     /// </summary>
-    public PortBattleFleetLogic PortBattleFleetLogicInit2(string key, Dictionary<string, System.Object> value, int sizeOfBlock)
+    public PortBattleFleetLogic PortBattleFleetLogicInitFromCoordinates(string key, Dictionary<string, System.Object> value, int sizeOfBlock)
     {
         FleetLogicInit(key, value);
 
@@ -84,7 +84,7 @@ public partial class PortBattleFleetLogic : FleetLogic
                                             new Vector2((shipSprite.rect.width * m_sizeOfBlock) / shipSprite.rect.height, m_sizeOfBlock);
             m_fleetShipTypeImage.sprite = shipSprite;
         }
-        UpdateFleetShipsCountText2();
+        ShowNumberOfShips();
         SetFleetStatsPanel(value);
 
         return this;
@@ -116,7 +116,7 @@ public partial class PortBattleFleetLogic : FleetLogic
         return m_coordinates;
     }
 
-    public List<string> GetSlotShipTypes2()
+    public List<string> GetShipTypes()
     {
         return m_shipTypes;
     }
@@ -125,7 +125,7 @@ public partial class PortBattleFleetLogic : FleetLogic
     /// Recomputes the fleet total from every slot so it stays the sum of the slots; the count text
     /// is not refreshed here.
     /// </summary>
-    public void SetSlotShipCount2(int slotIndex, int shipCount)
+    public void SetSlotShipCountAndTotal(int slotIndex, int shipCount)
     {
         m_slotShipCounts[slotIndex] = shipCount;
         int numberOfShips = 0;
@@ -146,7 +146,7 @@ public partial class PortBattleFleetLogic : FleetLogic
         return m_direction;
     }
 
-    public void UpdateFleetShipsCountText2()
+    public void ShowNumberOfShips()
     {
         m_fleetShipsCountText.GetComponent<TMP_Text>().text = GetNumberOfShips().ToString();
     }

@@ -10,7 +10,7 @@ public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
     public Color m_soonToDieColor;
     public Color m_deadColor;
 
-    public void SetAttackingFleetShieldsDamageText2(FleetToFleetAttackActionLogic logic)
+    public void SetAttackingFleetShieldsDamageImage(FleetToFleetAttackActionLogic logic)
     {
         Debug.Log("Setting shields damage text attacking fleet");
         m_shieldsDamageText.text = logic.GetAttack().GetReflectedShieldsDamage();
@@ -19,7 +19,7 @@ public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
         Debug.Log("Setting shields damage text attacking fleet");
     }
 
-    public void SetAttackingFleetIntegrityDamageText2(FleetToFleetAttackActionLogic logic)
+    public void SetAttackingFleetIntegrityDamageImage(FleetToFleetAttackActionLogic logic)
     {
         Debug.Log("Setting integrity damage text attacking fleet");
         m_integrityDamageText.text = logic.GetAttack().GetReflectedIntegrityDamage();
@@ -29,7 +29,7 @@ public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
     }
 
 
-    public void SetDefendingSlotInfo2(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot)
+    public void SetDefendingSlotDamageImages(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot)
     {
         m_shieldsDamageText.text = defendingSlot.GetDefendingSlotShieldsDamage();
 
@@ -50,13 +50,13 @@ public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
         m_integrityDamageImage.GetComponent<Image>().sprite = Resources.Load<Sprite>("PortBattle/fleet_health");
     }
 
-    public void SetDefendingSlotInfoInactive2()
+    public void DisableDamageTexts()
     {
         m_shieldsDamageText.enabled = false;
         m_integrityDamageText.enabled = false;
     }
 
-    public void DecrementIntegrityImageFillAmount2(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot, float waitTime)
+    public void DecrementIntegrityDamageImageFillAmount(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot, float waitTime)
     {
         if (float.Parse(defendingSlot.GetDefendingSlotIntegrityDamage()) > 0)
         {
@@ -67,7 +67,7 @@ public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
         }
     }
 
-    public void DecrementShieldsImageFillAmount2(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot, float waitTime)
+    public void DecrementShieldsDamageImageFillAmount(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot, float waitTime)
     {
         if (float.Parse(defendingSlot.GetDefendingSlotShieldsDamage()) > 0)
         {

@@ -37,14 +37,14 @@ public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
 
     public void SetAttackingFleetShieldsDamageText(FleetToFleetAttackActionLogic attackAction)
     {
-        SetAttackingFleetShieldsDamageText2(attackAction);
+        SetAttackingFleetShieldsDamageImage(attackAction);
         m_shieldsDamageText.gameObject.SetActive(true);
         m_shieldsDamageText.text = attackAction.GetAttack().GetReflectedShieldsDamage();
     }
 
     public void SetAttackingFleetIntegrityDamageText(FleetToFleetAttackActionLogic attackAction)
     {
-        SetAttackingFleetIntegrityDamageText2(attackAction);
+        SetAttackingFleetIntegrityDamageImage(attackAction);
         m_integrityDamageText.gameObject.SetActive(true);
         m_integrityDamageText.text = attackAction.GetAttack().GetReflectedIntegrityDamage();
     }
@@ -68,7 +68,7 @@ public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
     /// </summary>
     public void SetDefendingSlotInfo(FleetToFleetAttackActionLogic.DefendingSlot defendingSlot)
     {
-        SetDefendingSlotInfo2(defendingSlot);
+        SetDefendingSlotDamageImages(defendingSlot);
         SetDefendingFleetShieldsRemainingImage(defendingSlot);
         SetDefendingFleetIntegrityRemainingImage(defendingSlot);
         SetDefendingFleetShieldsDamageText(defendingSlot);
@@ -77,7 +77,7 @@ public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
 
     public void SetDefendingSlotInfoInactive()
     {
-        SetDefendingSlotInfoInactive2();
+        DisableDamageTexts();
         m_shieldsRemainingImage.gameObject.SetActive(false);
         m_integrityRemainingImage.gameObject.SetActive(false);
         m_shieldsDamageText.gameObject.SetActive(false);
@@ -86,7 +86,7 @@ public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
 
     public void DecrementShieldsImageFillAmount(FleetToFleetAttackActionLogic.DefendingSlot ds, float healthWaitTime)
     {
-        DecrementShieldsImageFillAmount2(ds, healthWaitTime);
+        DecrementShieldsDamageImageFillAmount(ds, healthWaitTime);
         // Spreads the full shield damage over healthWaitTime seconds per frame: damage 50 of max
         // 200 over 2 seconds removes 0.125 fill per second; the damage string must parse as a
         // float.
@@ -96,7 +96,7 @@ public partial class PortBattleFleetSlotStatsPanel : MonoBehaviour
 
     public void DecrementIntegrityImageFillAmount(FleetToFleetAttackActionLogic.DefendingSlot ds, float healthWaitTime)
     {
-        DecrementIntegrityImageFillAmount2(ds, healthWaitTime);
+        DecrementIntegrityDamageImageFillAmount(ds, healthWaitTime);
         float decrementPercentage = (float.Parse(ds.GetDefendingSlotIntegrityDamage()) / ds.GetDefendingSlotMaxIntegrity()) * Time.deltaTime / healthWaitTime;
         m_integrityRemainingImage.fillAmount -= decrementPercentage;
     }

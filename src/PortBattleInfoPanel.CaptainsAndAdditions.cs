@@ -50,12 +50,12 @@ public partial class PortBattleInfoPanel : MonoBehaviour
     }
 
 
-    public void SetAttackingFleetCaptain2(PortBattleFleetLogic fleet)
+    public void SetAttackingCaptainInfo(PortBattleFleetLogic fleet)
     {
         SetFleetCaptainInfo(fleet, m_attackingCaptainImage, m_attackingCaptainRank, m_attackingCaptainLevel);
     }
 
-    public void SetDefendingFleetCaptain2(PortBattleFleetLogic fleet)
+    public void SetDefendingCaptainInfo(PortBattleFleetLogic fleet)
     {
         SetFleetCaptainInfo(fleet, m_defendingCaptainImage, m_defendingCaptainRank, m_defendingCaptainLevel);
     }
@@ -71,12 +71,12 @@ public partial class PortBattleInfoPanel : MonoBehaviour
         captainImage.color = new Color(prevColor.r, prevColor.g, prevColor.b, 0.0f);
     }
 
-    public void ZeroAttackingFleetCaptainImageAlpha2()
+    public void ZeroAttackingCaptainPortraitAlpha()
     {
         ZeroFleetCaptainImageAlpha(m_attackingCaptainImage);
     }
 
-    public void ZeroDefendingFleetCaptainImageAlpha2()
+    public void ZeroDefendingCaptainPortraitAlpha()
     {
         ZeroFleetCaptainImageAlpha(m_defendingCaptainImage);
     }
@@ -92,12 +92,12 @@ public partial class PortBattleInfoPanel : MonoBehaviour
         captainImage.color = new Color(prevColor.r, prevColor.g, prevColor.b, prevColor.a + 0.02f);
     }
 
-    public void IncrementAttackingFleetCaptainImageAlpha2()
+    public void IncrementAttackingCaptainPortraitAlpha()
     {
         IncrementFleetCaptainImageAlpha(m_attackingCaptainImage);
     }
 
-    public void IncrementDefendingFleetCaptainImageAlpha2()
+    public void IncrementDefendingCaptainPortraitAlpha()
     {
         IncrementFleetCaptainImageAlpha(m_defendingCaptainImage);
     }
@@ -113,12 +113,12 @@ public partial class PortBattleInfoPanel : MonoBehaviour
         captainImage.color = new Color(prevColor.r, prevColor.g, prevColor.b, 1.0f);
     }
 
-    public void MaximizeAttackingFleetCaptainImageAlpha2()
+    public void MaximizeAttackingCaptainPortraitAlpha()
     {
         MaximizeFleetCaptainImageAlpha(m_attackingCaptainImage);
     }
 
-    public void MaximizeDefendingFleetCaptainImageAlpha2()
+    public void MaximizeDefendingCaptainPortraitAlpha()
     {
         MaximizeFleetCaptainImageAlpha(m_defendingCaptainImage);
     }
@@ -128,7 +128,7 @@ public partial class PortBattleInfoPanel : MonoBehaviour
     /// Fills the slots in list order and hides the unused ones. Extra additions beyond the number
     /// of slot prefabs are dropped.
     /// </summary>
-    public void SetAdditions2(FleetToFleetAttackActionLogic action)
+    public void SetAdditionSlots(FleetToFleetAttackActionLogic action)
     {
         List<PortBattleWeaponAdditionLogic> attackingAdditions = action.GetAttackingAdditions();
         // Both bounds are needed: more additions than slots would index past the array, and fewer

@@ -36,14 +36,14 @@ public partial class PortBattleInfoPanel : MonoBehaviour
 
     public void SetAttackingFleetCaptain(PortBattleFleetLogic fleet)
     {
-        SetAttackingFleetCaptain2(fleet);
+        SetAttackingCaptainInfo(fleet);
         InitAttackerImage(m_attackingFleetCaptainImage, fleet.GetFleetFocus());
         m_attackingFleetCaptainText.text = "Ability: -";
     }
 
     public void SetDefendingFleetCaptain(PortBattleFleetLogic fleet)
     {
-        SetDefendingFleetCaptain2(fleet);
+        SetDefendingCaptainInfo(fleet);
         InitAttackerImage(m_defendingFleetCaptainImage, fleet.GetFleetFocus());
         m_defendingFleetCaptainText.text = "Ability: -";
     }
@@ -72,7 +72,7 @@ public partial class PortBattleInfoPanel : MonoBehaviour
 
     public void ZeroAttackingFleetCaptainImageAlpha()
     {
-        ZeroAttackingFleetCaptainImageAlpha2();
+        ZeroAttackingCaptainPortraitAlpha();
         m_attackingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, 0);
     }
 
@@ -82,39 +82,39 @@ public partial class PortBattleInfoPanel : MonoBehaviour
     /// </summary>
     public void IncrementAttackingFleetCaptainImageAlpha()
     {
-        IncrementAttackingFleetCaptainImageAlpha2();
+        IncrementAttackingCaptainPortraitAlpha();
         var attackingFleetCaptainImageAlpha = m_attackingFleetCaptainImage.GetComponent<Image>().color.a;
         m_attackingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, attackingFleetCaptainImageAlpha + 0.02f);
     }
 
     public void MaximizeAttackingFleetCaptainImageAlpha()
     {
-        MaximizeAttackingFleetCaptainImageAlpha2();
+        MaximizeAttackingCaptainPortraitAlpha();
         m_attackingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, 1);
     }
 
     public void ZeroDefendingFleetCaptainImageAlpha()
     {
-        ZeroDefendingFleetCaptainImageAlpha2();
+        ZeroDefendingCaptainPortraitAlpha();
         m_defendingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, 0);
     }
 
     public void IncrementDefendingFleetCaptainImageAlpha()
     {
-        IncrementDefendingFleetCaptainImageAlpha2();
+        IncrementDefendingCaptainPortraitAlpha();
         var defendingFleetCaptainImageAlpha = m_defendingFleetCaptainImage.GetComponent<Image>().color.a;
         m_defendingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, defendingFleetCaptainImageAlpha + 0.02f);
     }
 
     public void MaximizeDefendingFleetCaptainImageAlpha()
     {
-        MaximizeDefendingFleetCaptainImageAlpha2();
+        MaximizeDefendingCaptainPortraitAlpha();
         m_defendingFleetCaptainImage.GetComponent<Image>().color = new Color(1, 1, 1, 1);
     }
 
     public void SetAdditions(FleetToFleetAttackActionLogic logic)
     {
-        SetAdditions2(logic);
+        SetAdditionSlots(logic);
         // attacking engines
         var attackingEnginesColor = logic.GetAttackingEngineColor();
         var attackingEnginesTeir = logic.GetAttackingEngineTeir();
