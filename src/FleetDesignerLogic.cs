@@ -263,17 +263,17 @@ public class FleetDesignerLogic
         }
 
         // Stays true only when every slot is zero; a fleet with no captain or no ships gives null.
-        bool foundShip = true;
+        bool allSlotsEmpty = true;
         foreach (int shipCount in m_slotShipCounts)
         {
             if (shipCount > 0)
             {
-                foundShip = false;
+                allSlotsEmpty = false;
                 break;
             }
         }
 
-        if (foundShip)
+        if (allSlotsEmpty)
         {
             return null;
         }

@@ -712,14 +712,14 @@ public class FleetDesignerPanel : MonoBehaviour {
 
         Dictionary<string, string> fleetDictionary = m_fleetLogic.GetFleetDictionary();
 
-        Dictionary<string, string> sendCreateFleetDictionary = new Dictionary<string, string> {
+        Dictionary<string, string> sendEditFleetDictionary = new Dictionary<string, string> {
             { "type", "edit_fleet" },
             { "token", NetworkingLogic.m_authenticationToken },
             { "fleet_name", m_fleetToEdit },
             { "fleet", JsonConvert.SerializeObject(fleetDictionary) }
         };
 
-        string receiveData = NetworkingLogic.SendAndReceiveData(sendCreateFleetDictionary);
+        string receiveData = NetworkingLogic.SendAndReceiveData(sendEditFleetDictionary);
 
         if (receiveData != "-1") {
             // After a successful edit, the old port base entry is dismissed and the fleet is
@@ -768,15 +768,13 @@ public class FleetDesignerPanel : MonoBehaviour {
     }
 
     public void GetFleetToEdit() {
-        Dictionary<string, string> fleetDictionary = m_fleetLogic.GetFleetDictionary();
-
-        Dictionary<string, string> sendCreateFleetDictionary = new Dictionary<string, string> {
+        Dictionary<string, string> sendGetFleetDictionary = new Dictionary<string, string> {
             { "type", "get/fleet" },
             { "token", NetworkingLogic.m_authenticationToken },
             { "fleet_name", m_fleetToEdit }
         };
 
-        string receiveData = NetworkingLogic.SendAndReceiveData(sendCreateFleetDictionary);
+        string receiveData = NetworkingLogic.SendAndReceiveData(sendGetFleetDictionary);
 
         if (receiveData != "-1") {
             Dictionary<string, object> receiveFleetDictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(receiveData);

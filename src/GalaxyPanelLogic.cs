@@ -201,13 +201,13 @@ public class GalaxyPanelLogic : MonoBehaviour, ICommonFunctions
         // The battle these fleets start is shown from a clear grid.
         m_portBattleGridLogic.TryClearData();
 
-        Dictionary<string, string> getDictionary = new Dictionary<string, string>();
-        getDictionary.Add("type", "add/send_fleets");
-        getDictionary.Add("token", NetworkingLogic.m_authenticationToken);
-        getDictionary.Add("defending_user_id", m_currentlySelectedUserId);
-        getDictionary.Add("fleets", fleetsString);
+        Dictionary<string, string> sendFleetsDictionary = new Dictionary<string, string>();
+        sendFleetsDictionary.Add("type", "add/send_fleets");
+        sendFleetsDictionary.Add("token", NetworkingLogic.m_authenticationToken);
+        sendFleetsDictionary.Add("defending_user_id", m_currentlySelectedUserId);
+        sendFleetsDictionary.Add("fleets", fleetsString);
         
-        string jsonReturned = NetworkingLogic.SendAndReceiveData(getDictionary);
+        string jsonReturned = NetworkingLogic.SendAndReceiveData(sendFleetsDictionary);
         // The panel stays open when the server answers "-1".
         if(jsonReturned != "-1")
             this.m_fleetOptionsPanel.SetActive(false);

@@ -350,7 +350,7 @@ public class GridPanelLogic : MonoBehaviour, ICommonFunctions
 
         // The new fleet is keyed by the id it reports, not by the server key; a repeated id makes
         // Add throw.
-        PortBaseFleetLogic porbaseFleetLogic = Instantiate(m_fleet, m_parent).InitPortBaseFleetLogic(
+        PortBaseFleetLogic portBaseFleetLogic = Instantiate(m_fleet, m_parent).InitPortBaseFleetLogic(
             key,
             fleetData,
             this,
@@ -358,7 +358,7 @@ public class GridPanelLogic : MonoBehaviour, ICommonFunctions
             m_moveFleetPanel,
             m_resourcesLogic
         );
-        m_fleets.Add(porbaseFleetLogic.GetId(), porbaseFleetLogic);
+        m_fleets.Add(portBaseFleetLogic.GetId(), portBaseFleetLogic);
     }
 
     public string GetFleets()

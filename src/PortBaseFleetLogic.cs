@@ -70,14 +70,14 @@ public class PortBaseFleetLogic : FleetLogic
         FleetLogicInit(key, value);
 
         // Initializing fleets display fields // 
-        Dictionary<string, string> temp = JsonConvert.DeserializeObject<Dictionary<string, string>>(JsonConvert.SerializeObject(value["coordinates"]));
+        Dictionary<string, string> coordinates = JsonConvert.DeserializeObject<Dictionary<string, string>>(JsonConvert.SerializeObject(value["coordinates"]));
 
         // The direction becomes part of the sprite path, so it must match a folder entry under
         // Ships/<type>/.
         this.m_direction = (string)value["direction"];
 
         // Variables specific only this class //
-        this.m_coordinates = new List<int> { int.Parse(temp["x"]), int.Parse(temp["y"]) };
+        this.m_coordinates = new List<int> { int.Parse(coordinates["x"]), int.Parse(coordinates["y"]) };
 
         // Misc. variables //
         this.m_isClicked = false; // Created as non-clicked
