@@ -71,7 +71,7 @@ public class FleetDesignerPanel : MonoBehaviour {
 
             // Z is forced to 0 so the dragged image stays on the UI plane, whatever depth
             // ScreenToWorldPoint returns.
-            m_shipTypeDraggedImage.transform.position = new Vector3(mousePosition.x, mousePosition.y, 0); ;
+            m_shipTypeDraggedImage.transform.position = new Vector3(mousePosition.x, mousePosition.y, 0);
         }
     }
 

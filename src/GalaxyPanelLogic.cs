@@ -40,8 +40,7 @@ public class GalaxyPanelLogic : MonoBehaviour, ICommonFunctions
         // Only one arrow key counts per frame, checked in the order left, right, down, up. Each
         // press moves 500 units, the same scale PlanetPrefab uses per coordinate, so the map
         // shifts one grid cell at a time.
-        Vector3 viewPortMovement;
-        viewPortMovement = new Vector3();
+        Vector3 viewPortMovement = new Vector3();
         // Panning left moves the planets right, which is why the sign is opposite to the click
         // count.
         if (Input.GetKeyDown(KeyCode.LeftArrow) && m_xClicks > -20)

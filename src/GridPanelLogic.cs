@@ -207,7 +207,7 @@ public class GridPanelLogic : MonoBehaviour, ICommonFunctions
     {
         if (!m_portBaseMutex.WaitOne())
         {
-            return; ;
+            return;
         }
 
         try

@@ -65,9 +65,8 @@ public class PortLogic : PortBaseBuildingLogic, ICommonFunctions
         // Resets the mission choice and dims every mission and fleet panel to half opacity each
         // time the screen is shown.
         m_missionClick = -1;
-        foreach (var i in m_regularMissionPanels)
+        foreach (var panel in m_regularMissionPanels)
         {
-            var panel = (Component)i;
             var currColor = panel.GetComponent<Image>().color;
 
             panel.GetComponent<Image>().color = new Color(currColor.r, currColor.g, currColor.b, 0.5f);
@@ -392,7 +391,7 @@ public class PortLogic : PortBaseBuildingLogic, ICommonFunctions
 
         for (int i = 0; i < m_regularMissionPanels.Count; ++i)
         {
-            var panel = (Component)m_regularMissionPanels[i];
+            var panel = m_regularMissionPanels[i];
             var currColor = panel.GetComponent<Image>().color;
 
             if (i == mission)
