@@ -32,10 +32,7 @@ public class FleetLogic : MonoBehaviour
 
     protected bool m_enabled;
 
-    public
-    FleetLogic
-    FleetLogicInit
-    (string key, Dictionary<string, object> value)
+    public FleetLogic FleetLogicInit(string key, Dictionary<string, object> value)
     {
         // The captain entry arrives as an untyped object, so it is round-tripped through JSON to
         // get a string-keyed dictionary.
@@ -75,115 +72,83 @@ public class FleetLogic : MonoBehaviour
     }
 
     // Start is called before the first frame update
-    void
-    Start
-    ()
+    void Start()
     {
         
     }
 
     // Update is called once per frame
-    void
-    Update
-    ()
+    void Update()
     {
         
     }
 
-    public string
-    GetFleetName
-    ()
+    public string GetFleetName()
     {
         return m_fleetName;
     }
 
-    public string
-    GetFleetUserName
-    ()
+    public string GetFleetUserName()
     {
         return m_userName;
     }
 
-    public string
-    GetFleetAllianceName
-    ()
+    public string GetFleetAllianceName()
     {
         return m_allianceName;
     }
 
-    public string
-    GetHighestTierShipType
-    ()
+    public string GetHighestTierShipType()
     {
         return m_highestTierShipType;
     }
     
-    public int
-    GetNumberOfShips
-    ()
+    public int GetNumberOfShips()
     {
         return m_numberOfShips;
     }
 
-    public void
-    SetNumberOfShips
-    (int numberOfShips)
+    public void SetNumberOfShips(int numberOfShips)
     {
         m_numberOfShips = numberOfShips;
     }
 
-    public string
-    GetCaptainId
-    ()
+    public string GetCaptainId()
     {
         return m_captainId;
     }
 
-    public string
-    GetCaptainDisplayName
-    ()
+    public string GetCaptainDisplayName()
     {
         return m_captainDisplayName;
     }
 
-    public string
-    GetCaptainRank
-    ()
+    public string GetCaptainRank()
     {
         return m_captainRank;
     }
 
-    public string
-    GetCaptainLevel
-    ()
+    public string GetCaptainLevel()
     {
         return m_captainLevel;
     }
 
-    public string
-    GetCurentDarkMatter
-    ()
+    public string GetCurentDarkMatter()
     {
         return m_currentDarkMatter;
     }
 
-    public string
-    GetMaxDarkMatter
-    ()
+    public string GetMaxDarkMatter()
     {
         return m_maxDarkMatter;
     }
 
-    public bool
-    GetEnabled
-    ()
+    public bool GetEnabled()
     {
         return m_enabled;
     }
 
-    public void
-    SetEnabled
-    (bool isEnabled)
+    public void SetEnabled(bool isEnabled)
     {
         // Activation and the flag are always changed together, so GetEnabled matches the object's
         // active state.

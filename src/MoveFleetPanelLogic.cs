@@ -10,66 +10,45 @@ public class MoveFleetPanelLogic : MovePanelLogic
     // Publics
     public Dictionary<int, PortBaseFleetLogic> m_fleets;
 
-    private 
-    void
-    Start
-    ()
+    private void Start()
     {
         
     }
 
     // Update is called once per frame
-    private 
-    void
-    Update
-    ()
+    private void Update()
     {
 
     }
     
-    public
-    void
-    SetFleets
-    (Dictionary<int, PortBaseFleetLogic> fleets)
+    public void SetFleets(Dictionary<int, PortBaseFleetLogic> fleets)
     {
         m_fleets = fleets;
     }
 
-    public
-    void
-    SetCurrentFleetId
-    (int currentFleetId)
+    public void SetCurrentFleetId(int currentFleetId)
     {
         m_fleetId = currentFleetId;
     }
 
-    public
-    int
-    GetCurrentFleetId()
+    public int GetCurrentFleetId()
     {
         return m_fleetId;
     }
 
-    public
-    void
-    MovePanelCoordinatesChange()
+    public void MovePanelCoordinatesChange()
     {
         // Throws when no fleet with the current id is registered, or when SetFleets has not been
         // called.
         m_fleets[m_fleetId].MovePanelCoordinatesChange();
     }
 
-    public
-    void
-    MovePanelCoordinatesCancel()
+    public void MovePanelCoordinatesCancel()
     {
         m_fleets[m_fleetId].MovePanelCoordinatesCancel();
     }
 
-    public
-    void
-    MovePanelConfirmClick
-    ()
+    public void MovePanelConfirmClick()
     {
         m_fleets[m_fleetId].ChangeFleetCoordinates();
     }

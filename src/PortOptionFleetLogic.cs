@@ -22,10 +22,7 @@ public class PortOptionFleetLogic : FleetLogic
     public TMP_Text m_fleetShipCountText;
 
     // Publics methods
-    public
-    PortOptionFleetLogic
-    InitPortOptionFleetLogic
-    (string key, Dictionary<string, object> value)
+    public PortOptionFleetLogic InitPortOptionFleetLogic(string key, Dictionary<string, object> value)
     {
         // The base init must run first; the images and texts below read the fields it sets.
         FleetLogicInit(key, value);
@@ -56,10 +53,7 @@ public class PortOptionFleetLogic : FleetLogic
         return this;
     }
 
-    public
-    void
-    OnFleetPanelClick
-    ()
+    public void OnFleetPanelClick()
     {
         bool newIsClickedValue = !GetIsClicked();
         SetIsClicked(newIsClickedValue);
@@ -75,27 +69,18 @@ public class PortOptionFleetLogic : FleetLogic
         }
     }
 
-    public
-    bool
-    GetIsClicked
-    ()
+    public bool GetIsClicked()
     {
         return m_isClicked;
     }
 
-    public
-    void
-    ResetIsClicked
-    ()
+    public void ResetIsClicked()
     {
         SetIsClicked(false);
         GetComponent<Image>().color = new Color(1f, 1f, 1f, 0.5f);
     }
 
-    public
-    void
-    SetIsClicked
-    (bool isClicked)
+    public void SetIsClicked(bool isClicked)
     {
         m_isClicked = isClicked;
     }
