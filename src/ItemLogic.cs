@@ -24,9 +24,7 @@ public class ItemLogic : MonoBehaviour
     protected bool m_isEnabled;    
 
     // Enums
-    public
-    enum
-    ItemTypeEnum : ushort
+    public enum ItemTypeEnum : ushort
     {
         /// <summary>
         /// Values are parsed from server integers, so the order of members must not change.
@@ -75,9 +73,7 @@ public class ItemLogic : MonoBehaviour
     }
 
     // just in case we need to make proccessors that can level themselves up indefinetly
-    public
-    enum
-    ProcessorTypeEnum : ushort
+    public enum ProcessorTypeEnum : ushort
     {
         Accuracy,
         Reflex,
@@ -87,10 +83,7 @@ public class ItemLogic : MonoBehaviour
         None = 255,
     }
     // Publics methods
-    public
-    ItemLogic
-    InitItemLogic
-    (string itemId, Dictionary<string, string> itemDictionary)
+    public ItemLogic InitItemLogic(string itemId, Dictionary<string, string> itemDictionary)
     {
         m_itemId = int.Parse(itemId);
         // Any integer casts without checking, so a value outside the listed members is kept and
@@ -100,51 +93,33 @@ public class ItemLogic : MonoBehaviour
         return this;
     }
 
-    public
-    int
-    GetItemId
-    ()
+    public int GetItemId()
     {
         return m_itemId;
     }
 
-    public
-    ItemTypeEnum
-    GetItemType
-    ()
+    public ItemTypeEnum GetItemType()
     {
         return m_itemType;
     }
 
-    public
-    int
-    GetItemCount
-    ()
+    public int GetItemCount()
     {
         return m_itemCount;
     }
 
-    public
-    void
-    SetItemCount
-    (int newItemCount)
+    public void SetItemCount(int newItemCount)
     {
         m_itemCount = newItemCount;
     }
 
-    public
-    int
-    DecreaseItemCount
-    (int itemsUsed)
+    public int DecreaseItemCount(int itemsUsed)
     {
         // Returns the new count; nothing stops it going below zero.
         return m_itemCount -= itemsUsed;
     }
 
-    public
-    void
-    Show
-    ()
+    public void Show()
     {
         int descriptionMagnitude;
         // magnitude of item id
@@ -220,8 +195,7 @@ public class ItemLogic : MonoBehaviour
         m_isEnabled = true;
     }
 
-    public
-    static Dictionary<string, string> ParseItem(Dictionary<string, object> itemsUsedData)
+    public static Dictionary<string, string> ParseItem(Dictionary<string, object> itemsUsedData)
     {
         // various item types; this allows one function to deal with a variety of paths
         // also, not all descriptions of items coming in will just have one key-value pair,
@@ -303,10 +277,7 @@ public class ItemLogic : MonoBehaviour
         return itemTypeWithNumberOfItems;
     }
 
-    public
-    void
-    Disable
-    ()
+    public void Disable()
     {
         m_itemImage.gameObject.SetActive(false);
         m_levelText.gameObject.SetActive(false);
