@@ -97,7 +97,7 @@ public class InventoryLogic : MonoBehaviour, ICommonFunctions
     // Called from OverworldListener (therefore async external to main thread) when it recieves messages from the server that this needs updates
     public void AddAsyncUpdate(Dictionary<string, System.Object> updatesDictionary)
     {
-        if (!m_inventoryUpgradesMutex.WaitOne())
+        if (!m_inventoryUpdatesMutex.WaitOne())
         {
             return;
         }
@@ -106,12 +106,12 @@ public class InventoryLogic : MonoBehaviour, ICommonFunctions
 
         m_readyForAsyncUpdate = true;
 
-        m_inventoryUpgradesMutex.ReleaseMutex();
+        m_inventoryUpdatesMutex.ReleaseMutex();
     }
 
     void PerformAsyncUpdate()
     {
-        if (!m_inventoryUpgradesMutex.WaitOne())
+        if (!m_inventoryUpdatesMutex.WaitOne())
         {
             return;
         }
@@ -122,7 +122,7 @@ public class InventoryLogic : MonoBehaviour, ICommonFunctions
 
         InventoryAsyncLogic(asyncUpdate);
 
-        m_inventoryUpgradesMutex.ReleaseMutex();
+        m_inventoryUpdatesMutex.ReleaseMutex();
     }
 
     // Perform a single async update
@@ -136,7 +136,7 @@ public class InventoryLogic : MonoBehaviour, ICommonFunctions
 
     public void Initialize()
     {
-        m_inventoryUpgradesMutex = new Mutex();
+        m_inventoryUpdatesMutex = new Mutex();
         m_asyncUpdatesQueue = new Queue<Dictionary<string, System.Object>>();
         m_readyForAsyncUpdate = false;
 
@@ -249,7 +249,7 @@ public class InventoryLogic : MonoBehaviour, ICommonFunctions
     }
 
     int m_numberOfSlotsPerPage = 35;
-    private Mutex m_inventoryUpgradesMutex;
+    private Mutex m_inventoryUpdatesMutex;
     private Queue<Dictionary<string, System.Object>> m_asyncUpdatesQueue;
     private bool m_readyForAsyncUpdate;
     public List<InventoryItemLogic> m_allItems;
