@@ -23,11 +23,11 @@ public class UsedItemPanelLogic : MonoBehaviour
         // Clear the content of the old item
         ICommonFunctions.ClearChildren(m_usedItemPanelScrollViewContentContainer);
 
-        // for each required item, add it to the scroll view
-        foreach(KeyValuePair<string, string> requiredItemData in itemsUsedData)
+        // for each used item, add it to the scroll view
+        foreach(KeyValuePair<string, string> usedItemData in itemsUsedData)
         {
             // instantiate the new item
-            Component newItem = Instantiate(m_usedItemPrefab).Init(requiredItemData.Key, requiredItemData.Value);
+            Component newItem = Instantiate(m_usedItemPrefab).Init(usedItemData.Key, usedItemData.Value);
 
             // set the parent container as this so that it will be aligned properly
             newItem.transform.SetParent(m_usedItemPanelScrollViewContentContainer);

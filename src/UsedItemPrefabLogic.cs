@@ -15,11 +15,11 @@ public class UsedItemPrefabLogic : MonoBehaviour
     {
     }
 
-    public UsedItemPrefabLogic Init(string usedImageImagePath, string usedItemQuantity)
+    public UsedItemPrefabLogic Init(string usedItemImagePath, string usedItemQuantity)
     {            
         // we need to get the specific image for the item, since we don't have the resources
         // to start programming and render it's data
-        m_usedItemImage.sprite = Resources.Load<Sprite>(usedImageImagePath);
+        m_usedItemImage.sprite = Resources.Load<Sprite>(usedItemImagePath);
         m_usedItemQuantity.text = usedItemQuantity;
 
         return this;
