@@ -96,9 +96,9 @@ public class CaptainEnhancementsLogic : MonoBehaviour {
 
             // Column step 140 starting at x -350, row step 140 starting at y 70: for example i=7
             // gives (-210, -70).
-            int captainXPos = (i % 6) * 140 - 350;
-            int captainYPos = 70 - (i / 6) * 140;
-            m_availableProcessors[currentItemIndex].transform.localPosition = new Vector2((float) captainXPos, (float) captainYPos);
+            int xPosition = (i % 6) * 140 - 350;
+            int yPosition = 70 - (i / 6) * 140;
+            m_availableProcessors[currentItemIndex].transform.localPosition = new Vector2(xPosition, yPosition);
         }
 
         ICommonFunctions.SortInventoryItems(m_availableProcessorsPanel, m_numberOfSlotsPerPage, 2);
