@@ -121,9 +121,9 @@ public class CaptainEnhancementsLogic : MonoBehaviour {
         // Keyed by color: red, blue, green
         Dictionary<int, string> serializedProcessorDictionary = new Dictionary<int, string>();
         
-        serializedProcessorDictionary[0] = SerializeProcessor(m_redProcessors);
-        serializedProcessorDictionary[1] = SerializeProcessor(m_blueProcessors);
-        serializedProcessorDictionary[2] = SerializeProcessor(m_greenProcessors);
+        serializedProcessorDictionary[(int)ProcessorLogic.ProcessorColor.Red] = SerializeProcessor(m_redProcessors);
+        serializedProcessorDictionary[(int)ProcessorLogic.ProcessorColor.Blue] = SerializeProcessor(m_blueProcessors);
+        serializedProcessorDictionary[(int)ProcessorLogic.ProcessorColor.Green] = SerializeProcessor(m_greenProcessors);
 
         return JsonConvert.SerializeObject(serializedProcessorDictionary);
     }
