@@ -45,9 +45,8 @@ public class ProcessorLogic : MonoBehaviour
     {
         m_processorId = processorItemDictionary["processor_id"];
         m_itemId = processorItemDictionary["item_id"];
-        ProcessorColor color = (ProcessorColor)((ushort)processorItemDictionary["color"]);
 
-        m_processorColor = color;
+        m_processorColor = (ProcessorColor)((ushort)processorItemDictionary["color"]);
         m_captainEnhancementsLogic = captainEnhancementsLogic;
 
         Show();
@@ -74,9 +73,9 @@ public class ProcessorLogic : MonoBehaviour
     {
         // The item id encodes both sprite and level. For example, item 400012 gives sprite (12 /
         // 5) = 2 and level (12 % 5) + 1 = 3, so the level runs 1 to 5.
-        int itemType = (m_itemId % 400000) / 5;
+        int spriteNumber = (m_itemId % 400000) / 5;
         // A missing sprite makes Resources.Load return null, and the image is still activated.
-        m_itemImage.sprite = Resources.Load<Sprite>("Items/13/" + itemType);
+        m_itemImage.sprite = Resources.Load<Sprite>("Items/13/" + spriteNumber);
         m_itemImage.gameObject.SetActive(true);
 
         m_levelText.text = ((m_itemId % 5) + 1).ToString();
