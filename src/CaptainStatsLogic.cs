@@ -79,8 +79,8 @@ public class CaptainStatsLogic : MonoBehaviour, ICommonFunctions {
     // Functionality for drawing random captains
     public void OnDrawRandomCaptainClick() {
         Dictionary<string, string> randomCaptainItem = new Dictionary<string, string>() { { "type", "draw_random_captain" }, { "token", NetworkingLogic.m_authenticationToken } };
-        string drawnEnsignCaptain = NetworkingLogic.SendAndReceiveData(randomCaptainItem);
-        SetDrawnCaptain(drawnEnsignCaptain);    
+        string drawnRandomCaptain = NetworkingLogic.SendAndReceiveData(randomCaptainItem);
+        SetDrawnCaptain(drawnRandomCaptain);    
     }
 
     // Function to reset captain
