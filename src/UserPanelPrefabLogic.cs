@@ -33,18 +33,18 @@ public class UserPanelPrefabLogic : MonoBehaviour
 
     }
 
-    public void GetAndSetUserPanelInformation(string m_requestedUserId)
+    public void GetAndSetUserPanelInformation(string requestedUserId)
     {
         // int.Parse throws on text that is not a number, so only null and negative ids are
         // screened out here.
-        if (m_requestedUserId == null || int.Parse(m_requestedUserId) < 0)
+        if (requestedUserId == null || int.Parse(requestedUserId) < 0)
         {
             return;
         }
         Dictionary<string, string> keyValuePairs = new Dictionary<string, string>();
         keyValuePairs.Add("type", "get/user_panel_information");
         keyValuePairs.Add("token", NetworkingLogic.m_authenticationToken);
-        keyValuePairs.Add("user_id", m_requestedUserId);
+        keyValuePairs.Add("user_id", requestedUserId);
 
         string incomingMessage = NetworkingLogic.SendAndReceiveData(keyValuePairs);
         Dictionary<string, string> userInformation = JsonConvert.DeserializeObject<Dictionary<string, string>>(incomingMessage);
@@ -53,7 +53,7 @@ public class UserPanelPrefabLogic : MonoBehaviour
         m_userName.text = userInformation["user_name"];
         // Same avatar rule as the own profile: name length modulo 3, so the same name always gets
         // the same avatar.
-        string imageIndex = ((int)(m_userName.text.Length % 3)).ToString();
+        string imageIndex = (m_userName.text.Length % 3).ToString();
         m_userAvi.sprite = Resources.Load<Sprite>("UserAvi/Avi" + imageIndex);
         m_allianceName.text = userInformation["alliance_name"];
         // "-1" means no alliance image, and the previous sprite is left in place.
