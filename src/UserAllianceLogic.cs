@@ -141,7 +141,7 @@ public class UserAllianceLogic : MonoBehaviour, ICommonFunctions
         foreach(KeyValuePair<string, object> member in membersDictionary)
         {
             Dictionary<string, string> memberInformation = JsonConvert.DeserializeObject<Dictionary<string, string>>(JsonConvert.SerializeObject(member.Value));
-            AllianceMemberLogic memberItemLogic = Instantiate(m_allianceMemberPrefab, m_allianceUsersScrollViewContentContainer).InitAllianceMemberLogic(memberInformation);
+            Instantiate(m_allianceMemberPrefab, m_allianceUsersScrollViewContentContainer).InitAllianceMemberLogic(memberInformation);
         }
     }
 
@@ -161,7 +161,7 @@ public class UserAllianceLogic : MonoBehaviour, ICommonFunctions
         foreach (KeyValuePair<string, object> member in membersDictionary)
         {
             Dictionary<string, string> memberInformation = JsonConvert.DeserializeObject<Dictionary<string, string>>(JsonConvert.SerializeObject(member.Value));
-            RequestedMemberLogic memberItemLogic = Instantiate(m_requestedMemberPrefab, m_requestedMemberScrollViewContentContainer).InitRequestedMemberLogic(member.Key, memberInformation);
+            Instantiate(m_requestedMemberPrefab, m_requestedMemberScrollViewContentContainer).InitRequestedMemberLogic(member.Key, memberInformation);
         }
     }
 
