@@ -49,8 +49,8 @@ public class AllianceMemberLogic : MonoBehaviour
         DateTime joinedDateTime = DateTime.UnixEpoch.AddSeconds((double)(int)double.Parse(memberDictionary["joined_timestamp"]));
         m_joinedTimestampText.text = joinedDateTime.ToShortDateString();
 
-        DateTime memberDateTime = DateTime.UnixEpoch.AddSeconds((double)(int)double.Parse(memberDictionary["last_online_timestamp"]));
-        m_lastOnlineText.text = memberDateTime.ToShortDateString();
+        DateTime lastOnlineDateTime = DateTime.UnixEpoch.AddSeconds((double)(int)double.Parse(memberDictionary["last_online_timestamp"]));
+        m_lastOnlineText.text = lastOnlineDateTime.ToShortDateString();
         SetInformation();
 
         return this;
