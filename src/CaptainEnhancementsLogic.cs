@@ -96,9 +96,9 @@ public class CaptainEnhancementsLogic : MonoBehaviour {
 
             // Column step 140 starting at x -350, row step 140 starting at y 70: for example i=7
             // gives (-210, -70).
-            int captainXPos = (i % 6) * 140 - 350;
-            int captainYPos = 70 - (i / 6) * 140;
-            m_availableProcessors[currentItemIndex].transform.localPosition = new Vector2((float) captainXPos, (float) captainYPos);
+            int xPosition = (i % 6) * 140 - 350;
+            int yPosition = 70 - (i / 6) * 140;
+            m_availableProcessors[currentItemIndex].transform.localPosition = new Vector2(xPosition, yPosition);
         }
 
         ICommonFunctions.SortInventoryItems(m_availableProcessorsPanel, m_numberOfSlotsPerPage, 2);
@@ -121,9 +121,9 @@ public class CaptainEnhancementsLogic : MonoBehaviour {
         // Keyed by color: red, blue, green
         Dictionary<int, string> serializedProcessorDictionary = new Dictionary<int, string>();
         
-        serializedProcessorDictionary[0] = SerializeProcessor(m_redProcessors);
-        serializedProcessorDictionary[1] = SerializeProcessor(m_blueProcessors);
-        serializedProcessorDictionary[2] = SerializeProcessor(m_greenProcessors);
+        serializedProcessorDictionary[(int)ProcessorLogic.ProcessorColor.Red] = SerializeProcessor(m_redProcessors);
+        serializedProcessorDictionary[(int)ProcessorLogic.ProcessorColor.Blue] = SerializeProcessor(m_blueProcessors);
+        serializedProcessorDictionary[(int)ProcessorLogic.ProcessorColor.Green] = SerializeProcessor(m_greenProcessors);
 
         return JsonConvert.SerializeObject(serializedProcessorDictionary);
     }
