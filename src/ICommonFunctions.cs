@@ -10,9 +10,7 @@ internal interface ICommonFunctions
     // but, it isn't necessary to use this class since you can just write the functions in a class
     // and then access the functions with an instance of that class
 
-    public
-    static void
-    DisableChildren(Transform scrollView)
+    public static void DisableChildren(Transform scrollView)
     {
         // Children are copied to an array first so the loop does not walk the live child list
         // while it changes.
@@ -22,9 +20,7 @@ internal interface ICommonFunctions
         }
     }
 
-    public
-    static void
-    ClearChildren(Transform scrollView)
+    public static void ClearChildren(Transform scrollView)
     {
         foreach (var child in scrollView.Cast<Transform>().ToArray())
         {
@@ -34,9 +30,7 @@ internal interface ICommonFunctions
         }
     }
 
-    public
-    static void
-    SortBuildingLayers(Dictionary<int, BuildingLogic> buildingTypeToLogicDictionary)
+    public static void SortBuildingLayers(Dictionary<int, BuildingLogic> buildingTypeToLogicDictionary)
     {
         // Larger local x gets a lower sibling index, so it is drawn first and buildings further
         // left draw on top.
@@ -48,8 +42,7 @@ internal interface ICommonFunctions
         }
     }
     
-    public
-    static void SortInventoryItems(GameObject itemPanel, int numberOfSlotsPerPage, int height)
+    public static void SortInventoryItems(GameObject itemPanel, int numberOfSlotsPerPage, int height)
     {
         Transform[] subPanels = itemPanel.transform.Cast<Transform>().ToArray();
         // serialized does so that items are read "in order": left-to-right per "row", top-to-bottom per "columns"
