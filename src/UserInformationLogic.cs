@@ -65,7 +65,7 @@ public class UserInformationLogic : MonoBehaviour
     {
         if (!m_userInformationMutex.WaitOne())
         {
-            return; ;
+            return;
         }
         m_readyForAsyncUpdate = false;
         Dictionary<string, object> updatesDictionary = m_asyncUpdatesQueue.Dequeue();
@@ -124,7 +124,7 @@ public class UserInformationLogic : MonoBehaviour
     {
         // Picks one of three avatars from the name length; a 7-letter name gives 7 % 3 = 1, so
         // "Avi1".
-        string imageIndex = ((int)(m_userName.GetComponent<Text>().text.Length % 3)).ToString();
+        string imageIndex = (m_userName.GetComponent<Text>().text.Length % 3).ToString();
 
         m_userAvi.GetComponent<Image>().sprite = Resources.Load<Sprite>("UserAvi/Avi" + imageIndex);
     }
