@@ -102,7 +102,7 @@ public class ForgotPasswordLogic : MonoBehaviour, IUserLoginInterface
       forgotPasswordDictionary.Add("email", m_email);
 
       // The response is ignored, so the panel closes whatever the server replies.
-      var response = NetworkingLogic.SendAndReceiveData(forgotPasswordDictionary);
+      NetworkingLogic.SendAndReceiveData(forgotPasswordDictionary);
       m_forgotPasswordPanel.SetActive(false);
       m_signInPanel.SetActive(true);
     }

@@ -88,8 +88,7 @@ public class NetworkAndGameInfoLogic : MonoBehaviour
     var buildVersionDictionary = new Dictionary<string, string>();
     buildVersionDictionary.Add("type", "get/build_version");
 
-    var response = NetworkingLogic.SendAndReceiveData(buildVersionDictionary);
-    return response;
+    return NetworkingLogic.SendAndReceiveData(buildVersionDictionary);
   }
 
   public string GetBuildVersion()
