@@ -46,7 +46,7 @@ public class PreviousAndNext_Shield02fx : MonoBehaviour
         if (currentInstance != null)
             Destroy(currentInstance);
 
-        currentInstance = (GameObject)Instantiate(Prefab[number]);
+        currentInstance = Instantiate(Prefab[number]);
 
     }
 
