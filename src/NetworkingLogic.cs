@@ -71,9 +71,9 @@ public class NetworkingLogic : MonoBehaviour
     {
         try
         { 
-            byte[] encrypedBuffer = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(dictionary));
+            byte[] messageBytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(dictionary));
 
-            m_stream.Write(encrypedBuffer, 0, encrypedBuffer.Length);
+            m_stream.Write(messageBytes, 0, messageBytes.Length);
         }
         catch (NullReferenceException) { return -1; }
         catch (ArgumentNullException) { return -2; }
