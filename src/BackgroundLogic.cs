@@ -75,21 +75,21 @@ public class BackgroundLogic : MonoBehaviour
         NetworkingLogic.m_portBattleStream = NetworkingLogic.m_portBattleClient.GetStream();
         // The listener loops run until their connection closes, so each one gets a dedicated
         // background thread rather than running on Unity's main thread.
-        Thread t = new Thread(() =>
+        Thread portBattleThread = new Thread(() =>
         {
             PortBattleTCPListener();
         });
-        t.IsBackground = true;
-        t.Start();
+        portBattleThread.IsBackground = true;
+        portBattleThread.Start();
 
         NetworkingLogic.m_asyncUpdatesClient = new TcpClient(NetworkingLogic.m_serverAddress, 5003);
         NetworkingLogic.m_asyncUpdatesStream = NetworkingLogic.m_asyncUpdatesClient.GetStream();
-        Thread t2 = new Thread(() =>
+        Thread asyncUpdatesThread = new Thread(() =>
         {
             AsyncUpdatesTCPListener();
         });
-        t2.IsBackground = true;
-        t2.Start();
+        asyncUpdatesThread.IsBackground = true;
+        asyncUpdatesThread.Start();
     }
 
     // Closing the connections ends the listener threads.
@@ -102,12 +102,12 @@ public class BackgroundLogic : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        long duration = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        long currentTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         // Fires at most once per whole Unix second, the first time the second value changes.
-        if (duration - m_previousPingTime > 0)
+        if (currentTime - m_previousPingTime > 0)
         {
             NetworkingLogic.SendPing();
-            m_previousPingTime = duration;
+            m_previousPingTime = currentTime;
         }
     }
 
@@ -157,14 +157,14 @@ public class BackgroundLogic : MonoBehaviour
         while (true)
         {
             Debug.Log("listening for data...");
-            var port_battle_data = NetworkingLogic.TryReadAsyncUpdatesData();
+            var async_update_messages = NetworkingLogic.TryReadAsyncUpdatesData();
             Debug.Log("got some data...");
             // Nothing read means the connection has closed, and the listener ends.
-            if (port_battle_data.Count == 0)
+            if (async_update_messages.Count == 0)
                 break;
-            foreach (var single_port_battle_data in port_battle_data)
+            foreach (var async_update_message in async_update_messages)
             {
-                Dictionary<string, object> async_update_data = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(single_port_battle_data);
+                Dictionary<string, object> async_update_data = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(async_update_message);
                 // The type is read as JSON text and then parsed as an int. Codes with no case
                 // below are ignored.
                 AsyncUpdatesEnum update_key = (AsyncUpdatesEnum)(ushort)int.Parse(Newtonsoft.Json.JsonConvert.SerializeObject(async_update_data["async_update_type"]));
