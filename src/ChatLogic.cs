@@ -49,9 +49,9 @@ public class ChatLogic : MonoBehaviour
         if(Input.GetKeyDown(KeyCode.Return))
         {
             SendChat();
-            TMP_InputField v = m_chatInputField.GetComponent<TMP_InputField>();
-            v.OnPointerClick(new PointerEventData(m_system));
-            m_system.SetSelectedGameObject(v.gameObject, new BaseEventData(m_system));
+            TMP_InputField chatInputField = m_chatInputField.GetComponent<TMP_InputField>();
+            chatInputField.OnPointerClick(new PointerEventData(m_system));
+            m_system.SetSelectedGameObject(chatInputField.gameObject, new BaseEventData(m_system));
         }
 
         if(m_isUpdated)
@@ -117,17 +117,17 @@ public class ChatLogic : MonoBehaviour
 
         // Width of the "name: " label; the first line's text starts right after it, so its room is
         // reduced by this amount.
-        int chatLength = ((int)(chatPrefab.m_chatUserNameText.preferredWidth));
+        int userNameWidth = ((int)(chatPrefab.m_chatUserNameText.preferredWidth));
         List<string> chatWords = ((chatData["chat"].Split(" "))).ToList();
 
         // Consumes words from chatWords in place; whatever is left spills onto continuation lines
         // below.
-        float chatWidth = chatPrefab.AddWordsToChat(chatWords, chatLength);
+        float chatWidth = chatPrefab.AddWordsToChat(chatWords, userNameWidth);
         Debug.Log(chatWidth);
         chatPrefab.m_newChatText.GetComponent<RectTransform>().sizeDelta = new Vector2(chatWidth, 40);
         // Centres the text after the name: -180 is the left edge, so with a 60 wide name and 200
         // wide text the centre is -180+60+100 = -20.
-        chatPrefab.m_newChatText.GetComponent<RectTransform>().localPosition = new Vector2(-180 + chatLength + chatWidth / 2, 0);
+        chatPrefab.m_newChatText.GetComponent<RectTransform>().localPosition = new Vector2(-180 + userNameWidth + chatWidth / 2, 0);
         chatPrefab.transform.SetParent(m_chatScrollViewContentContainer);
         chatPrefab.transform.localScale = Vector2.one;
 
@@ -135,13 +135,13 @@ public class ChatLogic : MonoBehaviour
         // every word has been taken off the list.
         while(chatWords.Count > 0)
         {
-            NewChatPrefabLogic p = Instantiate(m_chatPrefab).InitSubsequentChatPrefab(chatData);
+            NewChatPrefabLogic nextLine = Instantiate(m_chatPrefab).InitSubsequentChatPrefab(chatData);
 
-            chatWidth = p.AddWordsToOnlyChat(chatWords);
-            p.m_newChatText.GetComponent<RectTransform>().sizeDelta = new Vector2(chatWidth, 40);
-            p.m_newChatText.GetComponent<RectTransform>().localPosition = new Vector2(-180 + chatWidth / 2, 0);
-            p.transform.SetParent(m_chatScrollViewContentContainer);
-            p.transform.localScale = Vector2.one;
+            chatWidth = nextLine.AddWordsToOnlyChat(chatWords);
+            nextLine.m_newChatText.GetComponent<RectTransform>().sizeDelta = new Vector2(chatWidth, 40);
+            nextLine.m_newChatText.GetComponent<RectTransform>().localPosition = new Vector2(-180 + chatWidth / 2, 0);
+            nextLine.transform.SetParent(m_chatScrollViewContentContainer);
+            nextLine.transform.localScale = Vector2.one;
         }
 
         // Tells Update to snap the scrollbar to 0 on the next frame so the newest line is shown.

@@ -39,12 +39,12 @@ public class NewChatPrefabLogic : MonoBehaviour
 
         m_chatColor = ChatLogic.GetChatColor(Int32.Parse(chatData["chat_type"]));
 
-        int chatLength = ((int)(m_chatUserNameText.preferredWidth));
+        int userNameWidth = ((int)(m_chatUserNameText.preferredWidth));
 
-        m_chatUserPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(chatLength, 40);
+        m_chatUserPanel.GetComponent<RectTransform>().sizeDelta = new Vector2(userNameWidth, 40);
         // Left-aligns the name panel at -180 by placing its centre half its width to the right.
-        m_chatUserPanel.GetComponent<RectTransform>().localPosition = new Vector2(-180 + chatLength / 2, 0);
-        m_chatUserNameText.GetComponent<RectTransform>().sizeDelta = new Vector2(chatLength, 40);
+        m_chatUserPanel.GetComponent<RectTransform>().localPosition = new Vector2(-180 + userNameWidth / 2, 0);
+        m_chatUserNameText.GetComponent<RectTransform>().sizeDelta = new Vector2(userNameWidth, 40);
 
         m_newChatText.text = "";
 
