@@ -137,11 +137,11 @@ public class ShipUpgradesLogic : MonoBehaviour, ICommonFunctions
     var shipsToEnableDictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(JsonConvert.SerializeObject(updatesDictionary["ships_to_enable_dict"]));
     foreach (var pair in shipsToEnableDictionary)
     {
-      ShipLogic.ShipClass shipClass1 = (ShipLogic.ShipClass)int.Parse(pair.Key);
+      ShipLogic.ShipClass classToEnable = (ShipLogic.ShipClass)int.Parse(pair.Key);
       var shipKeyList = JsonConvert.DeserializeObject<List<string>>(JsonConvert.SerializeObject(pair.Value));
-      foreach (string shipKey1 in shipKeyList)
+      foreach (string keyToEnable in shipKeyList)
       {
-        EnableShipTech(shipClass1, shipKey1);
+        EnableShipTech(classToEnable, keyToEnable);
       }
     }
 
