@@ -68,19 +68,19 @@ public class ShipUpgradeLogic : MonoBehaviour
 
     public void SetShip()
     {
-        Sprite temp = Resources.Load<Sprite>("Ships/" + GetShipKey() + "/SE");
+        Sprite shipSprite = Resources.Load<Sprite>("Ships/" + GetShipKey() + "/SE");
 
-        if (temp)
+        if (shipSprite)
         {
             // Fits the sprite inside a 70-unit box keeping aspect: 140x70 becomes 70x35.
-            m_shipImage.GetComponent<Image>().GetComponent<RectTransform>().sizeDelta = (temp.rect.width > temp.rect.height) ? new Vector2(70, temp.rect.height * 70 / temp.rect.width) : new Vector2(temp.rect.width * 70 / temp.rect.height, 70);
-            m_shipImage.GetComponent<Image>().sprite = temp;
+            m_shipImage.GetComponent<Image>().GetComponent<RectTransform>().sizeDelta = (shipSprite.rect.width > shipSprite.rect.height) ? new Vector2(70, shipSprite.rect.height * 70 / shipSprite.rect.width) : new Vector2(shipSprite.rect.width * 70 / shipSprite.rect.height, 70);
+            m_shipImage.GetComponent<Image>().sprite = shipSprite;
         }
 
         // Alpha is applied even when no sprite loaded.
-        Color tempColor = m_shipImage.color;
+        Color shipColor = m_shipImage.color;
         
-        m_shipImage.color = new Color(tempColor.r, tempColor.g, tempColor.b, m_isEnabled ? 1.0f : 0.5f);
+        m_shipImage.color = new Color(shipColor.r, shipColor.g, shipColor.b, m_isEnabled ? 1.0f : 0.5f);
         m_shipName.text = m_name;
         m_shipName.color = new Color(1f, 1f, 1f, m_isEnabled ? 1.0f : 0.5f);
     }
