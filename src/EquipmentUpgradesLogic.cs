@@ -382,8 +382,8 @@ public class EquipmentUpgradesLogic : MonoBehaviour, ICommonFunctions {
 
         // The response must be a flat JSON object of string values, keyed by equipment key.
         var receivedTechDictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(NetworkingLogic.SendAndReceiveData(packetData));
-        foreach(var weaponTech in receivedTechDictionary) {
-            m_equipmentAdditionTech.Add(weaponTech.Key, weaponTech.Value);
+        foreach(var equipmentTech in receivedTechDictionary) {
+            m_equipmentAdditionTech.Add(equipmentTech.Key, equipmentTech.Value);
         }
     }
 
