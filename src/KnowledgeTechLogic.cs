@@ -25,7 +25,7 @@ public class KnowledgeTechLogic : MonoBehaviour
         Dictionary<string, string> request = new Dictionary<string, string>();
         request.Add("type", "get/tech_upgrade_resources");
         request.Add("token", NetworkingLogic.m_authenticationToken);
-        request.Add("knowledge_tech_type", ((int)knowledgeTechUpgradeType).ToString());
+        request.Add("knowledge_tech_type", knowledgeTechUpgradeType.ToString());
 
         var resourceRequestResponse = NetworkingLogic.SendAndReceiveData(request);
             var deserializedResourceRequestResponse = JsonConvert.DeserializeObject<Dictionary<int, System.Object>>(resourceRequestResponse);
@@ -45,7 +45,7 @@ public class KnowledgeTechLogic : MonoBehaviour
     }
     public Dictionary<int, Dictionary<int, Dictionary<string, string>>> GetTechUpgradeRequiredResources(int knowledgeTechUpgradeType)
         {
-            Dictionary<int, Dictionary<int, Dictionary<string, string>>> request_TechUpgradeResources = new Dictionary<int, Dictionary<int, Dictionary<string, string>>>();
+            Dictionary<int, Dictionary<int, Dictionary<string, string>>> techUpgradeResources = new Dictionary<int, Dictionary<int, Dictionary<string, string>>>();
             Dictionary<string, string> request = new Dictionary<string, string>();
             request.Add("type", "get/tech_upgrade_resources");
             request.Add("token", NetworkingLogic.m_authenticationToken);
@@ -64,10 +64,10 @@ public class KnowledgeTechLogic : MonoBehaviour
                     techLevelToTechInfoMap.Add(techAttributes.Key, JsonConvert.DeserializeObject<Dictionary<string, string>>(JsonConvert.SerializeObject(techAttributes.Value)));
                 }
 
-                request_TechUpgradeResources.Add(upgradeToTechInfo.Key, techLevelToTechInfoMap);
+                techUpgradeResources.Add(upgradeToTechInfo.Key, techLevelToTechInfoMap);
             }
 
-            return request_TechUpgradeResources;
+            return techUpgradeResources;
         }
 
         public Dictionary<int, int> GetTech(int knowledgeTechUpgradeType)
