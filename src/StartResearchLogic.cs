@@ -32,16 +32,12 @@ public class StartResearchLogic : MonoBehaviour
     private bool m_startResearch = true;
 
     // Start is called before the first frame update
-    void
-    Start
-    ()
+    void Start()
     { 
     }
 
     // Update is called once per frame
-    void
-    Update
-    ()
+    void Update()
     {
         // update the current time left in the research time display 
         if (!m_isStatic)
@@ -59,10 +55,8 @@ public class StartResearchLogic : MonoBehaviour
     }
 
     // initialize all necessary fields relating to the information required to start, decrease or cancel research
-    public 
-    void
-    SetPanelInformation
-    (int timeRequired, string preniumRequired, bool isStatic)
+    public void SetPanelInformation
+        (int timeRequired, string preniumRequired, bool isStatic)
     {
         // With isStatic false, timeRequired must be an absolute Unix end time for Update; with
         // true, it is a duration shown once.
@@ -76,10 +70,8 @@ public class StartResearchLogic : MonoBehaviour
         }
     }
 
-    public 
-    void
-    SetUpgradeInformation
-    (int upgradeType, string upgradeId, string upgradeClass)
+    public void SetUpgradeInformation
+        (int upgradeType, string upgradeId, string upgradeClass)
     {
         m_upgradeType = upgradeType;
         m_upgradeId = upgradeId;
@@ -87,10 +79,7 @@ public class StartResearchLogic : MonoBehaviour
     }
 
     // shows the start research button or the cancel research and decrease research time button
-    public 
-    void
-    SetButtonType
-    (bool startResearch)
+    public void SetButtonType(bool startResearch)
     {
         m_startResearch = startResearch;
         if (startResearch)
@@ -107,10 +96,7 @@ public class StartResearchLogic : MonoBehaviour
         }
     }
 
-    public
-    void
-    OnStartResearchClick
-    ()
+    public void OnStartResearchClick()
     {
         // data sent to server, to start research
         Dictionary<string, string> dataToSend = new Dictionary<string, string>();
@@ -126,10 +112,7 @@ public class StartResearchLogic : MonoBehaviour
         m_resourcesLogic.UpdateResourcesNoTCPCall(receivedData);
     }
 
-    public
-    void
-    OnDecreaseResearchTimeClick
-    ()
+    public void OnDecreaseResearchTimeClick()
     {
         // data sent to server, to decrease research time and thus decrease prenium cost
         Dictionary<string, string> dataToSend = new Dictionary<string, string>();
@@ -148,9 +131,7 @@ public class StartResearchLogic : MonoBehaviour
         m_endTime = double.Parse(upgradeInformation["upgrade_end_time"]);
     }
 
-    public void
-    OnCancelResearchClick
-    ()
+    public void OnCancelResearchClick()
     {
         // data sent to server, to cancel research
         Dictionary<string, string> dataToSend = new Dictionary<string, string>();
