@@ -33,10 +33,8 @@ public class AdditionUpgradeLogic : MonoBehaviour
     protected float m_darkMatterConsumption;
 
     // Publics methods
-    public
-    AdditionUpgradeLogic
-    InitAdditionUpgradeLogic
-    (string key, Dictionary<string, string> additionDictionary, bool hasPrereqs)
+    public AdditionUpgradeLogic InitAdditionUpgradeLogic
+        (string key, Dictionary<string, string> additionDictionary, bool hasPrereqs)
     {
         // The prerequisite flag sets how enabled the upgrade looks in SetBaseInformation.
         m_isEnabled = hasPrereqs;
@@ -51,10 +49,7 @@ public class AdditionUpgradeLogic : MonoBehaviour
         return this;
     }
 
-    public
-    void
-    SetBaseInformation
-    ()
+    public void SetBaseInformation()
     {
         // Only alpha changes, so the image tint set elsewhere is kept.
         Color alphaChange = m_additionImage.color;
@@ -70,62 +65,37 @@ public class AdditionUpgradeLogic : MonoBehaviour
         m_additionText.color = m_isEnabled ? new Color(1f, 1f, 1f, 1f) : new Color(1f, 1f, 1f, 0.5f);
     }
 
-    public
-    void
-    SetEnabled
-    (bool isEnabled)
+    public void SetEnabled(bool isEnabled)
     {
         m_isEnabled = isEnabled;
     }
 
-    public
-    virtual
-    bool
-    GetIsEnabled
-    ()
+    public virtual bool GetIsEnabled()
     {
         return m_isEnabled;
     }
 
-    public
-    virtual
-    string
-    GetAdditionKey
-    ()
+    public virtual string GetAdditionKey()
     {
         return m_additionKey;
     }
 
-    public
-    virtual
-    string
-    GetName
-    ()
+    public virtual string GetName()
     {
         return m_name;
     }
 
-    public
-    virtual
-    int
-    GetSlotSpace
-    ()
+    public virtual int GetSlotSpace()
     {
         return m_slotSpace;
     }
 
-    public
-    float
-    GetDMC
-    ()
+    public float GetDMC()
     {
         return m_darkMatterConsumption;
     }
 
-    public
-    void
-    OnInfoHover
-    ()
+    public void OnInfoHover()
     {
         bool isActive = m_infoPanel.activeSelf;
         // Toggles rather than sets, so enter and exit events must arrive in pairs or the panel
@@ -133,10 +103,7 @@ public class AdditionUpgradeLogic : MonoBehaviour
         m_infoPanel.SetActive(!isActive);
     }
 
-    public
-    void
-    OnAdditionUpgradeClick
-    ()
+    public void OnAdditionUpgradeClick()
     {
         // Sends the selection through static fields, so only the last clicked upgrade is kept.
         EquipmentUpgradesLogic.m_equipmentKey = m_additionKey;
