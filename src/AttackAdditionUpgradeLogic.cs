@@ -18,10 +18,8 @@ public class AttackAdditionUpgradeLogic : AdditionUpgradeLogic
     private int m_numberOfReloadRounds;
 
     // Publics methods
-    public
-    AttackAdditionUpgradeLogic
-    InitAttackAdditionUpgradeLogic
-    (string key, Dictionary<string, string> weaponDictionary, bool hasPrereqs)
+    public AttackAdditionUpgradeLogic InitAttackAdditionUpgradeLogic
+        (string key, Dictionary<string, string> weaponDictionary, bool hasPrereqs)
     {
         // The weapon fields are parsed before the base init; a missing key throws before anything
         // is shown.
@@ -42,27 +40,18 @@ public class AttackAdditionUpgradeLogic : AdditionUpgradeLogic
         return this;
     }
 
-    public
-    void
-    SetInformation
-    ()
+    public void SetInformation()
     {
         // The sprite path uses the upgrade key, so the key must match a name under Weapons.
         m_additionImage.sprite = Resources.Load<Sprite>("Weapons/" + m_additionKey);
     }
 
-    public
-    AttackAdditionLogic.WeaponType
-    GetWeaponType
-    ()
+    public AttackAdditionLogic.WeaponType GetWeaponType()
     {
         return m_weaponType;
     }
 
-    public
-    int
-    GetWeaponDamage
-    ()
+    public int GetWeaponDamage()
     {
         return m_weaponDamage;
     }

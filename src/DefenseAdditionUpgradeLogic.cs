@@ -12,10 +12,8 @@ public class DefenseAdditionUpgradeLogic : AdditionUpgradeLogic
     private int m_integrity;
 
     // Publics methods
-    public
-    DefenseAdditionUpgradeLogic
-    InitDefenseAdditionUpgradeLogic
-    (string key, Dictionary<string, string> defenseDictionary, bool hasPrereqs)
+    public DefenseAdditionUpgradeLogic InitDefenseAdditionUpgradeLogic
+        (string key, Dictionary<string, string> defenseDictionary, bool hasPrereqs)
     {
         // The cast is not checked, so an unknown number gives an unnamed enum value.
         m_defenseType = (DefenseAdditionLogic.DefenseType)int.Parse(defenseDictionary["defense_type"]);
@@ -32,35 +30,23 @@ public class DefenseAdditionUpgradeLogic : AdditionUpgradeLogic
         return this;
     }
 
-    public
-    void
-    SetInformation
-    ()
+    public void SetInformation()
     {
         // The upgrade key must match a sprite name under Defenses.
         m_additionImage.sprite = Resources.Load<Sprite>("Defenses/" + m_additionKey);
     }
 
-    public
-    DefenseAdditionLogic.DefenseType
-    GetDefenseType
-    ()
+    public DefenseAdditionLogic.DefenseType GetDefenseType()
     {
         return m_defenseType;
     }
 
-    public
-    int
-    GetShields
-    ()
+    public int GetShields()
     {
         return m_shields;
     }
     
-    public
-    int
-    GetIntegrity
-    ()
+    public int GetIntegrity()
     {
         return m_integrity;
     }
