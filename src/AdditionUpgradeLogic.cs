@@ -33,8 +33,7 @@ public class AdditionUpgradeLogic : MonoBehaviour
     protected float m_darkMatterConsumption;
 
     // Publics methods
-    public AdditionUpgradeLogic InitAdditionUpgradeLogic
-        (string key, Dictionary<string, string> additionDictionary, bool hasPrereqs)
+    public AdditionUpgradeLogic InitAdditionUpgradeLogic(string key, Dictionary<string, string> additionDictionary, bool hasPrereqs)
     {
         // The prerequisite flag sets how enabled the upgrade looks in SetBaseInformation.
         m_isEnabled = hasPrereqs;

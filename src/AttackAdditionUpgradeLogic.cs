@@ -18,8 +18,7 @@ public class AttackAdditionUpgradeLogic : AdditionUpgradeLogic
     private int m_numberOfReloadRounds;
 
     // Publics methods
-    public AttackAdditionUpgradeLogic InitAttackAdditionUpgradeLogic
-        (string key, Dictionary<string, string> weaponDictionary, bool hasPrereqs)
+    public AttackAdditionUpgradeLogic InitAttackAdditionUpgradeLogic(string key, Dictionary<string, string> weaponDictionary, bool hasPrereqs)
     {
         // The weapon fields are parsed before the base init; a missing key throws before anything
         // is shown.

@@ -12,8 +12,7 @@ public class DefenseAdditionUpgradeLogic : AdditionUpgradeLogic
     private int m_integrity;
 
     // Publics methods
-    public DefenseAdditionUpgradeLogic InitDefenseAdditionUpgradeLogic
-        (string key, Dictionary<string, string> defenseDictionary, bool hasPrereqs)
+    public DefenseAdditionUpgradeLogic InitDefenseAdditionUpgradeLogic(string key, Dictionary<string, string> defenseDictionary, bool hasPrereqs)
     {
         // The cast is not checked, so an unknown number gives an unnamed enum value.
         m_defenseType = (DefenseAdditionLogic.DefenseType)int.Parse(defenseDictionary["defense_type"]);

@@ -55,8 +55,7 @@ public class StartResearchLogic : MonoBehaviour
     }
 
     // initialize all necessary fields relating to the information required to start, decrease or cancel research
-    public void SetPanelInformation
-        (int timeRequired, string preniumRequired, bool isStatic)
+    public void SetPanelInformation(int timeRequired, string preniumRequired, bool isStatic)
     {
         // With isStatic false, timeRequired must be an absolute Unix end time for Update; with
         // true, it is a duration shown once.
@@ -70,8 +69,7 @@ public class StartResearchLogic : MonoBehaviour
         }
     }
 
-    public void SetUpgradeInformation
-        (int upgradeType, string upgradeId, string upgradeClass)
+    public void SetUpgradeInformation(int upgradeType, string upgradeId, string upgradeClass)
     {
         m_upgradeType = upgradeType;
         m_upgradeId = upgradeId;
