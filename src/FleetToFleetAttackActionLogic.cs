@@ -180,8 +180,8 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
     private List<PortBattleDefenseAdditionLogic> m_defenseAdditionTypes = new List<PortBattleDefenseAdditionLogic>();
 
 
-    // The extra parameter only tells this base-version constructor apart from the .2 one with the
-    // same parameter types; its value is not read.
+    // The extra parameter only tells this constructor, which takes the ids as given and the slot's
+    // short keys, apart from the one that reads the fleets' JSON; its value is not read.
     public FleetToFleetAttackActionLogic(string fleetId, bool isAttacker, object data, string id, string direction, bool defendingFleetAlive, bool baseFormat) : base(fleetId, isAttacker)
     {
         m_attack = new SlotAttack(data);

@@ -11,8 +11,8 @@ public partial class FleetToFleetTargetActionLogic : ActionLogic
     private string m_defendingFleetId;
     public PortBattleFleetLogic m_currentTargetAttackingFleet;
 
-    // The extra parameter only tells this base-version constructor apart from the .2 one with the
-    // same parameter types; its value is not read.
+    // The extra parameter only tells this constructor, which takes the ids as given, apart from the
+    // one that reads the fleets' JSON; its value is not read.
     public FleetToFleetTargetActionLogic(string fleetId, bool isAttacker, string defendingFleetId, bool baseFormat) : base(fleetId, isAttacker)
 	{
         m_defendingFleetId = defendingFleetId;
@@ -35,8 +35,8 @@ public partial class FleetToFleetTargetActionLogic : ActionLogic
     }
 
     /// <summary>
-    /// Reads the live position of the fleet, so this throws until SetCurrentTargetDelta has set the
-    /// fleet.
+    /// Reads the live position of the fleet, so this throws until SetCurrentTargetDeltaBase has set
+    /// the fleet.
     /// </summary>
     public List<float> GetCurrentTargetCoordinatesBase()
     {

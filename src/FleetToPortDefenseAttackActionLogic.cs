@@ -15,8 +15,8 @@ public partial class FleetToPortDefenseAttackActionLogic : ActionLogic
     private int m_maxHealthBase;
     private int m_currentHealth;
 
-    // The extra parameter only tells this base-version constructor apart from the .2 one with the
-    // same parameter types; its value is not read.
+    // The extra parameter only tells this constructor, which reads "max_health" and "current_health",
+    // apart from the one that reads "burned"; its value is not read.
     public FleetToPortDefenseAttackActionLogic(Dictionary<string, object> update, bool baseFormat)
     {
         // Holds raw JSON text, so a string id keeps its quotes. Any dictionary looked up with this

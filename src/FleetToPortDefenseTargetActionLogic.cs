@@ -15,8 +15,8 @@ public partial class FleetToPortDefenseTargetActionLogic : ActionLogic
     public PortBattleFleetLogic m_currentTargetAttackingFleet;
 
 
-    // The extra parameter only tells this base-version constructor apart from the .2 one with the
-    // same parameter types; its value is not read.
+    // The extra parameter only tells this constructor, which takes the ids as given, apart from the
+    // one that reads the fleets' JSON; its value is not read.
 	public FleetToPortDefenseTargetActionLogic(string fleetId, string defendingPortDefenseId, bool baseFormat) : base(fleetId, true)
 	{
         m_defendingPortDefenseId = defendingPortDefenseId;
@@ -38,7 +38,7 @@ public partial class FleetToPortDefenseTargetActionLogic : ActionLogic
     }
 
     /// <summary>
-    /// Reads the live fleet position and is only valid after SetCurrentTargetDelta has run.
+    /// Reads the live fleet position and is only valid after SetCurrentTargetDeltaBase has run.
     /// </summary>
     public List<float> GetCurrentTargetCoordinatesBase()
     {

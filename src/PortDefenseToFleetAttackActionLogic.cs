@@ -11,8 +11,8 @@ public partial class PortDefenseToFleetAttackActionLogic : ActionLogic
 {
     private string m_portDefenseId;
 
-    // The extra parameter only tells this base-version constructor apart from the .2 one with the
-    // same parameter types; its value is not read.
+    // The extra parameter only tells this constructor, which reads "defending_fleet", apart from
+    // the one that reads "attacked_fleet_id" and "burned"; its value is not read.
     public PortDefenseToFleetAttackActionLogic(Dictionary<string, object> update, bool baseFormat)
     {
         // Both ids are raw JSON text, so string ids keep their quotes, and keys used for lookup

@@ -14,8 +14,8 @@ public partial class PortDefenseToFleetTargetActionLogic : ActionLogic
 
     private PortBattleBuildingLogic m_portDefense;
 
-    // The extra parameter only tells this base-version constructor apart from the .2 one with the
-    // same parameter types; its value is not read.
+    // The extra parameter only tells this constructor, which reads the two ids, apart from the one
+    // that reads nothing; its value is not read.
     public PortDefenseToFleetTargetActionLogic(Dictionary<string, object> update, bool baseFormat)
     {
         m_portDefenseId = JsonConvert.SerializeObject(update["attacking_building"]);
@@ -40,7 +40,7 @@ public partial class PortDefenseToFleetTargetActionLogic : ActionLogic
     }
 
     /// <summary>
-    /// Throws until SetCurrentTargetDelta has set m_portDefense.
+    /// Throws until SetCurrentTargetDeltaBase has set m_portDefense.
     /// </summary>
     public List<float> GetCurrentTargetCoordinatesBase()
     {
