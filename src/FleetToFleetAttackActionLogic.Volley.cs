@@ -50,7 +50,7 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
         m_isAttacker = attackingFleetStatus;
         m_defendingFleetAlive = defendingFleetAlive;
 
-        bool attackingFleetMovesRemaining = Int32.Parse(attackingFleetMovesRemainingString) == 0;
+        bool attackingFleetDoneMoving = Int32.Parse(attackingFleetMovesRemainingString) == 0;
 
         // Serialized JSON text, so string values keep their quotes when joined into sprite paths.
         m_attackingEngineColor = JsonConvert.SerializeObject(attackingFleetDictionary["engine_color"]);
@@ -63,7 +63,7 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
 
         m_defendingFleetDirection = defendingFleetDirection;
 
-        if (attackingFleetMovesRemaining)
+        if (attackingFleetDoneMoving)
         {
             if (slotAttackObject != null)
             {

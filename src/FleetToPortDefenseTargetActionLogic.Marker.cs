@@ -12,7 +12,7 @@ public partial class FleetToPortDefenseTargetActionLogic : ActionLogic
 {
     private int m_movesRemaining;
     private MonoBehaviour m_sourceFleet;
-    private PortBattleBuildingLogic m_destinationFleet;
+    private PortBattleBuildingLogic m_destinationPortDefense;
     private string m_destinationFleetId;
     private List<float> m_currentTargetCoordinates = new List<float>();
     private List<float> m_currentTargetDelta = new List<float>();
@@ -47,7 +47,7 @@ public partial class FleetToPortDefenseTargetActionLogic : ActionLogic
     public void CoordinateGenerator(bool firstRun, Dictionary<string, PortBattleBuildingLogic> defenders)
     {
 
-        m_destinationFleet = defenders.Values.First();
+        m_destinationPortDefense = defenders.Values.First();
 
 
         int deltaPosition = (m_movesRemaining) * 75;
@@ -59,8 +59,8 @@ public partial class FleetToPortDefenseTargetActionLogic : ActionLogic
             m_sourceFleet = defenders.Values.First();
         }
 
-        float compoundedX = m_sourceFleet.transform.localPosition.x - m_destinationFleet.transform.localPosition.x;
-        float compoundedY = m_sourceFleet.transform.localPosition.y - m_destinationFleet.transform.localPosition.y;
+        float compoundedX = m_sourceFleet.transform.localPosition.x - m_destinationPortDefense.transform.localPosition.x;
+        float compoundedY = m_sourceFleet.transform.localPosition.y - m_destinationPortDefense.transform.localPosition.y;
 
 
         if (Math.Abs(compoundedX) >= 75 || Math.Abs(compoundedY) >= 75)

@@ -22,8 +22,8 @@ public partial class PortDefenseToFleetAttackActionLogic : ActionLogic
 
         m_attackingFleetId = JsonConvert.DeserializeObject<string>(attackingFleetIdString);
 
-        string defendingFleetAliveString = JsonConvert.SerializeObject(updatesTotalDictionary["burned"]);
-        m_defendingFleetAlive = Int32.Parse(defendingFleetAliveString) != 1;
+        string defendingFleetDestroyedString = JsonConvert.SerializeObject(updatesTotalDictionary["burned"]);
+        m_defendingFleetAlive = Int32.Parse(defendingFleetDestroyedString) != 1;
 
     }
 

@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 public partial class PortDefenseToFleetTargetActionLogic : ActionLogic
 {
     private int m_movesRemaining;
-    private PortBattleBuildingLogic m_sourceFleet;
+    private PortBattleBuildingLogic m_sourcePortDefense;
     private PortBattleFleetLogic m_destinationFleet;
     private string m_sourceFleetId;
     private List<float> m_currentTargetCoordinates = new List<float>();
@@ -21,18 +21,18 @@ public partial class PortDefenseToFleetTargetActionLogic : ActionLogic
 
     public void SetCurrentTargetDelta(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleBuildingLogic> defenders)
     {
-        m_sourceFleet = defenders.Values.Count > 0 ? defenders.Values.First() : defenders.Values.First();
+        m_sourcePortDefense = defenders.Values.First();
 
-        m_currentTargetCoordinates.Add(m_sourceFleet.transform.localPosition.x);
-        m_currentTargetCoordinates.Add(m_sourceFleet.transform.localPosition.y);
+        m_currentTargetCoordinates.Add(m_sourcePortDefense.transform.localPosition.x);
+        m_currentTargetCoordinates.Add(m_sourcePortDefense.transform.localPosition.y);
         m_currentTargetCoordinates.Add(-200);
 
         CoordinateGenerator(attackers);
     }
 
-    public void CoordinateGenerator(Dictionary<string, PortBattleFleetLogic> defenders)
+    public void CoordinateGenerator(Dictionary<string, PortBattleFleetLogic> attackers)
     {
-        m_destinationFleet = defenders.Values.First();
+        m_destinationFleet = attackers.Values.First();
 
         int deltaPosition = (m_movesRemaining) * 75;
 
