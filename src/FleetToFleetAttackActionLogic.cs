@@ -80,20 +80,20 @@ public partial class FleetToFleetAttackActionLogic : ActionLogic
             m_doubleDefense = JsonConvert.SerializeObject(dict["dd"]);
         }
 
-        public int GetAttackSlotIndexBase()
+        public int GetAttackingSlot()
         {
             return m_attackingSlot;
         }
-        public int GetDefendingSlotPrimaryIndexBase()
+        public int GetPrimaryDefendingSlot()
         {
             return m_defendingSlot;
         }
 
-        public string GetDoubleAttackKeyBase()
+        public string GetDoubleAttack()
             {
                 return m_doubleAttack;
             }
-        public string GetDoubleDefenseKeyBase()
+        public string GetDoubleDefense()
         {
             return m_doubleDefense;
         }

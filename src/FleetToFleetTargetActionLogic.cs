@@ -23,7 +23,7 @@ public partial class FleetToFleetTargetActionLogic : ActionLogic
     /// The delta is the target minus our own position at call time, for example (5,2,0) - (1,2,0) =
     /// (4,0,0).
     /// </summary>
-    public void SetCurrentTargetDeltaBase(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleFleetLogic> defenders)
+    public void SetCurrentTargetDeltaByIds(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleFleetLogic> defenders)
     {
         m_currentTargetAttackingFleet = m_isAttacker == true ? attackers[m_fleetId] : defenders[m_fleetId];
         PortBattleFleetLogic defendingFleet = m_isAttacker == true ? defenders[m_defendingFleetId] : attackers[m_defendingFleetId];
@@ -35,10 +35,10 @@ public partial class FleetToFleetTargetActionLogic : ActionLogic
     }
 
     /// <summary>
-    /// Reads the live position of the fleet, so this throws until SetCurrentTargetDeltaBase has set
+    /// Reads the live position of the fleet, so this throws until SetCurrentTargetDeltaByIds has set
     /// the fleet.
     /// </summary>
-    public List<float> GetCurrentTargetCoordinatesBase()
+    public List<float> GetLiveTargetCoordinates()
     {
         Vector3 myCoord = m_currentTargetAttackingFleet.transform.localPosition;
         return new List<float>() { myCoord.x, myCoord.y, myCoord.z };

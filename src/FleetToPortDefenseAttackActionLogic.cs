@@ -12,7 +12,7 @@ public partial class FleetToPortDefenseAttackActionLogic : ActionLogic
 
     private string m_defendingPortDefenseId;
 
-    private int m_maxHealthBase;
+    private int m_defendingMaxHealth;
     private int m_currentHealth;
 
     // The extra parameter only tells this constructor, which reads "max_health" and "current_health",
@@ -26,19 +26,19 @@ public partial class FleetToPortDefenseAttackActionLogic : ActionLogic
         // not quoted strings.
         m_defendingBuildingAlive = int.Parse(JsonConvert.SerializeObject(update["defending_port_defense_alive"])) == 1;
 
-        m_maxHealthBase = int.Parse(JsonConvert.SerializeObject(update["max_health"]));
+        m_defendingMaxHealth = int.Parse(JsonConvert.SerializeObject(update["max_health"]));
         m_currentHealth = int.Parse(JsonConvert.SerializeObject(update["current_health"]));
         m_totalDamage = int.Parse(JsonConvert.SerializeObject(update["total_damage"]));
     }
 
-    public string GetPortDefenseIdBase()
+    public string GetDefendingPortDefenseId()
     {
         return m_defendingPortDefenseId;
     }
 
-    public int GetMaxHealthBase()
+    public int GetDefendingMaxHealth()
     {
-        return m_maxHealthBase;
+        return m_defendingMaxHealth;
     }
 
     public int GetCurrentHealth()

@@ -26,7 +26,7 @@ public partial class FleetToPortDefenseTargetActionLogic : ActionLogic
     /// The fleet id and building id must both be present, or a KeyNotFoundException is thrown. The
     /// delta is the building position minus the fleet position, taken at call time.
     /// </summary>
-    public void SetCurrentTargetDeltaBase(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleBuildingLogic> portDefenses)
+    public void SetCurrentTargetDeltaByIds(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleBuildingLogic> portDefenses)
     {
         m_currentTargetAttackingFleet = attackers[m_fleetId];
         PortBattleBuildingLogic defendingBuilding = portDefenses[m_defendingPortDefenseId];
@@ -38,9 +38,9 @@ public partial class FleetToPortDefenseTargetActionLogic : ActionLogic
     }
 
     /// <summary>
-    /// Reads the live fleet position and is only valid after SetCurrentTargetDeltaBase has run.
+    /// Reads the live fleet position and is only valid after SetCurrentTargetDeltaByIds has run.
     /// </summary>
-    public List<float> GetCurrentTargetCoordinatesBase()
+    public List<float> GetLiveTargetCoordinates()
     {
         Vector3 myCoord = m_currentTargetAttackingFleet.transform.localPosition;
         return new List<float>() { myCoord.x, myCoord.y, myCoord.z };

@@ -28,7 +28,7 @@ public partial class PortDefenseToFleetTargetActionLogic : ActionLogic
     /// Both ids must be present in their dictionaries, or a KeyNotFoundException is thrown. The
     /// delta is the fleet position minus the building position.
     /// </summary>
-    public void SetCurrentTargetDeltaBase(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleBuildingLogic> portDefenses)
+    public void SetCurrentTargetDeltaByIds(Dictionary<string, PortBattleFleetLogic> attackers, Dictionary<string, PortBattleBuildingLogic> portDefenses)
     {
         m_portDefense = portDefenses[m_portDefenseId];
         PortBattleFleetLogic attackingFleet = attackers[m_attackingFleetId];
@@ -40,9 +40,9 @@ public partial class PortDefenseToFleetTargetActionLogic : ActionLogic
     }
 
     /// <summary>
-    /// Throws until SetCurrentTargetDeltaBase has set m_portDefense.
+    /// Throws until SetCurrentTargetDeltaByIds has set m_portDefense.
     /// </summary>
-    public List<float> GetCurrentTargetCoordinatesBase()
+    public List<float> GetLiveTargetCoordinates()
     {
         Vector3 myCoords = m_portDefense.transform.localPosition;
         return new List<float>() { myCoords.x, myCoords.y, myCoords.z };

@@ -10,9 +10,9 @@ public partial class RouteActionLogic : ActionLogic
 {
 
     private List<int> m_startingPosition;
-    private List<int> m_endPositionBase;
+    private List<int> m_routeEndPosition;
 
-    private Queue<List<int>> m_movesBase = new Queue<List<int>>();
+    private Queue<List<int>> m_routeMoves = new Queue<List<int>>();
     private Queue<string> m_attackingFleetDirections = new Queue<string>();
 
     public RouteActionLogic(string fleetId, bool isAttacker, object data) : base(fleetId, isAttacker)
@@ -34,7 +34,7 @@ public partial class RouteActionLogic : ActionLogic
         if (route_ints.Count > 0)
         {
             m_startingPosition = new List<int> { route_ints[0][0], route_ints[0][1] };
-            m_endPositionBase = new List<int> { route_ints[route_ints.Count - 1][0], route_ints[route_ints.Count - 1][1] };
+            m_routeEndPosition = new List<int> { route_ints[route_ints.Count - 1][0], route_ints[route_ints.Count - 1][1] };
         }
 
         // N tiles give N-1 relative moves, so a single tile gives none. For example, tiles [3,4]
@@ -43,7 +43,7 @@ public partial class RouteActionLogic : ActionLogic
         {
             int x = route_ints[i + 1][0] - route_ints[i][0];
             int y = route_ints[i + 1][1] - route_ints[i][1];
-            m_movesBase.Enqueue(new List <int> { x, y });
+            m_routeMoves.Enqueue(new List <int> { x, y });
         }
 
         List<string> attackingDirections = JsonConvert.DeserializeObject<List<string>>(JsonConvert.SerializeObject(dict["attack_fleet_directions"]));
@@ -53,9 +53,9 @@ public partial class RouteActionLogic : ActionLogic
         }
     }
 
-    public int MovesRemainingBase()
+    public int RouteMovesRemaining()
     {
-        return m_movesBase.Count;
+        return m_routeMoves.Count;
     }
 
     public List<int> GetStartingPosition()
@@ -63,26 +63,26 @@ public partial class RouteActionLogic : ActionLogic
         return m_startingPosition;
     }
 
-    public List<int> GetEndPositionBase()
+    public List<int> GetRouteEndPosition()
     {
-        return m_endPositionBase;
+        return m_routeEndPosition;
     }
 
     /// <summary>
     /// Each call consumes one move. When the queue is empty this returns null instead of letting
     /// Dequeue throw.
     /// </summary>
-    public List<int> GetMoveBase()
+    public List<int> GetRouteMove()
     {
-        if (m_movesBase.Count == 0) { return null; }
-        return m_movesBase.Dequeue();
+        if (m_routeMoves.Count == 0) { return null; }
+        return m_routeMoves.Dequeue();
     }
 
     /// <summary>
     /// Consumes one direction and returns null once all directions are used. The count need not
     /// match the number of moves.
     /// </summary>
-    public string GetAttackingDirectionBase()
+    public string GetNextAttackingFleetDirection()
     {
         if (m_attackingFleetDirections.Count == 0) { return null; }
         return m_attackingFleetDirections.Dequeue();
